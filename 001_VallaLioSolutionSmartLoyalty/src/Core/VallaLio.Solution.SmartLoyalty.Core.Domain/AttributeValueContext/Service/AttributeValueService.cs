@@ -1,0 +1,14 @@
+using VallaLio.Seed.NLayer.Data;
+
+namespace VallaLio.Solution.SmartLoyalty.Domain.AttributeValueContext
+{
+    internal class AttributeValueService
+    {
+        private readonly IDataContext context;
+
+        public AttributeValueService(IDataContext context)
+        {
+            this.context = context;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
+{
+    public class FranchiseGroupPhone : PhoneContext.Phone
+    {
+        public Guid FranchiseGroupId { get; set; }
+
+        public FranchiseGroupPhone() { }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using VallaLio.Solution.SmartLoyalty.Core.Shared.Reactive;
+using VallaLio.Solution.SmartLoyalty.Core.Shared.CustomerCards;
+using VallaLio.Seed.NLayer.Domain;
+
+namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
+{
+	///<summary>
+	/// Clase de dominio de CustomerCard. 
+	/// </summary>
+	public class CustomerCard : EntityAutoInc
+	{
+		public Guid CustomerId { get; set; }
+		public virtual Customer Customer{ get; set;}
+		public virtual CardContext.Card Card { get; set;}
+
+
+		public CustomerCard ()
+		{
+		}
+	}
+
+}

@@ -1,0 +1,25 @@
+using VallaLio.Solution.SmartLoyalty.Core.Shared.Reactive;
+using VallaLio.Solution.SmartLoyalty.Domain.PointsContext;
+using VallaLio.Solution.SmartLoyalty.Core.Shared.Customer.CustomerPointsLogs;
+using System;
+using VallaLio.Solution.SmartLoyalty.Core.Shared.CustomerPointsLogSources;
+
+namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
+{
+	///<summary>
+	/// Clase de dominio de Logs. 
+	/// </summary>
+	public class CustomerPointsLog : PointsLog
+	{
+
+		public Guid CustomerId{ get; set;}
+		public virtual Customer Customer{ get; set;}
+
+
+	
+		public CustomerPointsLog ()
+		{
+		}
+	}
+
+}

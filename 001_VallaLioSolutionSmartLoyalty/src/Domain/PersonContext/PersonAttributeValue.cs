@@ -1,0 +1,28 @@
+using System;
+using VallaLio.Solution.SmartLoyalty.Core.Shared.Reactive;
+using VallaLio.Solution.SmartLoyalty.Domain.CityContext;
+using VallaLio.Solution.SmartLoyalty.Domain.ImportContext;
+using VallaLio.Solution.SmartLoyalty.Domain.ProvinceContext;
+using VallaLio.Solution.SmartLoyalty.Domain.RoadContext;
+using VallaLio.Solution.SmartLoyalty.Domain.AttributeValueContext;
+
+namespace VallaLio.Solution.SmartLoyalty.Domain.PersonContext
+{
+	///<summary>
+	/// Clase de dominio de PersonAttributeValue. 
+	/// </summary>
+	public class PersonAttributeValue : AttributeValue
+	{
+
+		public Guid PersonId { get; set; }
+
+
+
+
+
+
+		public PersonAttributeValue ()
+		{
+		}
+	}
+}

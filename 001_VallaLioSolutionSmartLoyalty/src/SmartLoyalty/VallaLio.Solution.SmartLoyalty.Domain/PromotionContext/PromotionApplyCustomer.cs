@@ -1,0 +1,78 @@
+using System;
+using System.Data.Linq.Mapping;
+using System.Linq;
+using VallaLio.Seed.NLayer.Domain;
+using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
+using System.Data.Metadata.Edm;
+using VallaLio.Solution.SmartLoyalty.Service.PromotionContext;
+using VallaLio.Solution.SmartLoyalty.Service;
+using VallaLio.Solution.SmartLoyalty.Domain.ProfileContext;
+using VallaLio.Solution.SmartLoyalty.Domain.ReportContext;
+using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;
+using System.ComponentModel.DataAnnotations;
+using VallaLio.Seed.CodeTable;
+using VallaLio.Seed.Assertions;
+using VallaLio.Seed.Extend.Compare;
+
+namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
+{
+    /// <summary>
+    /// Represents a promotion apply entity 
+    /// </summary>
+    public class PromotionApplyCustomer : EntityAutoInc
+    {
+        /// <summary>
+        /// Get or set the customer reference 
+        /// </summary>
+        public Guid CustomerId { get; set; }
+
+        public virtual Customer Customer { get; set; }
+
+        /// <summary>
+        /// Get or set the promotion reference 
+        /// </summary>
+        public int PromotionId { get; set; }
+
+        /// <summary>
+        /// Get or set the promotion reference 
+        /// </summary>
+        public virtual Promotion Promotion { get; set; }
+
+        /// <summary>
+        /// Get or set the valid since date, from when it will be active
+        /// </summary>
+        public DateTime? ValidSinceDate { get; set; }
+
+        /// <summary>
+        /// Get or set the valid to date, until when it will be active
+        /// </summary>
+        public DateTime? ValidToDate { get; set; }
+
+        /// <summary>
+        /// Gets or sets the date of effective activation of promotion.
+        /// </summary>
+        public DateTimeOffset? ActivatedDate { get; set; }
+
+        /// <summary>
+        /// Gets or sets the date of effective deactivation of promotion.
+        /// </summary>
+        public DateTimeOffset? DeactivatedDate { get; set; }
+
+        /// <summary>
+        /// Gets or sets the note of deactivation of promotion.
+        /// </summary>
+        public string DeactivateNote { get; set; }
+
+        /// <summary>
+        /// Get or set the promotion quantity
+        /// </summary>
+        public int? Quantity { get; set; }
+
+        /// <summary>
+        /// Get or set the promotion available quantity
+        /// </summary>
+        public int? Available { get; set; }     
+  
+    }
+
+}

@@ -1,0 +1,15 @@
+namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
+{
+    using System;
+    using System.ComponentModel.DataAnnotations;
+    using VallaLio.Seed.NLayer.TransferObject;
+    using VallaLio.Seed.NLayer.Domain;
+    using VallaLio.Seed.NLayer.Application;
+    using VallaLio.Seed.Core;
+
+    public class ChanceGiftType : GiftType
+    {
+        public Int32 ChanceId { get; set; }
+        public virtual Chance Chance { get; set; }
+    }
+}

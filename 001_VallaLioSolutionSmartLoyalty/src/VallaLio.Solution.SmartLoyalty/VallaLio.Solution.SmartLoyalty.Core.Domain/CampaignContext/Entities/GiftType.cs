@@ -1,0 +1,16 @@
+namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
+{
+    using System;
+    using System.ComponentModel.DataAnnotations;
+    using VallaLio.Seed.NLayer.TransferObject;
+    using VallaLio.Seed.NLayer.Domain;
+    using VallaLio.Seed.NLayer.Application;
+    using VallaLio.Seed.Core;
+
+    public class GiftType :EntityAutoInc 
+    {
+        public String Name { get; set; }
+        public Single Percent { get; set; }
+        public Int32 CampaignId { get; set; }
+    }
+}

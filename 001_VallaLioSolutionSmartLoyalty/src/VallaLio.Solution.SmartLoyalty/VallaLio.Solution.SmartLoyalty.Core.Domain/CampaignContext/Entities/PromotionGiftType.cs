@@ -1,0 +1,15 @@
+namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
+{
+    using System;
+    using System.ComponentModel.DataAnnotations;
+    using VallaLio.Seed.NLayer.TransferObject;
+    using VallaLio.Seed.NLayer.Domain;
+    using VallaLio.Seed.NLayer.Application;
+    using VallaLio.Seed.Core;
+
+    public class PromotionGiftType : GiftType
+    {
+        public Int32 PromotionId { get; set; }
+        public virtual VallaLio.Solution.SmartLoyalty.Domain.PromotionContext.Promotion Promotion { get; set; }
+    }
+}

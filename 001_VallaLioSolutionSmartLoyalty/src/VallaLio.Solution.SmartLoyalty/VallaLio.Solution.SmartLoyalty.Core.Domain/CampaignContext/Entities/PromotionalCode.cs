@@ -1,0 +1,17 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using VallaLio.Seed.NLayer.TransferObject;
+using VallaLio.Seed.NLayer.Domain;
+using VallaLio.Seed.NLayer.Application;
+using VallaLio.Seed.Core;
+
+namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
+{
+    public class PromotionalCode : EntityAutoInc
+    {
+        public Int32 CampaignId { get; set; }
+        public virtual Campaign Campaign { get; set; }
+        [Required(ErrorMessage = "El [Código] es requerido.")]
+        public String Code { get; set; }
+    }
+}

@@ -1,0 +1,28 @@
+namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
+{
+    using System;
+    using System.ComponentModel.DataAnnotations;
+    using VallaLio.Seed.NLayer.TransferObject;
+    using VallaLio.Seed.NLayer.Domain;
+    using VallaLio.Seed.NLayer.Application;
+    using VallaLio.Seed.Core;
+    using VallaLio.Solution.SmartLoyalty.Service.Context;
+
+    public class CustomerRecoveryCode : EntityAutoInc
+    {
+
+        [Required()]
+        public Guid CustomerId { get; set; }
+        public Nullable<Guid> BranchOfficeId { get; set; }
+        [Required()]
+        public String RecoveryCode { get; set; }
+        [Required()]
+        public String UserCode { get; set; }
+        [Required()]
+        public String UserName { get; set; }
+        [Required()]
+        public DateTimeOffset GeneratedDate { get; set; }
+        public DateTimeOffset? AppliedDate { get; set; }
+        public DateTimeOffset? DeactivatedDate { get; set; }
+    }
+}

@@ -1,0 +1,21 @@
+using System.Diagnostics.CodeAnalysis;
+using VallaLio.Seed.NLayer.Contracts;
+using VallaLio.Seed.NLayer.Domain;
+using VallaLio.Seed.NLayer.Model;
+using VallaLio.Seed.NLayer.Validation.Rules;
+using VallaLio.Solution.LoyaltyApplication.Core.Shared;
+using VallaLio.Solution.LoyaltyApplication.Domain.ProductContext;
+using System.ComponentModel.DataAnnotations;
+
+namespace VallaLio.Solution.LoyaltyApplication.Domain.ExchangeContext
+{
+    public abstract class ExchangeOption : EntityAutoInc
+    {
+        [Required(ErrorMessage = "El [Nombre] es requerido.")]
+        public string Name { get; set; }
+        [Required(ErrorMessage = "La [Descripción] es requerido.")]
+        public string Description { get; set; }
+        public int? ProductId { get; set; }
+        public virtual Product Product { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Diagnostics.CodeAnalysis;
+using VallaLio.Seed.NLayer.Contracts;
+using VallaLio.Seed.NLayer.Domain;
+using VallaLio.Seed.NLayer.Model;
+using VallaLio.Seed.NLayer.Validation.Rules;
+using VallaLio.Solution.LoyaltyApplication.Core.Shared;
+
+namespace VallaLio.Solution.LoyaltyApplication.Domain.PointsContext
+{
+    public abstract class PointsBase : EntityAutoInc
+    {
+        public int Points { get; set; }
+    }
+}
