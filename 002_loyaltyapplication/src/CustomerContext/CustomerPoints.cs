@@ -1,12 +1,8 @@
 using System.Diagnostics.CodeAnalysis;
-using VallaLio.Seed.NLayer.Contracts;
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Seed.NLayer.Model;
-using VallaLio.Seed.NLayer.Validation.Rules;
-using VallaLio.Solution.LoyaltyApplication.Core.Shared;
-using VallaLio.Solution.LoyaltyApplication.Domain.PointsContext;
+using VallaLio.Solution.SmartLoyalty.Domain.PointsContext;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.CustomerContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
 {
     public class CustomerPoints : PointsBase
     {

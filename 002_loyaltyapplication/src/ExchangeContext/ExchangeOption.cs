@@ -1,13 +1,9 @@
 using System.Diagnostics.CodeAnalysis;
-using VallaLio.Seed.NLayer.Contracts;
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Seed.NLayer.Model;
-using VallaLio.Seed.NLayer.Validation.Rules;
-using VallaLio.Solution.LoyaltyApplication.Core.Shared;
-using VallaLio.Solution.LoyaltyApplication.Domain.ProductContext;
+using VallaLio.Solution.SmartLoyalty.Domain.ProductContext;
 using System.ComponentModel.DataAnnotations;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.ExchangeContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeContext
 {
     public abstract class ExchangeOption : EntityAutoInc
     {

@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.ComponentModel.DataAnnotations;
-using VallaLio.Seed.NLayer.Contracts;
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Seed.NLayer.Model;
-using VallaLio.Seed.NLayer.Validation.Rules;
-using VallaLio.Solution.LoyaltyApplication.Core.Shared;
-using VallaLio.Solution.LoyaltyApplication.Domain.CustomerContext;
+using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.ExchangeContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeContext
 {
     public class ExchangeOptionCustomer : ExchangeOption
     {

@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using VallaLio.Seed.NLayer.Contracts;
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Seed.NLayer.Model;
-using VallaLio.Seed.NLayer.Validation.Rules;
-using VallaLio.Solution.LoyaltyApplication.Core.Shared;
-using VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext;
+using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.ExchangeContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeContext
 {
     public class ExchangeOptionFranchise : ExchangeOption
     {

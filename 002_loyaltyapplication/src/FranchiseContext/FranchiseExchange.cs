@@ -1,14 +1,10 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.ComponentModel.DataAnnotations;
-using VallaLio.Seed.NLayer.Contracts;
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Seed.NLayer.Model;
-using VallaLio.Seed.NLayer.Validation.Rules;
-using VallaLio.Solution.LoyaltyApplication.Core.Shared;
-using VallaLio.Solution.LoyaltyApplication.Domain.ExchangeContext;
+using VallaLio.Solution.SmartLoyalty.Domain.ExchangeContext;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 {
     public class FranchiseExchange : EntityAutoInc
     {

@@ -1,13 +1,9 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using VallaLio.Seed.NLayer.Contracts;
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Seed.NLayer.Model;
-using VallaLio.Seed.NLayer.Validation.Rules;
-using VallaLio.Solution.LoyaltyApplication.Core.Shared;
-using VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext;
+using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.SaleContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
 {
     public class Squad : EntityGuid
     {

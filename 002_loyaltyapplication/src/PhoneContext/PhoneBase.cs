@@ -1,15 +1,10 @@
 using System.ComponentModel.DataAnnotations;
 using System.Diagnostics.CodeAnalysis;
-using VallaLio.Seed.NLayer.Contracts;
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Seed.NLayer.Model;
-using VallaLio.Seed.NLayer.Validation.Rules;
-using VallaLio.Solution.LoyaltyApplication.Core.Shared;
-using VallaLio.Solution.LoyaltyApplication.Domain.OrganizationContext;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.PhoneContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.PhoneContext
 {
-    public abstract class PhoneBase : EntityAutoInc
+    public abstract class Phone : EntityAutoInc
     {
         [Required(ErrorMessage = "El [Código de País] es requerido.")]
         public string CountryCode { get; set; }

@@ -1,11 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
-using VallaLio.Seed.NLayer.Contracts;
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Seed.NLayer.Model;
-using VallaLio.Seed.NLayer.Validation.Rules;
-using VallaLio.Solution.LoyaltyApplication.Core.Shared;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.PointsContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.PointsContext
 {
     public abstract class PointsBase : EntityAutoInc
     {

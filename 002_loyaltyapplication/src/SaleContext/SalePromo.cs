@@ -1,13 +1,9 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using VallaLio.Seed.NLayer.Contracts;
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Seed.NLayer.Model;
-using VallaLio.Seed.NLayer.Validation.Rules;
-using VallaLio.Solution.LoyaltyApplication.Core.Shared;
-using VallaLio.Solution.LoyaltyApplication.Domain.PromotionContext;
+using VallaLio.Solution.SmartLoyalty.Domain.PromotionContext;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.SaleContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
 {
     public class SalePromo : EntityAutoInc
     {

@@ -1,15 +1,12 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VallaLio.Solution.SmartLoyalty.Core.Shared.Reactive;
 using VallaLio.Solution.SmartLoyalty.Domain.CardContext;
 using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;
 using VallaLio.Solution.SmartLoyalty.Domain.PersonContext;
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Solution.SmartLoyalty.Domain.WsPublicProductContext;
 using VallaLio.Solution.SmartLoyalty.Domain.ExchangeContext;
-using IProduct = VallaLio.Solution.SmartLoyalty.Core.Shared.Customer.IProduct;
-using VallaLio.Solution.SmartLoyalty.Domain.NotificationContext;
 using VallaLio.Solution.SmartLoyalty.Domain.PointsContext;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
@@ -21,6 +18,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
 	{
 
 		public DateTime FormDate{ get; set;}
+		[ForeignKey("Id")]
 		public virtual Person Person { get; set; }
 		public DateTimeOffset CreatedDate { get; set; }
 		public Guid UserId { get; set; }

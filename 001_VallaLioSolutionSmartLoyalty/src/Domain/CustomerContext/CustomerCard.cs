@@ -1,6 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using System;
-using VallaLio.Solution.SmartLoyalty.Core.Shared.Reactive;
-using VallaLio.Solution.SmartLoyalty.Core.Shared.CustomerCards;
 using VallaLio.Seed.NLayer.Domain;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
@@ -12,6 +11,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
 	{
 		public Guid CustomerId { get; set; }
 		public virtual Customer Customer{ get; set;}
+		[ForeignKey("Id")]
 		public virtual CardContext.Card Card { get; set;}
 
 

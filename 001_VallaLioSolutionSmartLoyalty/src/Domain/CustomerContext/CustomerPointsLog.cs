@@ -1,8 +1,5 @@
-using VallaLio.Solution.SmartLoyalty.Core.Shared.Reactive;
 using VallaLio.Solution.SmartLoyalty.Domain.PointsContext;
-using VallaLio.Solution.SmartLoyalty.Core.Shared.Customer.CustomerPointsLogs;
 using System;
-using VallaLio.Solution.SmartLoyalty.Core.Shared.CustomerPointsLogSources;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
 {

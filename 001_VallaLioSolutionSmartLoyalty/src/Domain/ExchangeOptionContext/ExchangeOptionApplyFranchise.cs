@@ -1,6 +1,4 @@
 using System;
-using VallaLio.Solution.SmartLoyalty.Core.Shared.Reactive;
-using VallaLio.Solution.SmartLoyalty.Domain.PermissionContext;
 using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;
 using VallaLio.Seed.NLayer.Domain;
 

@@ -1,4 +1,3 @@
-using VallaLio.Solution.SmartLoyalty.Core.Shared.Reactive;
 using VallaLio.Solution.SmartLoyalty.Domain.ProductContext;
 using VallaLio.Seed.NLayer.Domain;
 

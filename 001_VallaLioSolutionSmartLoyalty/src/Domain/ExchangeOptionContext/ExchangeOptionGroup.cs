@@ -1,6 +1,4 @@
-using VallaLio.Solution.SmartLoyalty.Core.Shared.Reactive;
 using System.Collections.Generic;
-using VallaLio.Solution.SmartLoyalty.Domain.ImageContext;
 using VallaLio.Seed.NLayer.Domain;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeOptionContext

@@ -1,9 +1,4 @@
 using System;
-using VallaLio.Solution.SmartLoyalty.Core.Shared.Reactive;
-using VallaLio.Solution.SmartLoyalty.Domain.CityContext;
-using VallaLio.Solution.SmartLoyalty.Domain.ImportContext;
-using VallaLio.Solution.SmartLoyalty.Domain.ProvinceContext;
-using VallaLio.Solution.SmartLoyalty.Domain.RoadContext;
 using VallaLio.Solution.SmartLoyalty.Domain.AttributeValueContext;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.PersonContext

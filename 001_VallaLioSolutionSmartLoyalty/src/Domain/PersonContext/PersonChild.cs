@@ -1,10 +1,4 @@
 using System;
-using VallaLio.Solution.SmartLoyalty.Core.Shared.Reactive;
-using VallaLio.Solution.SmartLoyalty.Domain.CityContext;
-using VallaLio.Solution.SmartLoyalty.Domain.ImportContext;
-using VallaLio.Solution.SmartLoyalty.Domain.ProvinceContext;
-using VallaLio.Solution.SmartLoyalty.Domain.RoadContext;
-using VallaLio.Solution.SmartLoyalty.Core.Shared.ChildGenders;
 using VallaLio.Seed.NLayer.Domain;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.PersonContext

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations.Schema;
 namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
 {
     using VallaLio.Seed.NLayer.Domain;
@@ -10,6 +11,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
 
     public class CardPendingAffiliate : Entity<int>
     {
+        [ForeignKey("Id")]
         public virtual Card Card
         {
             get;

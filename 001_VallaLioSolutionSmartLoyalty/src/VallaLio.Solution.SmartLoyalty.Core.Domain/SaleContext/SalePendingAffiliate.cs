@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using System;
 using VallaLio.Solution.SmartLoyalty.Domain.CardContext;
 using VallaLio.Seed.NLayer.Domain;
@@ -11,6 +12,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
 
         public int Points { get; set; }
 
+        [ForeignKey("Id")]
         public virtual Sale Sale { get; set; }
         public DateTimeOffset? InvalidatedDate { get; set; }
     }

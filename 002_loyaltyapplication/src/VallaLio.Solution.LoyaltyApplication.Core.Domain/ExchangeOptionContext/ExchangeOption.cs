@@ -1,10 +1,10 @@
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Solution.LoyaltyApplication.Domain.GroupContext;
+using VallaLio.Solution.SmartLoyalty.Domain.GroupContext;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.ExchangeOptionContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeOptionContext
 {
     /// <summary>
     /// Entity class mapped to "ExchangeOption" entity in the database

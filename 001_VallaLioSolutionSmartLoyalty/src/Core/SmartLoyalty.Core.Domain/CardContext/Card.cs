@@ -1,10 +1,7 @@
-using VallaLio.Seed.Extend.Validator.DataAnnotations;
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Solution.SmartLoyalty.Domain.Authentication;
 using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
 using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;
 using System;
-using VallaLio.Solution.SmartLoyalty.Shared.Derivates;
 using System.ComponentModel.DataAnnotations;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext

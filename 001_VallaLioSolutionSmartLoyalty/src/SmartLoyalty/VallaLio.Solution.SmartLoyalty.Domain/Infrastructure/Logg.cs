@@ -1,12 +1,7 @@
 using System.Collections.Generic;
-using System.Data.Linq;
 using VallaLio.Solution.SmartLoyalty.Domain.LoggContext;
 using VallaLio.Solution.SmartLoyalty.Service.LoggContext;
 using VallaLio.Seed.CodeTable;
-using System.Data.Metadata.Edm;
-using VallaLio.Solution.SmartLoyalty.Domain.Resource;
-using VallaLio.Seed.Assertions;
-using VallaLio.Seed.Core.Specification;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.Infrastructure
 {

@@ -1,7 +1,5 @@
 using System;
-using System.Data.Linq.Mapping;
 using VallaLio.Seed.NLayer.Domain;
-using System.Data.Metadata.Edm;
 using System.ComponentModel.DataAnnotations;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.LoggContext

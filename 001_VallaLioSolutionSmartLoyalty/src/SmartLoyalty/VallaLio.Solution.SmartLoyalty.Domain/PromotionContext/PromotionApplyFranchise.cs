@@ -1,18 +1,11 @@
 using System;
-using System.Data.Linq.Mapping;
 using System.Linq;
 using VallaLio.Seed.NLayer.Domain;
 using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;
-using System.Data.Metadata.Edm;
-using VallaLio.Solution.SmartLoyalty.Service.PromotionContext;
 using VallaLio.Solution.SmartLoyalty.Service;
-using VallaLio.Solution.SmartLoyalty.Domain.ProfileContext;
-using VallaLio.Solution.SmartLoyalty.Domain.ReportContext;
 using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
 using System.ComponentModel.DataAnnotations;
 using VallaLio.Seed.CodeTable;
-using VallaLio.Seed.Assertions;
-using VallaLio.Seed.Extend.Compare;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
 {

@@ -2,12 +2,8 @@ using System.ComponentModel.DataAnnotations;
 using VallaLio.Seed.NLayer.Data;
 using VallaLio.Seed.NLayer.Domain;
 using VallaLio.Seed.NLayer.Domain.Specification;
-using VallaLio.Seed.Core.Utilities;
 using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
 using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;
-using VallaLio.Solution.SmartLoyalty.Domain.Resource;
-using VallaLio.Solution.SmartLoyalty.Service.SaleContext;
-using VallaLio.Solution.SmartLoyalty.Service.CardContext;
 using VallaLio.Solution.SmartLoyalty.Domain.CardContext;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext

@@ -1,12 +1,11 @@
 using System.Collections.Generic;
-using VallaLio.Business.Membership.Domain;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Solution.LoyaltyApplication.Domain.LocationContext ;
+using VallaLio.Solution.SmartLoyalty.Domain.LocationContext ;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 {
     public class Franchise:EntityGuid
     {

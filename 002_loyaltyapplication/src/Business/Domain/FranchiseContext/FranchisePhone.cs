@@ -1,7 +1,7 @@
 using System;
-using VallaLio.Solution.LoyaltyApplication.Domain.PhoneContext;
+using VallaLio.Solution.SmartLoyalty.Domain.PhoneContext;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 {
     public class FranchisePhone : Phone
     {

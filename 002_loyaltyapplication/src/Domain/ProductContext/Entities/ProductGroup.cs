@@ -2,7 +2,7 @@ using System.ComponentModel.DataAnnotations;
 using VallaLio.Seed.NLayer.Domain;
 using System.Collections.Generic;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.ProductContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.ProductContext
 {
     public class ProductGroup: EntityAutoInc
     {

@@ -1,8 +1,8 @@
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Solution.LoyaltyApplication.Domain.ProductContext;
+using VallaLio.Solution.SmartLoyalty.Domain.ProductContext;
 using System.ComponentModel.DataAnnotations;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.PromotionContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
 {
     /// <summary>
     /// Entidad de detalle de grupo de promoción

@@ -2,7 +2,7 @@ using VallaLio.Seed.NLayer.Domain;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.PromotionContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
 {
     /// <summary>
     /// Entidad de grupos de promoción

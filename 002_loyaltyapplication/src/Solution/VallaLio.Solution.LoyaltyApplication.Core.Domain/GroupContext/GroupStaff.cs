@@ -1,17 +1,19 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using System;
 using System.Collections.Generic;
 
 using VallaLio.Seed.NLayer.Domain;
 
-using VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext;
-using VallaLio.Solution.LoyaltyApplication.Domain.StaffContext;
+using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;
+using VallaLio.Solution.SmartLoyalty.Domain.StaffContext;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.GroupContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
 {
     public class GroupStaff : EntityGuid
     {
         public DateTimeOffset? DeactivatedDate { get; set; }
         public string DeactivateNote { get; set; }
+        [ForeignKey("Id")]
         public virtual Staff Staff { get; set; }
         public string StaffRoleCode { get; set; }
         public virtual ICollection<BranchOffice> Accounts { get; set; }

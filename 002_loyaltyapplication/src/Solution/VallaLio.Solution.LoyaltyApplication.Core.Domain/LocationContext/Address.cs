@@ -1,6 +1,6 @@
 using VallaLio.Seed.NLayer.Domain;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.LocationContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.LocationContext
 {
     public class Address : EntityAutoInc
     {

@@ -3,7 +3,7 @@ using System.ComponentModel.DataAnnotations;
 
 using VallaLio.Seed.NLayer.Domain;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.LocationContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.LocationContext
 {
     public class Location : EntityAutoInc
     {

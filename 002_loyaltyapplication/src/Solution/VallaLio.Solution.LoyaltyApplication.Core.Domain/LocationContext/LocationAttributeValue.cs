@@ -1,6 +1,6 @@
-using VallaLio.Solution.LoyaltyApplication.Domain.AttributeValueContext;
+using VallaLio.Solution.SmartLoyalty.Domain.AttributeValueContext;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.LocationContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.LocationContext
 {
     public  class LocationAttributeValue : AttributeValue
     {

@@ -1,11 +1,8 @@
 using System;
 
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext.Shared;
 using VallaLio.Solution.SmartLoyalty.Domain.SaleContext;
 using VallaLio.Solution.SmartLoyalty.Domain.StaffContext;
-using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext.Rule;
-using VallaLio.Solution.SmartLoyalty.Domain.StaffContext.Shared;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 {

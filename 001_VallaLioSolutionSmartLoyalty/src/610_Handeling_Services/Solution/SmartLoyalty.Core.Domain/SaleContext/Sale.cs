@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using VallaLio.Seed.Core.Domain;
 using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
 using System.ComponentModel.DataAnnotations.Schema;
 using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;

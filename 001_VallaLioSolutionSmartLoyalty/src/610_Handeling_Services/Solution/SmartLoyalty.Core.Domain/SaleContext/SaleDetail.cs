@@ -1,5 +1,4 @@
 using System;
-using VallaLio.Seed.Core.Domain;
 using VallaLio.Solution.SmartLoyalty.Domain.SaleContext;
 using VallaLio.Solution.SmartLoyalty.Domain.ProductContext;
 using VallaLio.Seed.NLayer.Domain;

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using VallaLio.Seed.Core.Domain;
-using System.Data.Entity.ModelConfiguration;
 using VallaLio.Seed.NLayer.Domain;
 using VallaLio.Solution.SmartLoyalty.Domain.PromotionContext;
 

@@ -2,10 +2,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
 {
     using System;
     using System.ComponentModel.DataAnnotations;
-    using VallaLio.Seed.NLayer.TransferObject;
     using VallaLio.Seed.NLayer.Domain;
-    using VallaLio.Seed.NLayer.Application;
-    using VallaLio.Seed.Core;
 
     public class ChanceGiftType : GiftType
     {

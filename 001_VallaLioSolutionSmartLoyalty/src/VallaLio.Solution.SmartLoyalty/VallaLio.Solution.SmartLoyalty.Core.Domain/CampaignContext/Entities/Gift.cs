@@ -3,10 +3,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
     using System;
     using System.ComponentModel.DataAnnotations;
     using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
-    using VallaLio.Seed.NLayer.TransferObject;
     using VallaLio.Seed.NLayer.Domain;
-    using VallaLio.Seed.NLayer.Application;
-    using VallaLio.Seed.Core;
 
     public class Gift: EntityAutoInc 
     {

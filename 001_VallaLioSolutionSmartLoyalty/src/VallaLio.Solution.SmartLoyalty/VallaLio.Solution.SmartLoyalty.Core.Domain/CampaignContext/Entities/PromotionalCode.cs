@@ -1,9 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using VallaLio.Seed.NLayer.TransferObject;
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Seed.NLayer.Application;
-using VallaLio.Seed.Core;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
 {

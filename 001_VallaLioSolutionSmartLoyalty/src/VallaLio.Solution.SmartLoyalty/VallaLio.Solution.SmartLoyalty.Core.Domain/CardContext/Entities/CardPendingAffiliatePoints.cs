@@ -1,11 +1,8 @@
 namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
 {
     using System;
-    using VallaLio.Seed.NLayer.TransferObject;
     using VallaLio.Seed.NLayer.Domain;
-    using VallaLio.Seed.NLayer.Application;
     using System.ComponentModel.DataAnnotations;
-    using VallaLio.Seed.Core;
 
     public class CardPendingAffiliatePoints :Entity<Int32>
     {

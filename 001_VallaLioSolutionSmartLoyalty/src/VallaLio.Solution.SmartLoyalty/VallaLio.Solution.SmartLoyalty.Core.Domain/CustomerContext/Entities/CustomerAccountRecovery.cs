@@ -2,11 +2,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
 {
     using System;
     using System.ComponentModel.DataAnnotations;
-    using VallaLio.Seed.NLayer.TransferObject;
     using VallaLio.Seed.NLayer.Domain;
-    using VallaLio.Seed.NLayer.Application;
-    using VallaLio.Seed.Core;
-    using VallaLio.Solution.SmartLoyalty.Service.Context;
 
     public class CustomerAccountRecovery : EntityAutoInc
     {

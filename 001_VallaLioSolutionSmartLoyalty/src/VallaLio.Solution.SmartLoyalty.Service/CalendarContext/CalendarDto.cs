@@ -1,0 +1,14 @@
+using System;
+
+namespace VallaLio.Solution.SmartLoyalty.Service.CalendarContext
+{
+    /// <summary>
+    /// Data of a calendar date
+    /// </summary>
+    public class CalendarDto
+    {
+        public DateTime CalendarDate { get; set; }
+        public string CalendarDateType { get; set; }
+        public string HolidayNote { get; set; }
+    }
+}
