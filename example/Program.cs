@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using VallaLio.Business.Membership.Service.UserManagement;
 using VallaLio.Seed.CodeTable;
 using VallaLio.Seed.NLayer.Data;
 using VallaLio.Solution.SmartLoyalty.Domain.CalendarContext;
+using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;
 using VallaLio.Solution.SmartLoyalty.Domain.Infrastructure;
 using VallaLio.Solution.SmartLoyalty.Domain.LoggContext;
+using VallaLio.Solution.SmartLoyalty.Service.BaseDto;
 using VallaLio.Solution.SmartLoyalty.Service.CalendarContext;
+using VallaLio.Solution.SmartLoyalty.Service.FranchiseContext;
 
 namespace VallaLio.Solution.SmartLoyalty.Example
 {
@@ -39,6 +43,23 @@ namespace VallaLio.Solution.SmartLoyalty.Example
                 var stored = new LoggService(context).GetLogg(logg.Id);
                 Console.WriteLine("Logg {0}: {1}", stored.Id, stored.OperationCode);
                 Console.WriteLine(stored.OperationDetail);
+
+                // The caller hands in its user management service (here the in-memory stand-in).
+                var users = new InMemoryUserManagementService();
+                var franchise = new FranchiseService(context);
+                var group = franchise.AddFranchiseGroup(new FranchiseGroupSaveDto
+                {
+                    Code = "SUR", Name = "franquicias del sur", Email = "admin@sur.com.ar", Phones = new List<PhoneDto>()
+                }, users);
+                var office = franchise.AddBranchOffice(new BranchOfficeDto
+                {
+                    Code = "SUR-01", Name = "bahía blanca centro", FranchiseGroupId = group.Id,
+                    Phones = new List<PhoneDto> { new PhoneDto { CountryCode = "54", AreaCode = "291", Number = "455-1234", Name = "mostrador" } }
+                });
+                franchise.ActivateBranchOffice(new BranchOfficeDto { Id = office.Id, ActivatedDate = DateTimeOffset.UtcNow });
+                Console.WriteLine("Franchise group {0} '{1}', administrator login {2}", group.Code, group.Name, users.GetUser(group.UserId).UserName);
+                Console.WriteLine("Branch office {0} '{1}' of {2}, enabled: {3}, phone {4}",
+                                  office.Code, office.Name, office.FranchiseGroup.Code, franchise.IsEnabledBranchOffice(office.Id), office.Phones.Single().Number);
             }
         }
     }

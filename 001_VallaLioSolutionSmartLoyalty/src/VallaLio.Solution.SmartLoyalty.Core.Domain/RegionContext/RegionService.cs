@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using VallaLio.Seed.NLayer.Exceptions;
-using VallaLio.Seed.NLayer.Infrastructure;
 using VallaLio.Seed.NLayer.Data;
 using VallaLio.Seed.NLayer.Domain;
 using VallaLio.Solution.SmartLoyalty.Code;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using VallaLio.Seed.NLayer.Domain;
 using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
 using VallaLio.Solution.SmartLoyalty.Domain.LocationContext;
@@ -20,6 +21,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PersonContext
         public int? AddressId { get; set; }
         public virtual Address Address { get; set; }
         public virtual Customer Customer { get; set; }
+        public virtual ICollection<PersonPhone> Phones { get; set; }
 
         public string FullName
         {

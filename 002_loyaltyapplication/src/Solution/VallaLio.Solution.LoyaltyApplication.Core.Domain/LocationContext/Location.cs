@@ -16,6 +16,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.LocationContext
         public virtual ICollection<Location> Locations { get; set; }
         public int? ParentLocationId { get; set; }
         public virtual Location ParentLocation { get; set; }
+        public virtual Poi Poi { get; set; }
         public virtual ICollection<LocationAttributeValue> Attributes { get; set; }
     }
 }

@@ -1,4 +1,3 @@
-using VallaLio.Seed.Extend.Lib.Linq;
 using VallaLio.Solution.SmartLoyalty.Domain.LocationContext;
 using VallaLio.Solution.SmartLoyalty.Domain.PhoneContext;
 using VallaLio.Solution.SmartLoyalty.Domain.StaffContext;

@@ -1,4 +1,3 @@
-using VallaLio.Seed.Extend.Lib.Linq;
 using VallaLio.Solution.SmartLoyalty.Domain.StaffContext;
 using VallaLio.Solution.SmartLoyalty.Service.GroupContext;
 

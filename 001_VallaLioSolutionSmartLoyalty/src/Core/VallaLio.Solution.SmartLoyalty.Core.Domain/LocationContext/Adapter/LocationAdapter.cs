@@ -1,6 +1,5 @@
 using VallaLio.Solution.SmartLoyalty.Domain.AttributeValueContext;
 using VallaLio.Solution.SmartLoyalty.Service.BaseDto;
-using VallaLio.Seed.Extend.Lib.Linq;
 using System.Linq;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.LocationContext

@@ -5,13 +5,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
     using System.Globalization;
     using System.Linq;
     using System.Linq.Expressions;
-    using VallaLio.Business.Membership.Service.AuthenticationAuthorization;
     using VallaLio.Business.Membership.Service.BaseDto;
     using VallaLio.Business.Membership.Service.UserManagement;
-    using VallaLio.Seed.Core.Extensions;
-    using VallaLio.Seed.Core.Extensions.System.DateTime;
-    using VallaLio.Seed.Core.Extensions.System.String;
-    using VallaLio.Seed.Core.MessageProcessor;
     using VallaLio.Seed.NLayer.Data;
     using VallaLio.Seed.NLayer.Data.Ordering;
     using VallaLio.Seed.NLayer.Domain;
@@ -20,9 +15,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
     using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
     using VallaLio.Solution.SmartLoyalty.Domain.Infrastructure;
     using VallaLio.Solution.SmartLoyalty.Domain.StaffContext;
+    using VallaLio.Solution.SmartLoyalty.Service.BaseDto;
     using VallaLio.Solution.SmartLoyalty.Service.CustomerContext;
     using VallaLio.Solution.SmartLoyalty.Service.GroupContext;
-    using VallaLio.Solution.SmartLoyalty.Service.GroupContext.Adapters;
 
     class GroupService
     {
@@ -43,7 +38,17 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
             get { return this.context.GetView<Customer, Guid>(); }
         }
 
+        IDataView<GroupMarketingDivision, int> ViewGroupMarketingDivision
+        {
+            get { return context.GetView<GroupMarketingDivision, int>(); }
+        }
+
         #region PUBLIC METHODS
+
+        public IEnumerable<GroupMarketingDivision> GetGroupMarketingDivisions()
+        {
+            return ViewGroupMarketingDivision.GetAll();
+        }
 
         public GroupStaff AddGroupStaff(GroupStaffSaveDto groupStaffInfo, IUserManagementApplicationService userManagementSvc)
         {
@@ -96,8 +101,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
                 groupStaffInfo.Staff.Person.UidCode,
                 groupStaffInfo.Staff.Person.UidSerie,
                 groupStaffInfo.Roles,
-                groupStaffInfo.StaffRoleCode,
                 CodeConst.Scope.Group.Code,
+                groupStaffInfo.StaffRoleCode,
                 new List<AttributeValueDto>
                 {
                     new AttributeValueDto { ApplyToUser = true, AttributeCode = CodeConst.Attribute.PersonId.Code, Value = staff.Person.Id.ToString() },

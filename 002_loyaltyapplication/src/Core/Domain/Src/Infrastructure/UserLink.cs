@@ -1,15 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Linq.Expressions;
 
 using VallaLio.Business.Membership.Helper;
 using VallaLio.Business.Membership.Service.UserManagement;
 using VallaLio.Business.Membership.Service.BaseDto;
-using VallaLio.Solution.LoyaltyApplication.Infrastructure;
-using VallaLio.Solution.LoyaltyApplication.Code;
+using VallaLio.Solution.SmartLoyalty.Service.BaseDto;
+using VallaLio.Solution.SmartLoyalty.Code;
 using VallaLio.Seed.CodeTable;
-using VallaLio.Business.Membership.Service.UserManagement.Impl;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.Infrastructure
+namespace VallaLio.Solution.SmartLoyalty.Domain.Infrastructure
 {
     internal class UserLink
     {
@@ -37,6 +37,29 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.Infrastructure
                 && !cryptoPass.Equals(UserHelper.GetCryptoPass(UserName, Password, cryptoPass), StringComparison.InvariantCultureIgnoreCase);
         }
 
+        public UserDto Save(string firstName, string lastName, string email, string uidCode, string uidSerie, List<string> roles,
+                            string appCode, string scopeCode, string staffRoleCode, List<AttributeValueDto> attributes)
+        {
+            return Save(firstName, lastName, email, uidCode, uidSerie, roles, scopeCode, staffRoleCode, attributes);
+        }
+
+        public UserDto Save(string firstName, string lastName, string email, string uidCode, string uidSerie, List<string> roles,
+                            string scopeCode, string staffRoleCode, List<AttributeValueDto> attributes)
+        {
+            return Save(new
+            {
+                FirstName = firstName,
+                LastName = lastName,
+                Email = email,
+                UidCode = uidCode,
+                UidSerie = uidSerie,
+                Roles = roles,
+                ScopeCode = scopeCode,
+                StaffRoleCode = staffRoleCode,
+                Attributes = attributes
+            });
+        }
+
         public UserDto Save(dynamic data)
         {
             var user = userFromSvc ?? new UserDto();
@@ -46,10 +69,10 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.Infrastructure
             user.UidCode = data.UidCode;
             user.UidSerie = data.UidSerie;
             user.Roles = data.Roles;
-            user.AppCode = CodeConst.Application.LoyaltyApplication.Code;
+            user.AppCode = CodeConst.Application.SmartLoyalty.Code;
 
-            if (data.AddAttributes != null)
-                foreach (AttributeValueDto v in data.AddAttributes)
+            if (data.Attributes != null)
+                foreach (AttributeValueDto v in data.Attributes)
                     user.SetAttributeValue(v.AttributeCode, v.Value, true);
 
             if (data.GetType().GetProperty("ScopeCode") != null)
