@@ -1,0 +1,29 @@
+namespace VallaLio.Solution.SmartLoyalty.Domain.Query
+{
+    /// <summary>
+    /// Command: closes the card-holder pending affiliations of a registered customer (those with the uid of
+    /// the customer's person and no customer card yet), linking each to the customer's card: the same card if
+    /// the customer holds it, else the customer's first active card, else the customer's first card.
+    /// {0} customer id.
+    /// </summary>
+    internal class Query047
+    {
+
+        public static string Sql
+        {
+            get
+            {
+                return "UPDATE CardPendingAffiliate SET CustomerCardId = COALESCE(" +
+                       "(SELECT CustomerCard.Id FROM CustomerCard WHERE (CustomerCard.Id = CardPendingAffiliate.Id) AND (CustomerCard.CustomerId = {0})), " +
+                       "(SELECT MIN(CustomerCard.Id) FROM CustomerCard INNER JOIN Card ON (Card.Id = CustomerCard.Id) WHERE (CustomerCard.CustomerId = {0}) AND (Card.DeactivatedDate IS NULL)), " +
+                       "(SELECT MIN(CustomerCard.Id) FROM CustomerCard WHERE (CustomerCard.CustomerId = {0}))) " +
+                       "WHERE (CardPendingAffiliate.CustomerCardId IS NULL) " +
+                       "AND EXISTS (SELECT 1 FROM Person WHERE (Person.Id = {0}) " +
+                       "AND (Person.UidCode = CardPendingAffiliate.CustomerUidCode) AND (Person.UidSerie = CardPendingAffiliate.CustomerUidSerie)) " +
+                       "AND EXISTS (SELECT 1 FROM CustomerCard WHERE (CustomerCard.CustomerId = {0}))";
+            }
+        }
+
+    }
+
+}
