@@ -10,6 +10,7 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Query.SqlExpressions;
 using Microsoft.EntityFrameworkCore.Storage;
 using MySqlConnector;
 using VallaLio.Seed.NLayer.Data.Ordering;
@@ -44,6 +45,7 @@ namespace VallaLio.Seed.NLayer.Data
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
+            MapDiffDays(modelBuilder);
             foreach (var type in model.GetTypes().Where(t => t.IsClass && !t.IsAbstract && IsEntity(t)))
                 modelBuilder.Entity(type);
 
@@ -54,6 +56,14 @@ namespace VallaLio.Seed.NLayer.Data
                     if (string.Equals(property.GetColumnType(), "xml", StringComparison.OrdinalIgnoreCase))
                         property.SetColumnType("longtext");
             }
+        }
+
+        /// <summary>EF6's EntityFunctions.DiffDays(a, b), the days from a to b, as MariaDB's DATEDIFF(b, a).</summary>
+        private static void MapDiffDays(ModelBuilder modelBuilder)
+        {
+            modelBuilder.HasDbFunction(typeof(System.Data.Objects.EntityFunctions).GetMethod("DiffDays"))
+                .HasTranslation(args => new SqlFunctionExpression("DATEDIFF", new[] { args[1], args[0] }, true,
+                                                                  new[] { true, true }, typeof(int?), null));
         }
 
         private static bool IsEntity(Type type)

@@ -10,6 +10,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
         public int CardPendingAffiliateId { get; set; }
         public virtual CardPendingAffiliate CardPendingAffiliate { get; set; }
 
+        public string CardNumber { get; set; }
+        public string CustomerUidCode { get; set; }
+        public string CustomerUidSerie { get; set; }
         public int Points { get; set; }
 
         [ForeignKey("Id")]

@@ -18,6 +18,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PersonContext
                 FirstName = entity.FirstName,
                 LastName = entity.LastName,
                 Email = entity.Email,
+                BirthDate = entity.BirthDate,
+                GenderCode = entity.GenderCode,
                 Address = entity.Address.AdaptToAddressDto(),
                 Phones = entity.Phones.Select(r => r.AdaptToPhoneDto()).ToList()
             };

@@ -51,6 +51,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PersonContext
             person.FirstName = personInfo.FirstName;
             person.LastName = personInfo.LastName;
             person.Email = personInfo.Email;
+            person.BirthDate = personInfo.BirthDate;
+            person.GenderCode = personInfo.GenderCode;
             person.Address = new LocationService(this.context).UpdateOrNewAddress(personInfo.Address, person.Address);
 
             foreach (var phoneInfo in personInfo.Phones ?? new List<PhoneDto>())

@@ -14,6 +14,8 @@ namespace VallaLio.Solution.SmartLoyalty.Service.BaseDto
         public string FirstName { get; set; }
         public string LastName { get; set; }
         public string Email { get; set; }
+        public DateTime BirthDate { get; set; }
+        public string GenderCode { get; set; }
         public AddressDto Address { get; set; }
         public List<PhoneDto> Phones { get; set; }
     }

@@ -7,6 +7,7 @@ namespace VallaLio.Solution.SmartLoyalty.Service.CalendarContext
     /// </summary>
     public class CalendarDto
     {
+        public int Id { get; set; }
         public DateTime CalendarDate { get; set; }
         public string CalendarDateType { get; set; }
         public string HolidayNote { get; set; }

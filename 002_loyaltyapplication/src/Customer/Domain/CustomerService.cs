@@ -1,4 +1,4 @@
-namespace VallaLio.Solution.LoyaltyApplication.Domain.CustomerContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
 {
     using VallaLio.Seed.CodeTable;
     using VallaLio.Seed.NLayer.Data;
@@ -9,19 +9,19 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.CustomerContext
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using VallaLio.Solution.LoyaltyApplication.Code;
+    using VallaLio.Solution.SmartLoyalty.Code;
     using VallaLio.Seed.Cryptography;
     using VallaLio.Seed.Adapter;
-    using VallaLio.Solution.LoyaltyApplication.Service.CustomerContext;
-    using VallaLio.Solution.LoyaltyApplication.Domain.StaffContext;
-    using VallaLio.Solution.LoyaltyApplication.Domain.Infrastructure;
-    using VallaLio.Solution.LoyaltyApplication.Service.BaseDto;
-    using VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext;
+    using VallaLio.Solution.SmartLoyalty.Service.CustomerContext;
+    using VallaLio.Solution.SmartLoyalty.Domain.StaffContext;
+    using VallaLio.Solution.SmartLoyalty.Domain.Infrastructure;
+    using VallaLio.Solution.SmartLoyalty.Service.BaseDto;
+    using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;
     using VallaLio.Business.Membership.Service.UserManagement;
     using VallaLio.Business.Membership.Service.BaseDto;
-    using VallaLio.Solution.LoyaltyApplication.Domain.SaleContext;
-    using VallaLio.Solution.LoyaltyApplication.Domain.PersonContext;
-    using VallaLio.Solution.LoyaltyApplication.Domain.CardContext;
+    using VallaLio.Solution.SmartLoyalty.Domain.SaleContext;
+    using VallaLio.Solution.SmartLoyalty.Domain.PersonContext;
+    using VallaLio.Solution.SmartLoyalty.Domain.CardContext;
 
     internal class CustomerService
     {
@@ -53,6 +53,30 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.CustomerContext
             get
             {
                 return this.context.GetView<CustomerPointsLog, int>();
+            }
+        }
+
+        private IDataView<CustomerPromotion, int> ViewCustomerPromotion
+        {
+            get
+            {
+                return this.context.GetView<CustomerPromotion, int>();
+            }
+        }
+
+        private IDataView<CustomerChance, int> ViewCustomerChance
+        {
+            get
+            {
+                return this.context.GetView<CustomerChance, int>();
+            }
+        }
+
+        private IDataView<SecondaryGift, int> ViewSecondaryGift
+        {
+            get
+            {
+                return this.context.GetView<SecondaryGift, int>();
             }
         }
 
@@ -360,7 +384,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.CustomerContext
 
             var typeAdapter = TypeAdapterFactory.CreateTypeAdapter();
 
-            return typeAdapter.Adapt<StaffEnrolledDto>(staffService.GetStaff(customer.EnrolledId));
+            return typeAdapter.Adapt<StaffEnrolledDto>(staffService.GetStaff(customer.EnrolledId.GetValueOrDefault()));
         }
 
         internal CustomerMovementsDto GetCustomerMovements(Guid customerId)
@@ -905,6 +929,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.CustomerContext
                             new CardDto
                                 {
                                    Number = customerInfo.CardNumber,
+                                   BranchOfficeId = branchOffice.Id,
                                    Holder = $"{customer.Person.LastName.ToUpper()}, {customer.Person.FirstName.ToUpper()}",
                                     ValidSince = customerInfo.FormDate.Date
                                 }, customer) 
@@ -919,7 +944,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.CustomerContext
                     customerInfo.Person.UidSerie,
                     Roles = new List<string>(),
                     ScopeCode = CodeConst.Scope.Customer.Code,
-                    RoleCode = CodeConst.StaffRole.Customer.Code,
+                    StaffRoleCode = CodeConst.StaffRole.Customer.Code,
                     Email = string.IsNullOrWhiteSpace(customerInfo.Person.Email) ? "nomail@none.com" : customerInfo.Person.Email,
                     Attributes = new List<AttributeValueDto>
                         {
@@ -969,6 +994,62 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.CustomerContext
 
             this.ViewCustomer.Add(customer);
             return customer;
+        }
+
+        /// <summary>
+        /// The promotions won by the customer that are still to be used today in the given time zone; null when there is no such customer
+        /// </summary>
+        internal Specification<CustomerPromotion> SpecCustomerPromotion(string uidCode, string uidSerie, TimeZoneInfo timeZone)
+        {
+            var customer = this.GetCustomer(uidCode, uidSerie);
+            if (customer == null)
+            {
+                return null;
+            }
+
+            var today = TimeZoneInfo.ConvertTime(DateTimeOffset.UtcNow, timeZone).Date;
+            return new DirectSpecification<CustomerPromotion>(cp => cp.CustomerId == customer.Id
+                && cp.SaleId == null && cp.DeactivatedDate == null
+                && (cp.ValidSinceDate == null || cp.ValidSinceDate <= today)
+                && (cp.ValidToDate == null || cp.ValidToDate >= today));
+        }
+
+        /// <summary>
+        /// The promotions won by the customer that no sale has used yet
+        /// </summary>
+        internal IEnumerable<CustomerPromotion> GetCustomerPromotionsByCustomerId(Guid customerId)
+        {
+            return this.ViewCustomerPromotion.Query(cp => cp.CustomerId == customerId && cp.SaleId == null && cp.DeactivatedDate == null);
+        }
+
+        internal CustomerPromotion GetCustomerPromotionsById(int customerPromotionId)
+        {
+            return this.ViewCustomerPromotion.Get(customerPromotionId);
+        }
+
+        internal IEnumerable<CustomerPromotion> GetCustomerPromotionsBySaleCustomerPromotion(Guid customerId, int promotionId, int saleId)
+        {
+            return this.ViewCustomerPromotion.Query(cp => cp.CustomerId == customerId && cp.PromotionId == promotionId && cp.SaleId == saleId);
+        }
+
+        internal void ModifyCustomerPromotion(CustomerPromotion customerPromotion)
+        {
+            this.ViewCustomerPromotion.Modify(customerPromotion);
+        }
+
+        internal IEnumerable<CustomerPointsLog> GetCustomerPoingLog(Guid customerId)
+        {
+            return this.ViewCustomerPointsLog.Query(l => l.CustomerId == customerId);
+        }
+
+        internal CustomerChance GetCustomerChanceById(int customerChanceId)
+        {
+            return this.ViewCustomerChance.Get(customerChanceId);
+        }
+
+        internal SecondaryGift GetSecondaryGiftByCustomerAndSale(Guid customerId, int saleId)
+        {
+            return this.ViewSecondaryGift.Query(g => g.CustomerId == customerId && g.SaleId == saleId).FirstOrDefault();
         }
 
         private void LinkSalePendings(Customer customer)

@@ -28,6 +28,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeOptionContext
         public Int32 Points { get; set; }
         public Nullable<Int32> Quantity { get; set; }
         public Decimal Price { get; set; }
+        public String ReferredCode { get; set; }
 
         public virtual ICollection<ExchangeOptionGroup> Groups { get; set; }
         public virtual ICollection<GroupMarketingDivision> MarketingDivisions { get; set; }

@@ -6,7 +6,7 @@ using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
 using VallaLio.Solution.SmartLoyalty.Domain.ExchangeOptionContext;
 using VallaLio.Solution.SmartLoyalty.Code;
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Solution.SmartLoyalty.Code.CodeConst;
+using static VallaLio.Solution.SmartLoyalty.Code.CodeConst;
 using VallaLio.Solution.SmartLoyalty.Domain.Infrastructure;
 using ArticleContext = VallaLio.Solution.SmartLoyalty.Domain.ProductContext.Article;
 using ChanceContext = VallaLio.Solution.SmartLoyalty.Domain.CampaignContext.Chance;

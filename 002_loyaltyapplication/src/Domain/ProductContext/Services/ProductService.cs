@@ -4,9 +4,9 @@ using VallaLio.Seed.Adapter;
 using VallaLio.Seed.NLayer.Data;
 using VallaLio.Seed.NLayer.Domain;
 using VallaLio.Seed.NLayer.Domain.Specification;
-using VallaLio.Solution.LoyaltyApplication.Service.ProductContext;
-using VallaLio.Solution.LoyaltyApplication.Code;
-namespace VallaLio.Solution.LoyaltyApplication.Domain.ProductContext
+using VallaLio.Solution.SmartLoyalty.Service.ProductContext;
+using VallaLio.Solution.SmartLoyalty.Code;
+namespace VallaLio.Solution.SmartLoyalty.Domain.ProductContext
 {
 
     #region Service Implementation

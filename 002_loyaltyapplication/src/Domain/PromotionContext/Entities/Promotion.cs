@@ -112,6 +112,20 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
 
         public bool MandatoryForAll { get; set; }
 
+        public DateTimeOffset CreatedDate { get; set; }
+
+        public int? EnabledForCustomer { get; set; }
+
+        public string ReferredCode { get; set; }
+
+        public string Tags { get; set; }
+
+        public int GiftWeightGrams { get; set; }
+
+        public bool CustomerSpecial { get; set; }
+
+        public virtual ICollection<PromotionApply> AppliesTo { get; set; }
+
         #region Navegaciones
 
         /// <summary>

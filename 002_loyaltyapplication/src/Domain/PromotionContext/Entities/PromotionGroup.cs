@@ -11,6 +11,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
     {
         public decimal UnitPrice { get; set; }
 
+        public int Amount { get; set; }
+
         #region Navigations
 
         /// <summary>

@@ -15,6 +15,7 @@ using VallaLio.Solution.SmartLoyalty.Code;
 using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
 using VallaLio.Solution.SmartLoyalty.Domain.ExchangeContext;
 using VallaLio.Solution.SmartLoyalty.Domain.ExchangeOptionContext;
+using ExchangeOption = VallaLio.Solution.SmartLoyalty.Domain.ExchangeOptionContext.ExchangeOption;
 using VallaLio.Solution.SmartLoyalty.Domain.SaleContext;
 using VallaLio.Solution.SmartLoyalty.Service.CampaignContext;
 using VallaLio.Solution.SmartLoyalty.Service.ExchangeContext;
@@ -96,7 +97,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
         {
             List<PromotionGiftType> promotionGifts = GiftTypeView.GetAll().OfType<PromotionGiftType>().ToList();
 
-            ChanceGiftType chanceGiftType = GiftTypeView.Query(cg => cg is ChanceGiftType).FirstOrDefault();
+            ChanceGiftType chanceGiftType = (ChanceGiftType)GiftTypeView.Query(cg => cg is ChanceGiftType).FirstOrDefault();
 
             if (chanceGiftType == null)
             {

@@ -1,10 +1,7 @@
 namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
 {
     using System;
-    using VallaLio.Seed.NLayer.TransferObject;
     using VallaLio.Seed.NLayer.Domain;
-    using VallaLio.Seed.NLayer.Application;
-    using VallaLio.Seed.Core;
     using VallaLio.Solution.SmartLoyalty.Service.CampaignContext;
     using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
 

@@ -1,10 +1,6 @@
 using System.Linq;
-using VallaLio.Seed.NLayer.TransferObject;
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Seed.NLayer.Application;
-using VallaLio.Seed.Core;
 using VallaLio.Solution.SmartLoyalty.Service.ExchangeOptionContext;
-using VallaLio.Seed.Core.Extend;
 using VallaLio.Solution.SmartLoyalty.Domain.ProductContext;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeOptionContext

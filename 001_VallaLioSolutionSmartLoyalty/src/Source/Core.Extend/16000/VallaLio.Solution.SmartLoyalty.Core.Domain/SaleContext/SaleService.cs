@@ -11,7 +11,6 @@ using VallaLio.Seed.NLayer.Domain.Specification;
 using VallaLio.Solution.SmartLoyalty.Code;
 using VallaLio.Solution.SmartLoyalty.Service.SaleContext;
 
-using VallaLio.Business.Membership.Domain.StructureContext;
 using VallaLio.Solution.SmartLoyalty.Domain.CampaignContext;
 using VallaLio.Solution.SmartLoyalty.Domain.CardContext;
 using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
@@ -40,6 +39,14 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
         private IDataView<Sale, int> ViewSale
         {
             get { return Context.GetView<Sale, int>(); }
+        }
+
+        /// <summary>
+        /// Vista sobre las ventas pendientes de afiliado.
+        /// </summary>
+        private IDataView<SalePendingAffiliate, int> ViewSalePendingAffiliate
+        {
+            get { return Context.GetView<SalePendingAffiliate, int>(); }
         }
 
         /// <summary>
@@ -947,6 +954,29 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
             }
         }
 
+        public void EvalPendingAffiliate(string uidCode, string uidSerie, string customerCardNumber, DateTime formDate)
+        {
+            if (uidCode == null)
+                throw new ArgumentNullException("uidCode");
+
+            if (uidSerie == null)
+                throw new ArgumentNullException("uidSerie");
+
+            if (customerCardNumber == null)
+                throw new ArgumentNullException("customerCardNumber");
+
+            var pendingQuery = ViewSalePendingAffiliate.Query(r => r.CardNumber.Equals(customerCardNumber, StringComparison.InvariantCultureIgnoreCase));
+            if (pendingQuery.Any(r => !r.CustomerUidCode.Equals(uidCode, StringComparison.InvariantCultureIgnoreCase) || !r.CustomerUidSerie.Equals(uidSerie, StringComparison.InvariantCultureIgnoreCase)))
+            {
+                throw BusinessRulesCode.UidAndCardNumberNotCompatible.NewBusinessException();
+            }
+
+            if (pendingQuery.Any(r => r.Sale.SaleDate < formDate))
+            {
+                throw BusinessRulesCode.PosOperationPreviousToForm.NewBusinessException();
+            }
+        }
+
         private SalePendingAffiliate NewSalePending(string uidCode, string uidSerie, string cardNumber, int points)
         {
             if (string.IsNullOrWhiteSpace(uidSerie))
@@ -972,6 +1002,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
             var salePending = new SalePendingAffiliate
             {
                 CardPendingAffiliate = GetPendingAffiliate(uidCode, uidSerie, cardNumber),
+                CardNumber = cardNumber,
+                CustomerUidCode = uidCode,
+                CustomerUidSerie = uidSerie,
                 Points = points
             };
 

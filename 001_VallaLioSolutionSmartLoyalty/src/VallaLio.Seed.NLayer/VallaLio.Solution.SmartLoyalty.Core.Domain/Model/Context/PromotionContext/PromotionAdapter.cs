@@ -1,4 +1,3 @@
-using VallaLio.Seed.Core;
 using VallaLio.Solution.SmartLoyalty.Code;
 using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;
 using VallaLio.Solution.SmartLoyalty.Domain.GroupContext;

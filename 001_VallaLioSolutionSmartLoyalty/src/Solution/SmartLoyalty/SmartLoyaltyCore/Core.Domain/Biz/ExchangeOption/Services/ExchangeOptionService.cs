@@ -6,15 +6,12 @@ using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 
-using VallaLio.Business.Membership.Domain.User;
 using VallaLio.Seed.NLayer.Data;
 using VallaLio.Seed.NLayer.Data.Ordering;
 using VallaLio.Seed.NLayer.Domain;
 using VallaLio.Seed.NLayer.Domain.Specification;
-using VallaLio.Seed.NLayer.Service;
 using VallaLio.Solution.SmartLoyalty.Code;
 using VallaLio.Solution.SmartLoyalty.Service.ExchangeOptionContext;
-using VallaLio.Solution.SmartLoyalty.Service.Membership;
 
 #endregion
 
@@ -235,7 +232,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeOptionContext
             Int32 totalSum = 0;
 
             var options = this.ViewExchangeOptions.Query(r => forSum.Contains(r.Id) && r.Points > 0)
-                .Select(r => new et<Int32, Int32>(r.Id, r.Points));
+                .Select(r => new { r.Id, r.Points });
 
             foreach (var id in forSum)
             {
