@@ -5,11 +5,13 @@ using VallaLio.Business.Membership.Service.UserManagement;
 using VallaLio.Seed.CodeTable;
 using VallaLio.Seed.NLayer.Data;
 using VallaLio.Solution.SmartLoyalty.Domain.CalendarContext;
+using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
 using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;
 using VallaLio.Solution.SmartLoyalty.Domain.Infrastructure;
 using VallaLio.Solution.SmartLoyalty.Domain.LoggContext;
 using VallaLio.Solution.SmartLoyalty.Service.BaseDto;
 using VallaLio.Solution.SmartLoyalty.Service.CalendarContext;
+using VallaLio.Solution.SmartLoyalty.Service.CustomerContext;
 using VallaLio.Solution.SmartLoyalty.Service.FranchiseContext;
 
 namespace VallaLio.Solution.SmartLoyalty.Example
@@ -29,7 +31,7 @@ namespace VallaLio.Solution.SmartLoyalty.Example
             using (var context = new DataContext(typeof(Calendar).Assembly))
             {
                 context.Database.EnsureDeleted();
-                context.Database.EnsureCreated();
+                context.EnsureCreated();
 
                 var calendar = new CalendarService(context);
                 calendar.AddCalendar(new CalendarDto { CalendarDate = new DateTime(2027, 7, 9), CalendarDateType = "Holiday", HolidayNote = "Día de la Independencia" });
@@ -60,6 +62,25 @@ namespace VallaLio.Solution.SmartLoyalty.Example
                 Console.WriteLine("Franchise group {0} '{1}', administrator login {2}", group.Code, group.Name, users.GetUser(group.UserId).UserName);
                 Console.WriteLine("Branch office {0} '{1}' of {2}, enabled: {3}, phone {4}",
                                   office.Code, office.Name, office.FranchiseGroup.Code, franchise.IsEnabledBranchOffice(office.Id), office.Phones.Single().Number);
+
+                // A seller of the branch office enrols a customer with a card.
+                var seller = franchise.AddFranchiseStaff(new FranchiseStaffSaveDto
+                {
+                    FranchiseGroupId = group.Id, StaffRoleCode = "Seller", Roles = new List<string>(),
+                    Staff = new StaffDto { Person = new PersonDto { UidCode = "DNI", UidSerie = "28444555", FirstName = "Mario", LastName = "Ruiz", Email = "mruiz@sur.com.ar", Phones = new List<PhoneDto>() } }
+                }, users);
+                var customers = new CustomerService(context);
+                var customer = customers.AddCustomer(new CustomerAddDto
+                {
+                    Person = new PersonDto { UidCode = "DNI", UidSerie = "33111222", FirstName = "Lucía", LastName = "Sosa", Email = "lucia@correo.com", BirthDate = new DateTime(1988, 4, 2), GenderCode = "F" },
+                    BranchOfficeCode = office.Code, CardNumber = "6042000000000015", FormDate = DateTime.Today, NonMandatoryData = true,
+                    UserNameEnrolled = users.GetUser(seller.UserId.Value).UserName
+                }, users);
+                context.ApplyChanges();
+                var customerDto = customers.GetCustomer(customer.Id).AdaptToCustomerDto();
+                Console.WriteLine("Customer {0} {1} ({2} {3}), card {4}, points {5}",
+                                  customerDto.Person.FirstName, customerDto.Person.LastName, customerDto.Person.UidCode, customerDto.Person.UidSerie,
+                                  customerDto.Card.Number, customerDto.Points);
             }
         }
     }

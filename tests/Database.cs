@@ -20,7 +20,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             builder.Database += "_test_" + Guid.NewGuid().ToString("N").Substring(0, 8);
             connectionString = builder.ConnectionString;
             using (var context = NewContext())
-                context.Database.EnsureCreated();
+                context.EnsureCreated();
         }
 
         public DataContext NewContext()

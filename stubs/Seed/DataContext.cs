@@ -74,6 +74,20 @@ namespace VallaLio.Seed.NLayer.Data
             return false;
         }
 
+        /// <summary>
+        /// Creates the database with the tables of the model, then runs the SQL scripts that the model's
+        /// assembly embeds (tables that no entity maps); false when the database was there already.
+        /// </summary>
+        public bool EnsureCreated()
+        {
+            if (!Database.EnsureCreated())
+                return false;
+            foreach (var name in model.GetManifestResourceNames().Where(n => n.EndsWith(".sql", StringComparison.OrdinalIgnoreCase)))
+                using (var reader = new System.IO.StreamReader(model.GetManifestResourceStream(name)))
+                    Database.ExecuteSqlRaw(reader.ReadToEnd());
+            return true;
+        }
+
         public IDataView<T, TKey> GetView<T, TKey>() where T : class
         {
             return new DataView<T, TKey>(this);
@@ -139,6 +153,8 @@ namespace VallaLio.Seed.NLayer.Data
         private static string ToMariaDb(string sql)
         {
             sql = Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", RegexOptions.IgnoreCase);
+            // Schemas and database names: MariaDB keeps every table in the one database of the connection.
+            sql = Regex.Replace(sql, @"\[(?:Sml|Admin|dbo|[^\]]*\.[^\]]*)\]\.", "", RegexOptions.IgnoreCase);
             return sql;
         }
 
