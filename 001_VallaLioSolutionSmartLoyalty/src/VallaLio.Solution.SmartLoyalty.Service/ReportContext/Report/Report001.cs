@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+using VallaLio.Solution.SmartLoyalty.Service.ReportContext.Dimension;
+using VallaLio.Solution.SmartLoyalty.Service.ReportContext.Measure;
+
+namespace VallaLio.Solution.SmartLoyalty.Service.ReportContext.Report
+{
+    /// <summary>
+    /// Customers, points earned by sales and points exchanged, by branch office
+    /// </summary>
+    public class Report001 : ReportBase
+    {
+        public ReportDimensions Dimensions { get; } = new ReportDimensions();
+        public ReportMeasures Measures { get; } = new ReportMeasures();
+
+        public class ReportDimensions
+        {
+            public ICollection<BranchOffice> BranchOffice { get; set; }
+        }
+
+        public class ReportMeasures
+        {
+            public ICollection<OneDimension<Guid, int>> CountCustomers { get; set; }
+            public ICollection<OneDimension<Guid, int>> PointsPerSale { get; set; }
+            public ICollection<OneDimension<Guid, int>> PointsPerExchange { get; set; }
+        }
+    }
+}
