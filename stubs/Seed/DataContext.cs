@@ -39,7 +39,7 @@ namespace VallaLio.Seed.NLayer.Data
         protected override void OnConfiguring(DbContextOptionsBuilder options)
         {
             options.UseMySql(connectionString, new MariaDbServerVersion(new Version(10, 11)),
-                             mysql => mysql.EnableStringComparisonTranslations())
+                             mysql => mysql.EnableStringComparisonTranslations().ExecutionStrategy(d => new BufferingStrategy(d)))
                    .UseLazyLoadingProxies(proxies => proxies.IgnoreNonVirtualNavigations());
         }
 
@@ -155,6 +155,10 @@ namespace VallaLio.Seed.NLayer.Data
             sql = Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", RegexOptions.IgnoreCase);
             // Schemas and database names: MariaDB keeps every table in the one database of the connection.
             sql = Regex.Replace(sql, @"\[(?:Sml|Admin|dbo|[^\]]*\.[^\]]*)\]\.", "", RegexOptions.IgnoreCase);
+            // A select list's "alias = expression" items, as "expression AS alias".
+            sql = Regex.Replace(sql, @"\bSELECT\b.*?\bFROM\b", select => Regex.Replace(select.Value,
+                @"(?<=\bSELECT\s+|,\s*)(\[\w+\]|\w+)\s*=\s*((?:[^,()]|\((?:[^()]|\([^()]*\))*\))+?)(?=\s*,|\s+FROM\b)", "$2 AS $1",
+                RegexOptions.IgnoreCase | RegexOptions.Singleline), RegexOptions.IgnoreCase | RegexOptions.Singleline);
             return sql;
         }
 
@@ -225,6 +229,36 @@ namespace VallaLio.Seed.NLayer.Data
             if (target == typeof(bool) && !(value is string)) return System.Convert.ToInt64(value) != 0;
             if (target.IsEnum) return Enum.ToObject(target, value);
             return System.Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The code reads lazy navigations while it walks a query's rows, as EF6 allowed on SQL Server (MARS);
+        /// MariaDB has one reader a connection, so a strategy that says it retries makes EF Core read all rows first. It never retries.
+        /// </summary>
+        private class BufferingStrategy : IExecutionStrategy
+        {
+            private readonly ExecutionStrategyDependencies dependencies;
+
+            public BufferingStrategy(ExecutionStrategyDependencies dependencies)
+            {
+                this.dependencies = dependencies;
+            }
+
+            public bool RetriesOnFailure { get { return true; } }
+
+            public TResult Execute<TState, TResult>(TState state, Func<DbContext, TState, TResult> operation,
+                                                    Func<DbContext, TState, ExecutionResult<TResult>> verifySucceeded)
+            {
+                return operation(dependencies.CurrentContext.Context, state);
+            }
+
+            public System.Threading.Tasks.Task<TResult> ExecuteAsync<TState, TResult>(TState state,
+                Func<DbContext, TState, System.Threading.CancellationToken, System.Threading.Tasks.Task<TResult>> operation,
+                Func<DbContext, TState, System.Threading.CancellationToken, System.Threading.Tasks.Task<ExecutionResult<TResult>>> verifySucceeded,
+                System.Threading.CancellationToken cancellationToken = default)
+            {
+                return operation(dependencies.CurrentContext.Context, state, cancellationToken);
+            }
         }
 
         private class DataView<T, TKey> : IDataView<T, TKey> where T : class
