@@ -10,7 +10,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
         {
             get
             {
-                return "SELECT FranchiseGroup.Id AS FranchiseGroupId, FranchiseGroup.Name AS FranchiseGroupName, FranchiseGroup.Code AS FranchiseCode, BranchOffice.Id AS BranchOfficeId, BranchOffice.Name AS BranchOfficeName, BranchOffice.Code AS BranchOfficeCode, COUNT(Cust.Id) AS CountCustomers FROM BranchOffice  INNER JOIN FranchiseGroup ON FranchiseGroup.Id = BranchOffice.FranchiseGroupId LEFT JOIN (SELECT Customer.* FROM Customer WHERE ({0} IS NULL OR (Customer.FormDate >= {0})) AND ({1} IS NULL OR (Customer.FormDate <= {1}))) Cust ON BranchOffice.Id = Cust.RegisterById GROUP BY FranchiseGroup.Id, FranchiseGroup.Name, FranchiseGroup.Code, BranchOffice.Id, BranchOffice.Name, BranchOffice.Code;";
+                return "SELECT FranchiseGroup.Id AS FranchiseGroupId, FranchiseGroup.Name AS FranchiseGroupName, FranchiseGroup.Code AS FranchiseCode, BranchOffice.Id AS BranchOfficeId, BranchOffice.Name AS BranchOfficeName, BranchOffice.Code AS BranchOfficeCode, COUNT(Cust.Id) AS CountCustomers FROM BranchOffice  INNER JOIN FranchiseGroup ON FranchiseGroup.Id = BranchOffice.FranchiseGroupId LEFT JOIN (SELECT Customer.* FROM Customer WHERE ({0} IS NULL OR (Customer.FormDate >= {0})) AND ({1} IS NULL OR (Customer.FormDate < {1}))) Cust ON BranchOffice.Id = Cust.RegisterById GROUP BY FranchiseGroup.Id, FranchiseGroup.Name, FranchiseGroup.Code, BranchOffice.Id, BranchOffice.Name, BranchOffice.Code;";
             }
         }
 

@@ -11,7 +11,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.Query
         {
             get
             {
-                return "SELECT BranchOffice.Id AS BranchOfficeId, COUNT(*) AS CountCustomers FROM BranchOffice INNER JOIN Customer ON (BranchOffice.Id = Customer.RegisterById) WHERE (Customer.FormDate <= {0}) GROUP BY BranchOffice.Id;";
+                return "SELECT BranchOffice.Id AS BranchOfficeId, COUNT(*) AS CountCustomers FROM BranchOffice INNER JOIN Customer ON (BranchOffice.Id = Customer.RegisterById) WHERE (Customer.FormDate < {0}) GROUP BY BranchOffice.Id;";
 
             }
         }

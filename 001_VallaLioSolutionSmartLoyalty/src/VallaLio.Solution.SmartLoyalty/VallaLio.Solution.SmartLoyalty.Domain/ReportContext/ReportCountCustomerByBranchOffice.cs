@@ -10,7 +10,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
         {
             get
             {
-                return "SELECT BranchOfficeId = BranchOffice.Id, BranchOfficeCode = BranchOffice.Code, BranchOfficeName = BranchOffice.Name, [Count] = COUNT(*) FROM FranchiseGroup INNER JOIN BranchOffice ON (FranchiseGroup.Id = BranchOffice.FranchiseGroupId) INNER JOIN Customer ON (Customer.RegisterById = BranchOffice.Id) WHERE ({0} IS NULL OR FranchiseGroup.Id = {0}) AND ({1} IS NULL OR (Customer.FormDate >= {1})) AND ({2} IS NULL OR (Customer.FormDate <= {2})) GROUP BY BranchOffice.Id, BranchOffice.Code, BranchOffice.Name;";
+                return "SELECT BranchOfficeId = BranchOffice.Id, BranchOfficeCode = BranchOffice.Code, BranchOfficeName = BranchOffice.Name, [Count] = COUNT(*) FROM FranchiseGroup INNER JOIN BranchOffice ON (FranchiseGroup.Id = BranchOffice.FranchiseGroupId) INNER JOIN Customer ON (Customer.RegisterById = BranchOffice.Id) WHERE ({0} IS NULL OR FranchiseGroup.Id = {0}) AND ({1} IS NULL OR (Customer.FormDate >= {1})) AND ({2} IS NULL OR (Customer.FormDate < {2})) GROUP BY BranchOffice.Id, BranchOffice.Code, BranchOffice.Name;";
             }
         }
 

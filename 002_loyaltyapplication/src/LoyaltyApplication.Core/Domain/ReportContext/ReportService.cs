@@ -1,4 +1,4 @@
-namespace VallaLio.Solution.LoyaltyApplication.Domain.ReportContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 {
     using System;
     using System.Collections.Generic;
@@ -6,14 +6,14 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.ReportContext
     using System.Linq;
     using VallaLio.Seed.NLayer.Data;
     using VallaLio.Seed.NLayer.Domain;
-    using VallaLio.Solution.LoyaltyApplication.Code;
-    using VallaLio.Solution.LoyaltyApplication.Domain.CustomerContext;
-    using VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext;
-    using VallaLio.Solution.LoyaltyApplication.Domain.Infrastructure;
-    using VallaLio.Solution.LoyaltyApplication.Domain.Query;
-    using VallaLio.Solution.LoyaltyApplication.Service.ReportContext.Dimension;
-    using VallaLio.Solution.LoyaltyApplication.Service.ReportContext.Measure; using VallaLio.Solution.LoyaltyApplication.Service.ReportContext.Report;
-    using BranchOffice = VallaLio.Solution.LoyaltyApplication.Service.ReportContext.Dimension.BranchOffice;
+    using VallaLio.Solution.SmartLoyalty.Code;
+    using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
+    using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;
+    using VallaLio.Solution.SmartLoyalty.Domain.Infrastructure;
+    using VallaLio.Solution.SmartLoyalty.Domain.Query;
+    using VallaLio.Solution.SmartLoyalty.Service.ReportContext.Dimension;
+    using VallaLio.Solution.SmartLoyalty.Service.ReportContext.Measure; using VallaLio.Solution.SmartLoyalty.Service.ReportContext.Report;
+    using BranchOffice = VallaLio.Solution.SmartLoyalty.Service.ReportContext.Dimension.BranchOffice;
 
     internal class ReportService : DomainService
     {
