@@ -149,7 +149,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
 
                 this.ViewCustomerPromotion.Add(customerPromotion);
 
-                promotionGift.CustomerPromotionId = customerPromotion.Id;
+                promotionGift.CustomerPromotion = customerPromotion;
             }
 
             ChanceGift chanceGift = gift as ChanceGift;
@@ -171,7 +171,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
 
                 this.ViewCustomerChance.Add(customerChance);
 
-                chanceGift.CustomerChanceId = customerChance.Id;
+                chanceGift.CustomerChance = customerChance;
             }
 
             ViewGifts.Add(gift);
