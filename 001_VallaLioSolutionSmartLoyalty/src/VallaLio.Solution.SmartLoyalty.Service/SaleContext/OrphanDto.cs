@@ -1,3 +1,5 @@
+using System;
+
 namespace VallaLio.Solution.SmartLoyalty.Service.SaleContext
 {
     /// <summary>
@@ -5,5 +7,12 @@ namespace VallaLio.Solution.SmartLoyalty.Service.SaleContext
     /// </summary>
     public class OrphanDto
     {
+        public Guid FranchiseGroupId { get; set; }
+        public string FranchiseGroupName { get; set; }
+        public int FranchiseArticleId { get; set; }
+        public int SalesQuantity { get; set; }
+        public int ArticlesQuantity { get; set; }
+        public DateTimeOffset FirstSaleDate { get; set; }
+        public DateTimeOffset LastSaleDate { get; set; }
     }
 }
