@@ -63,7 +63,7 @@ namespace VallaLio.Seed.NLayer.Data
         {
             modelBuilder.HasDbFunction(typeof(System.Data.Objects.EntityFunctions).GetMethod("DiffDays"))
                 .HasTranslation(args => new SqlFunctionExpression("DATEDIFF", new[] { args[1], args[0] }, true,
-                                                                  new[] { true, true }, typeof(int?), null));
+                                                                  new[] { true, true }, typeof(int), null));
         }
 
         private static bool IsEntity(Type type)
