@@ -462,7 +462,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
                         BranchOfficeName = r.BranchOffice.Name,
                         BranchOfficeCode = r.BranchOffice.Code,
                         FranchiseGroupName = r.BranchOffice.FranchiseGroup.Name,
-                        Address = r.BranchOffice.AddressId.HasValue ? typeAdapter.Adapt<AddressDto>(r.BranchOffice) : null,
+                        Address = r.BranchOffice.AddressId.HasValue ? typeAdapter.Adapt<AddressDto>(r.BranchOffice.Address) : null,
                         Invalidated = r.InvalidatedPointsLogId.HasValue,
                         Detail = r.Detail
                             .Select(s => new SaleBuyMovementsItemDto
@@ -558,7 +558,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
                         BranchOfficeName = r.BranchOffice.Name,
                         BranchOfficeCode = r.BranchOffice.Code,
                         FranchiseGroupName = r.BranchOffice.FranchiseGroup.Name,
-                        Address = r.BranchOffice.AddressId.HasValue ? typeAdapter.Adapt<AddressDto>(r.BranchOffice) : null,
+                        Address = r.BranchOffice.AddressId.HasValue ? typeAdapter.Adapt<AddressDto>(r.BranchOffice.Address) : null,
                         Invalidated = r.InvalidatedPointsLogId.HasValue,
                         Detail = r.Detail
                             .Select(s => new SaleBuyMovementsItemDto
@@ -662,7 +662,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
                             BranchOfficeName = r.BranchOffice.Name,
                             BranchOfficeCode = r.BranchOffice.Code,
                             FranchiseGroupName = r.BranchOffice.FranchiseGroup.Name,
-                            Address = r.BranchOffice.AddressId.HasValue ? typeAdapter.Adapt<AddressDto>(r.BranchOffice) : null,
+                            Address = r.BranchOffice.AddressId.HasValue ? typeAdapter.Adapt<AddressDto>(r.BranchOffice.Address) : null,
                             Invalidated = r.InvalidatedPointsLogId.HasValue,
                             Detail = r.Detail
                                 .Select(s => new SaleBuyMovementsItemDto
