@@ -87,7 +87,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
                                    new OrderByExpression<CardPendingAffiliate, DateTimeOffset>(cp => cp.Card.ActivatedDate)
                                };
 
-            IQueryable<CardPendingAffiliate> cardPendingAffiliate = ViewCardPendingAffiliate.Query(1, int.MaxValue, ordering.ToArray(), affiliate => affiliate.CustomerUidCode.Equals(fixPendingCardDto.OldUidCode, StringComparison.InvariantCultureIgnoreCase) && affiliate.CustomerUidSerie.Equals(fixPendingCardDto.OldUidSerie, StringComparison.InvariantCultureIgnoreCase));
+            IList<CardPendingAffiliate> cardPendingAffiliate = ViewCardPendingAffiliate.Query(1, int.MaxValue, ordering.ToArray(), affiliate => affiliate.CustomerUidCode.Equals(fixPendingCardDto.OldUidCode, StringComparison.InvariantCultureIgnoreCase) && affiliate.CustomerUidSerie.Equals(fixPendingCardDto.OldUidSerie, StringComparison.InvariantCultureIgnoreCase)).ToList();
 
             foreach (var cardPending in cardPendingAffiliate)
             {
