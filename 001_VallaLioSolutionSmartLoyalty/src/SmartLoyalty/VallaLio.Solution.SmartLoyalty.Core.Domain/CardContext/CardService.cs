@@ -131,6 +131,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
                     ValidTo = cardInfo.ValidTo == null ? null : (DateTime?)cardInfo.ValidTo.Value.Date,
                     VerifyCode = cardInfo.VerifyCode,
                     ActivatedDate = DateTimeOffset.UtcNow,
+                    ExchangeActivated = cardInfo.ExchangeActivated,
                     BranchOfficeId = cardInfo.BranchOfficeId
                 };
 
