@@ -1058,6 +1058,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
             {
                 var saleService = new SaleService(this.context);
                 saleService.LinkSalePendings(customer, this);
+                new CardService(this.context).LinkPendingPoints(customer, this);
             }
             catch(BusinessRulesException)
             {
