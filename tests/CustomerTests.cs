@@ -73,7 +73,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             using (var context = database.NewContext())
             {
                 var service = new CustomerService(context);
-                var customer = NewCustomer(context, users, "C1", "41000001");
+                var customer = NewCustomer(context, users, "CU1", "41000001");
                 customerId = customer.Id;
                 oldCard = customer.ActiveCard.Card.Number;
 
@@ -111,8 +111,8 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             using (var context = database.NewContext())
             {
                 var service = new CustomerService(context);
-                var customer = NewCustomer(context, users, "C2", "41000002");
-                var other = NewCustomer(context, users, "C2B", "41000003");
+                var customer = NewCustomer(context, users, "CU2", "41000002");
+                var other = NewCustomer(context, users, "CU2B", "41000003");
 
                 Assert.Equal(BusinessRulesCode.CustomerNotExists.Code,
                     Assert.Throws<BusinessRulesException>(() => service.ModifyCustomer(new CustomerDto { Id = Guid.NewGuid() }, users)).Code);
@@ -135,7 +135,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             using (var context = database.NewContext())
             {
                 var service = new CustomerService(context);
-                var customer = NewCustomer(context, users, "C3", "41000004");
+                var customer = NewCustomer(context, users, "CU3", "41000004");
                 var gift = service.AddCustomerPoints(customer.Id, CodeConst.EventType.GiftToCustomer.Code, 100, DateTimeOffset.Now.AddDays(-10), "regalo");
                 var bonus = service.AddCustomerPoints(customer.Id, CodeConst.EventType.BonusByComplementaryDataForm.Code);
                 Assert.Equal((100, 10), (gift.Points, bonus.Points));
@@ -168,7 +168,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Assert.Equal(137, movements.PointsMovements.Max(m => m.AccumulatedPoints));
                 Assert.Equal("41000004", movements.Person.UidSerie);
                 Assert.Equal(new[] { "Exchange", "Sale" }, movements.SaleBuyMovements.Select(m => m.MovementTypeCode).OrderBy(c => c));
-                Assert.All(movements.SaleBuyMovements, m => Assert.Equal(("Corrientes", "BO-C3"), (m.Address.Street, m.BranchOfficeCode)));
+                Assert.All(movements.SaleBuyMovements, m => Assert.Equal(("Corrientes", "BO-CU3"), (m.Address.Street, m.BranchOfficeCode)));
                 Assert.Equal("Té", movements.SaleBuyMovements.Single(m => m.MovementTypeCode == "Sale").Detail.Single().ArticleName);
 
                 var lastWeek = service.GetCustomerMovementsByDate(customerId, DateTime.Today.AddDays(-11), DateTime.Today.AddDays(-9));
@@ -190,7 +190,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             using (var context = database.NewContext())
             {
                 var service = new CustomerService(context);
-                var customer = NewCustomer(context, users, "C4", "41000005");
+                var customer = NewCustomer(context, users, "CU4", "41000005");
 
                 Assert.Equal(BusinessRulesCode.CodePointsNotExists.Code,
                     Assert.Throws<BusinessRulesException>(() => service.AddCustomerPoints(customer.Id, "Nothing", 5)).Code);
@@ -211,7 +211,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             var card = Cards.NewNumber();
             using (var context = database.NewContext())
             {
-                NewCustomer(context, users, "C5", "41000006", card);
+                NewCustomer(context, users, "CU5", "41000006", card);
             }
             using (var context = database.NewContext())
             {
@@ -248,8 +248,8 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             using (var context = database.NewContext())
             {
                 var service = new GroupService(context);
-                var employee = NewCustomer(context, users, "C6", "41000007");
-                var other = NewCustomer(context, users, "C6B", "41000008");
+                var employee = NewCustomer(context, users, "CU6", "41000007");
+                var other = NewCustomer(context, users, "CU6B", "41000008");
                 var staff = service.AddGroupStaff(new GroupStaffSaveDto { StaffRoleCode = CodeConst.StaffRole.GroupEmployee.Code, Roles = new List<string>(), Staff = StaffTests.NewStaffDto("41000007") }, users);
                 var customers = new CustomerApplicationService(new CustomerService(context));
 
