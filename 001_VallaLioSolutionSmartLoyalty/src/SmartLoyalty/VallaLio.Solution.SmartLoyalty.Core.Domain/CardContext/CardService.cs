@@ -252,7 +252,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
                     }
                     if (item.Field.Equals("InvalidateDate", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        ordering.Add(new OrderByExpression<CardPendingAffiliatePoints, DateTimeOffset>(cpap => Convert.ToDateTime(cpap.InvalidateDate), item.Direction));
+                        ordering.Add(new OrderByExpression<CardPendingAffiliatePoints, DateTimeOffset?>(cpap => cpap.InvalidateDate, item.Direction));
                     }
                     if (item.Field.Equals("ProcessedDate", StringComparison.InvariantCultureIgnoreCase))
                     {
