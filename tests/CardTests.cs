@@ -182,7 +182,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 dropped.Id = service.AddCardPendingAffiliatePoints(dropped).Id;
                 Assert.NotNull(service.InvalidateCardPendingAffiliatePoints(dropped).InvalidateDate);
 
-                var points = service.QueryCardPendingAffiliatePoints(1, 10, new List<SortInfo> { new SortInfo { Field = "ProcessedDate" }, new SortInfo { Field = "Concept" } },
+                var points = service.QueryCardPendingAffiliatePoints(1, 10, new List<SortInfo> { new SortInfo { Field = "InvalidateDate" }, new SortInfo { Field = "ProcessedDate" }, new SortInfo { Field = "Concept" } },
                                                                      new FilterInfo { Spec = "Uid", Value = "DNI,44000001" })
                     .ToList().Select(p => p.AdaptToCardPendingAffiliatePointsDto()).ToList();
                 Assert.Equal(new[] { 40, 15 }, points.Select(p => p.Points));
@@ -256,7 +256,8 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Assert.Null(customer.ActiveCard.Card.ExchangeActivated);
 
                 Assert.True(service.ActivateCardForExchange(card, "dni", "46000001"));
-                Assert.NotNull(service.GetCard(card).ExchangeActivated);
+                var info = service.GetCard(card).AdaptToCardInfoDto();
+                Assert.Equal((true, "46000001", "Sosa", "BO-CD6"), (info.ExchangeActivated, info.UidSerie, info.CustomerLastName, info.BranchOfficeCode));
 
                 Assert.Equal(BusinessRulesCode.CustomerNotExists.Code,
                     Assert.Throws<BusinessRulesException>(() => service.ActivateCardForExchange(card, "DNI", "46000009")).Code);

@@ -72,11 +72,14 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             string oldCard, newCard = Cards.NewNumber();
             using (var context = database.NewContext())
             {
-                var service = new CustomerService(context);
                 var customer = NewCustomer(context, users, "CU1", "41000001");
                 customerId = customer.Id;
                 oldCard = customer.ActiveCard.Card.Number;
-
+            }
+            using (var context = database.NewContext())
+            {
+                var service = new CustomerService(context);
+                var customer = service.GetCustomer(customerId);
                 var info = customer.AdaptToCustomerDto();
                 info.Person.LastName = "Ríos";
                 info.Person.Email = "rios@correo.com";
@@ -223,6 +226,10 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
 
                 var dto = customer.AdaptToCustomerDto();
                 Assert.Equal((card, "Sosa", 20, true), (dto.Card.Number, dto.Person.LastName, dto.Points, dto.NonMandatoryData));
+                Assert.Equal(20, customer.AdaptToCustomerPointsBalanceDto().Points);
+                Assert.Equal(20, customer.PointsLog.Select(p => p.AdaptToPointLogDto()).Single(p => p.EventTypeCode == CodeConst.EventType.BonusByExtraDataForm.Code).Points);
+                Assert.Equal("Sosa", customer.AdaptToCustomerMovementsDto().Person.LastName);
+                Assert.Equal("941000006", service.GetEnrolledStaff(customer.Id).Person.UidSerie);
 
                 var byOffice = new List<FilterInfo> { new FilterInfo { Spec = "BranchOffice", Value = customer.RegisterById.ToString() } };
                 var sort = new List<SortInfo> { new SortInfo { Field = "LastName" }, new SortInfo { Field = "CardNumber" }, new SortInfo { Field = "FormDate" } };
