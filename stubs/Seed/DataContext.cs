@@ -36,6 +36,10 @@ namespace VallaLio.Seed.NLayer.Data
                 ?? DefaultConnection;
         }
 
+        /// <summary>
+        /// A retrying execution strategy makes EF Core read a query's rows at once, so that navigations can load
+        /// while the code walks the results, as EF6 did over SQL Server's multiple active result sets.
+        /// </summary>
         protected override void OnConfiguring(DbContextOptionsBuilder options)
         {
             options.UseMySql(connectionString, new MariaDbServerVersion(new Version(10, 11)),
@@ -63,7 +67,7 @@ namespace VallaLio.Seed.NLayer.Data
         {
             modelBuilder.HasDbFunction(typeof(System.Data.Objects.EntityFunctions).GetMethod("DiffDays"))
                 .HasTranslation(args => new SqlFunctionExpression("DATEDIFF", new[] { args[1], args[0] }, true,
-                                                                  new[] { true, true }, typeof(int?), null));
+                                                                  new[] { true, true }, typeof(int), null));
         }
 
         private static bool IsEntity(Type type)

@@ -87,7 +87,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
                                    new OrderByExpression<CardPendingAffiliate, DateTimeOffset>(cp => cp.Card.ActivatedDate)
                                };
 
-            IQueryable<CardPendingAffiliate> cardPendingAffiliate = ViewCardPendingAffiliate.Query(1, int.MaxValue, ordering.ToArray(), affiliate => affiliate.CustomerUidCode.Equals(fixPendingCardDto.OldUidCode, StringComparison.InvariantCultureIgnoreCase) && affiliate.CustomerUidSerie.Equals(fixPendingCardDto.OldUidSerie, StringComparison.InvariantCultureIgnoreCase));
+            IList<CardPendingAffiliate> cardPendingAffiliate = ViewCardPendingAffiliate.Query(1, int.MaxValue, ordering.ToArray(), affiliate => affiliate.CustomerUidCode.Equals(fixPendingCardDto.OldUidCode, StringComparison.InvariantCultureIgnoreCase) && affiliate.CustomerUidSerie.Equals(fixPendingCardDto.OldUidSerie, StringComparison.InvariantCultureIgnoreCase)).ToList();
 
             foreach (var cardPending in cardPendingAffiliate)
             {
@@ -131,6 +131,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
                     ValidTo = cardInfo.ValidTo == null ? null : (DateTime?)cardInfo.ValidTo.Value.Date,
                     VerifyCode = cardInfo.VerifyCode,
                     ActivatedDate = DateTimeOffset.UtcNow,
+                    ExchangeActivated = cardInfo.ExchangeActivated,
                     BranchOfficeId = cardInfo.BranchOfficeId
                 };
 
@@ -251,7 +252,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
                     }
                     if (item.Field.Equals("InvalidateDate", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        ordering.Add(new OrderByExpression<CardPendingAffiliatePoints, DateTimeOffset>(cpap => Convert.ToDateTime(cpap.InvalidateDate), item.Direction));
+                        ordering.Add(new OrderByExpression<CardPendingAffiliatePoints, DateTimeOffset?>(cpap => cpap.InvalidateDate, item.Direction));
                     }
                     if (item.Field.Equals("ProcessedDate", StringComparison.InvariantCultureIgnoreCase))
                     {
