@@ -106,12 +106,12 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
         [Fact]
         public void ReportsCountCustomersPointsExchangesPendingsAndPointsDueOfWhatWasStored()
         {
-            var shop = NewShop("RP1", "43000001");
+            var shop = NewShop("RP1", "53000001");
             using (var context = database.NewContext())
             {
-                NewPending(context, shop, "43000002");
-                var registered = NewPending(context, shop, "43000003"); // a holder who registers is no longer pending
-                new CustomerService(context).AddCustomer(CustomerRegistrationTests.NewCustomerDto("43000003", registered.SalePendingAffiliate.CardNumber, "BO-RP1", shop.EnrolledBy), users);
+                NewPending(context, shop, "53000002");
+                var registered = NewPending(context, shop, "53000003"); // a holder who registers is no longer pending
+                new CustomerService(context).AddCustomer(CustomerRegistrationTests.NewCustomerDto("53000003", registered.SalePendingAffiliate.CardNumber, "BO-RP1", shop.EnrolledBy), users);
                 context.ApplyChanges();
                 var reports = new ReportService(context);
 
@@ -152,10 +152,10 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
         [Fact]
         public void ReportsKeepToTheirPeriod()
         {
-            var shop = NewShop("RP2", "43000011");
+            var shop = NewShop("RP2", "53000011");
             using (var context = database.NewContext())
             {
-                var pendings = new[] { "43000012", "43000013", "43000014" }.Select(uid => NewPending(context, shop, uid)).ToList();
+                var pendings = new[] { "53000012", "53000013", "53000014" }.Select(uid => NewPending(context, shop, uid)).ToList();
                 pendings[1].SaleDate = DateTimeOffset.UtcNow.AddDays(-4); // test data: pendings 4 and 10 days old
                 pendings[2].SaleDate = DateTimeOffset.UtcNow.AddDays(-10);
                 var oldLog = new CustomerService(context).AddCustomerPoints(shop.CustomerId, CodeConst.EventType.EarnPointsByBuying.Code, 7, DateTimeOffset.UtcNow.AddDays(-100));
@@ -192,12 +192,12 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
         [Fact]
         public void ReportsOfAFranchiseGroupLeaveOtherGroupsOut()
         {
-            var mine = NewShop("RP3", "43000021");
-            var other = NewShop("RP4", "43000022");
+            var mine = NewShop("RP3", "53000021");
+            var other = NewShop("RP4", "53000022");
             using (var context = database.NewContext())
             {
-                NewPending(context, mine, "43000023");
-                NewPending(context, other, "43000024");
+                NewPending(context, mine, "53000023");
+                NewPending(context, other, "53000024");
                 var reports = new ReportService(context);
 
                 Assert.Equal(mine.OfficeId, Assert.Single(reports.QueryReportCountCustomerByBranchOffice(mine.GroupId, null, null)).BranchOfficeId);
@@ -219,12 +219,12 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
         [Fact]
         public void InvalidatedSalesAndExchangesAreLeftOut()
         {
-            var shop = NewShop("RP5", "43000031");
+            var shop = NewShop("RP5", "53000031");
             using (var context = database.NewContext())
             {
                 Buy(context, shop, shop.CustomerId, null, null); // kept: 30 points
-                new SaleService(context).InvalidateSale(shop.SaleId, "DNI", "43000031", shop.OfficeId);
-                new ExchangeService(context).InvalidateExchange(shop.ExchangeId, "DNI", "43000031", shop.OfficeId);
+                new SaleService(context).InvalidateSale(shop.SaleId, "DNI", "53000031", shop.OfficeId);
+                new ExchangeService(context).InvalidateExchange(shop.ExchangeId, "DNI", "53000031", shop.OfficeId);
                 var reports = new ReportService(context);
 
                 var report001 = reports.GetReport001(Today, Today);

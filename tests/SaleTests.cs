@@ -67,7 +67,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             using (var context = database.NewContext())
             {
                 var office = NewOffice(context, "BO-V1", out var enrolledBy);
-                var customer = NewCustomer(context, "BO-V1", enrolledBy, "41000001");
+                var customer = NewCustomer(context, "BO-V1", enrolledBy, "51000001");
                 customerId = customer.Id;
                 var coffee = ProductTests.NewProduct(context, "Café V1", 10);
                 var cake = ProductTests.NewProduct(context, "Torta V1", 7);
@@ -124,7 +124,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             {
                 var office = NewOffice(context, "BO-V2", out var enrolledBy);
                 officeId = office.Id;
-                var customer = NewCustomer(context, "BO-V2", enrolledBy, "41000002");
+                var customer = NewCustomer(context, "BO-V2", enrolledBy, "51000002");
                 customerId = customer.Id;
                 var coffee = ProductTests.NewProduct(context, "Café V2", 10, 250);
                 var promotion = NewPromotion(context, "Desayuno V2", 25);
@@ -162,10 +162,10 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             using (var context = database.NewContext())
             {
                 var service = new SaleService(context);
-                var sale = service.InvalidateSale(promoSaleId, "dni", "41000002", officeId);
+                var sale = service.InvalidateSale(promoSaleId, "dni", "51000002", officeId);
                 Assert.Equal(-(20 + 25), sale.InvalidatedPointsLog.Points);
                 Assert.Equal(CodeConst.EventType.RemovePointsBySaleInvalidation.Code, sale.InvalidatedPointsLog.EventTypeCode);
-                service.InvalidateSale(chanceSaleId, "DNI", "41000002", officeId);
+                service.InvalidateSale(chanceSaleId, "DNI", "51000002", officeId);
             }
             using (var context = database.NewContext())
             {
@@ -190,13 +190,13 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             using (var context = database.NewContext())
             {
                 var office = NewOffice(context, "BO-V3", out var enrolledBy);
-                var customer = NewCustomer(context, "BO-V3", enrolledBy, "41000003");
-                var other = NewCustomer(context, "BO-V3", enrolledBy, "41000004");
+                var customer = NewCustomer(context, "BO-V3", enrolledBy, "51000003");
+                var other = NewCustomer(context, "BO-V3", enrolledBy, "51000004");
                 var coffee = ProductTests.NewProduct(context, "Café V3", 10);
                 var service = new SaleService(context);
                 Func<Guid?, int?, string, SaleAddDto> sale = (customerId, cardId, cardNumber) => new SaleAddDto
                 {
-                    BranchOfficeId = office.Id, CustomerId = customerId, CustomerCardId = cardId, CardNumber = cardNumber, CustomerUidCode = "DNI", CustomerUidSerie = "41000009",
+                    BranchOfficeId = office.Id, CustomerId = customerId, CustomerCardId = cardId, CardNumber = cardNumber, CustomerUidCode = "DNI", CustomerUidSerie = "51000009",
                     Detail = new List<SaleDetailDto> { new SaleDetailDto { ArticleId = coffee.Id, Amount = 1 } }, SalePromotions = new List<SalePromotionDto>()
                 };
 
@@ -209,7 +209,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 var card = Cards.NewNumber();
                 Assert.Equal(BusinessRulesCode.InvalidCardNumber.Code, Code(() => service.AddSale(sale(null, null, "6042000000000001"))));
                 Assert.Equal(BusinessRulesCode.PendingNotGenerated.Code, Code(() => service.AddSale(sale(null, null, card))));
-                new CardService(context).AddCardPendingAffiliate(card, "DNI", "41000008", office.Id);
+                new CardService(context).AddCardPendingAffiliate(card, "DNI", "51000008", office.Id);
                 Assert.Equal(BusinessRulesCode.CustomerIdAndCardNumberNotCompatible.Code, Code(() => service.AddSale(sale(null, null, card))));
             }
             int saleId, sale2Id, oldSaleId, pendingSaleId;
@@ -218,7 +218,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             {
                 var office = NewOffice(context, "BO-V4", out var enrolledBy);
                 officeId = office.Id;
-                var customer = NewCustomer(context, "BO-V4", enrolledBy, "41000005");
+                var customer = NewCustomer(context, "BO-V4", enrolledBy, "51000005");
                 var coffee = ProductTests.NewProduct(context, "Café V4", 10);
                 saleId = Buy(context, office.Id, customer, coffee, 1).Id;
                 sale2Id = Buy(context, office.Id, customer, coffee, 1).Id;
@@ -228,33 +228,33 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 oldSaleId = old.Id;
 
                 var card = Cards.NewNumber();
-                new CardService(context).AddCardPendingAffiliate(card, "DNI", "41000006", office.Id);
+                new CardService(context).AddCardPendingAffiliate(card, "DNI", "51000006", office.Id);
                 pendingSaleId = new SaleService(context).AddSale(new SaleAddDto
                 {
-                    BranchOfficeId = office.Id, CardNumber = card, CustomerUidCode = "DNI", CustomerUidSerie = "41000006",
+                    BranchOfficeId = office.Id, CardNumber = card, CustomerUidCode = "DNI", CustomerUidSerie = "51000006",
                     Detail = new List<SaleDetailDto> { new SaleDetailDto { ArticleId = coffee.Id, Amount = 3 } }, SalePromotions = new List<SalePromotionDto>()
                 }).Id;
             }
             using (var context = database.NewContext())
             {
                 var service = new SaleService(context);
-                Assert.Equal(BusinessRulesCode.SaleNotValid.Code, Code(() => service.InvalidateSale(-1, "DNI", "41000005", officeId)));
-                Assert.Equal(BusinessRulesCode.BranchOfficeNotValid.Code, Code(() => service.InvalidateSale(saleId, "DNI", "41000005", Guid.NewGuid())));
-                Assert.Equal(BusinessRulesCode.CustomerNotValid.Code, Code(() => service.InvalidateSale(saleId, "DNI", "41000006", officeId)));
-                Assert.Equal(BusinessRulesCode.InvalidatingOperationOutOfDate.Code, Code(() => service.InvalidateSale(oldSaleId, "DNI", "41000005", officeId)));
-                Assert.Equal(BusinessRulesCode.CustomerNotValid.Code, Code(() => service.InvalidateSale(pendingSaleId, "DNI", "41000005", officeId)));
-                service.InvalidateSale(pendingSaleId, "DNI", "41000006", officeId);
+                Assert.Equal(BusinessRulesCode.SaleNotValid.Code, Code(() => service.InvalidateSale(-1, "DNI", "51000005", officeId)));
+                Assert.Equal(BusinessRulesCode.BranchOfficeNotValid.Code, Code(() => service.InvalidateSale(saleId, "DNI", "51000005", Guid.NewGuid())));
+                Assert.Equal(BusinessRulesCode.CustomerNotValid.Code, Code(() => service.InvalidateSale(saleId, "DNI", "51000006", officeId)));
+                Assert.Equal(BusinessRulesCode.InvalidatingOperationOutOfDate.Code, Code(() => service.InvalidateSale(oldSaleId, "DNI", "51000005", officeId)));
+                Assert.Equal(BusinessRulesCode.CustomerNotValid.Code, Code(() => service.InvalidateSale(pendingSaleId, "DNI", "51000005", officeId)));
+                service.InvalidateSale(pendingSaleId, "DNI", "51000006", officeId);
             }
             using (var context = database.NewContext())
             {
                 var service = new SaleService(context);
                 Assert.NotNull(context.GetView<Sale, int>().Get(pendingSaleId).SalePendingAffiliate.InvalidatedDate);
-                var sale = service.InvalidateSale(saleId, "DNI", "41000005", officeId);
+                var sale = service.InvalidateSale(saleId, "DNI", "51000005", officeId);
                 Assert.Equal(-10, sale.InvalidatedPointsLog.Points);
-                Assert.Equal(BusinessRulesCode.InvalidateOfInvalidatedOperation.Code, Code(() => service.InvalidateSale(saleId, "DNI", "41000005", officeId)));
+                Assert.Equal(BusinessRulesCode.InvalidateOfInvalidatedOperation.Code, Code(() => service.InvalidateSale(saleId, "DNI", "51000005", officeId)));
                 new CustomerService(context).AddCustomerPoints(sale.CustomerId.Value, CodeConst.EventType.DiscountPointsByExchange.Code, -35);
                 Assert.Equal(5, new CustomerService(context).GetCustomer(sale.CustomerId.Value).Points);
-                Assert.Equal(BusinessRulesCode.CustomerPointsNotEnoughForInvalidateSale.Code, Code(() => service.InvalidateSale(sale2Id, "DNI", "41000005", officeId)));
+                Assert.Equal(BusinessRulesCode.CustomerPointsNotEnoughForInvalidateSale.Code, Code(() => service.InvalidateSale(sale2Id, "DNI", "51000005", officeId)));
             }
         }
 
@@ -275,7 +275,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                     Address = new AddressDto { Street = "belgrano", StreetNumber = "5", LocationId = city.Id }
                 });
                 var staff = StaffTests.NewFranchiseStaff(context, users, group.Id, "25000005");
-                var customer = NewCustomer(context, "BO-V5", users.GetUser(staff.UserId.Value).UserName, "41000010");
+                var customer = NewCustomer(context, "BO-V5", users.GetUser(staff.UserId.Value).UserName, "51000010");
                 var coffee = ProductTests.NewProduct(context, "Café V5", 10, 250);
                 var promotion = NewPromotion(context, "Merienda V5", 30);
 
@@ -305,7 +305,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Assert.Equal(7, (won.ValidToDate.Value - won.ValidSinceDate.Value).Days);
                 var second = Buy(context, office.Id, customer, coffee, 1, gift.Promotion);
                 Assert.Equal(second.Id, context.GetView<CustomerPromotion, int>().Get(won.Id).SaleId);
-                Assert.Equal(BusinessRulesCode.CustomerConsumedPromotion.Code, Code(() => service.InvalidateSale(first.Id, "DNI", "41000010", office.Id)));
+                Assert.Equal(BusinessRulesCode.CustomerConsumedPromotion.Code, Code(() => service.InvalidateSale(first.Id, "DNI", "51000010", office.Id)));
 
                 // The SQL of the sale count and of the secondary gift, as GetSaleGift sends it.
                 Assert.Equal(2, context.ExecuteQuery<Result045, Query045>(customer.Id.ToString()).First().SalesQuantity);
@@ -313,7 +313,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 var result = context.ExecuteQuery<Result048, Query048>(third.BranchOffice.Address.Location.ParentLocationId, third.Id, third.Customer.Id).First();
                 Assert.Equal(secondary.Id, result.GiftId);
                 Assert.Null(context.ExecuteQuery<Result048, Query048>(third.BranchOffice.Address.Location.ParentLocationId, second.Id, third.Customer.Id).First().GiftId);
-                Assert.Equal(BusinessRulesCode.CustomerobtainedSecondaryGift.Code, Code(() => service.InvalidateSale(third.Id, "DNI", "41000010", office.Id)));
+                Assert.Equal(BusinessRulesCode.CustomerobtainedSecondaryGift.Code, Code(() => service.InvalidateSale(third.Id, "DNI", "51000010", office.Id)));
             }
         }
 
@@ -325,11 +325,11 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 var office = NewOffice(context, "BO-V6", out var enrolledBy);
                 var coffee = ProductTests.NewProduct(context, "Café V6", 10);
                 var card = Cards.NewNumber();
-                var pending = new CardService(context).AddCardPendingAffiliate(card, "DNI", "41000011", office.Id);
+                var pending = new CardService(context).AddCardPendingAffiliate(card, "DNI", "51000011", office.Id);
                 var service = new SaleService(context);
                 var sale = service.AddSale(new SaleAddDto
                 {
-                    BranchOfficeId = office.Id, CardNumber = card, CustomerUidCode = "DNI", CustomerUidSerie = "41000011",
+                    BranchOfficeId = office.Id, CardNumber = card, CustomerUidCode = "DNI", CustomerUidSerie = "51000011",
                     Detail = new List<SaleDetailDto> { new SaleDetailDto { ArticleId = coffee.Id, Amount = 3 } }, SalePromotions = new List<SalePromotionDto>()
                 });
                 Assert.Null(sale.CustomerId);
@@ -338,12 +338,12 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
 
                 var annulled = service.AddSale(new SaleAddDto
                 {
-                    BranchOfficeId = office.Id, CardNumber = card, CustomerUidCode = "DNI", CustomerUidSerie = "41000011",
+                    BranchOfficeId = office.Id, CardNumber = card, CustomerUidCode = "DNI", CustomerUidSerie = "51000011",
                     Detail = new List<SaleDetailDto> { new SaleDetailDto { ArticleId = coffee.Id, Amount = 1 } }, SalePromotions = new List<SalePromotionDto>()
                 });
-                service.InvalidateSale(annulled.Id, "DNI", "41000011", office.Id);
+                service.InvalidateSale(annulled.Id, "DNI", "51000011", office.Id);
 
-                var customer = NewCustomer(context, "BO-V6", enrolledBy, "41000011", card);
+                var customer = NewCustomer(context, "BO-V6", enrolledBy, "51000011", card);
                 context.ApplyChanges();
                 Assert.Equal(customer.Id, context.GetView<Sale, int>().Get(sale.Id).CustomerId);
                 Assert.Equal(-10, context.GetView<Sale, int>().Get(annulled.Id).InvalidatedPointsLog.Points);
@@ -361,7 +361,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             using (var context = database.NewContext())
             {
                 var office = NewOffice(context, "BO-V7", out var enrolledBy);
-                var customer = NewCustomer(context, "BO-V7", enrolledBy, "41000012");
+                var customer = NewCustomer(context, "BO-V7", enrolledBy, "51000012");
                 var coffee = ProductTests.NewProduct(context, "Café V7", 10);
                 var current = NewPromotion(context, "Vigente V7", 5);
                 var expired = NewPromotion(context, "Vencida V7", 5);
@@ -372,17 +372,17 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 var second = Buy(context, office.Id, customer, coffee, 2, current, expired);
                 var invalidated = Buy(context, office.Id, customer, coffee, 3, current);
                 var service = new SaleService(context);
-                service.InvalidateSale(invalidated.Id, "DNI", "41000012", office.Id);
+                service.InvalidateSale(invalidated.Id, "DNI", "51000012", office.Id);
 
                 var byDate = new List<SortInfo> { new SortInfo { Field = "SaleDate", Direction = OrderDirection.Descending } };
                 Func<string, string, int, int, IEnumerable<int>> query = (spec, value, page, size) =>
                     service.QuerySale(page, size, byDate, new List<FilterInfo> { new FilterInfo { Spec = spec, Value = value } }).Select(s => s.Id).ToList();
 
-                Assert.Equal(new[] { second.Id, first.Id }, query("SaleCustomerUid", "dni,41000012", 1, 10));
-                Assert.Equal(new[] { first.Id }, query("SaleCustomerUid", "DNI,41000012", 2, 1));
-                Assert.Equal(new[] { second.Id, first.Id }, query("SaleByTodaySaleDateCustomerUid", "DNI,41000012", 1, 10));
+                Assert.Equal(new[] { second.Id, first.Id }, query("SaleCustomerUid", "dni,51000012", 1, 10));
+                Assert.Equal(new[] { first.Id }, query("SaleCustomerUid", "DNI,51000012", 2, 1));
+                Assert.Equal(new[] { second.Id, first.Id }, query("SaleByTodaySaleDateCustomerUid", "DNI,51000012", 1, 10));
                 var window = DateTime.Now.AddDays(-1).Ticks + "," + DateTime.Now.AddDays(1).Ticks;
-                Assert.Equal(new[] { second.Id }, query("SaleCustomerUidPromoId", "DNI,41000012," + expired.Id + "," + window, 1, 10));
+                Assert.Equal(new[] { second.Id }, query("SaleCustomerUidPromoId", "DNI,51000012," + expired.Id + "," + window, 1, 10));
                 Assert.Equal(new[] { second.Id }, query("SaleDate", second.SaleDate.ToString("o"), 1, 10));
                 Assert.Contains(invalidated.Id, service.QuerySale(1, 1000, byDate, null).Select(s => s.Id));
 
@@ -397,7 +397,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             using (var context = database.NewContext())
             {
                 var office = NewOffice(context, "BO-V8", out var enrolledBy);
-                var customer = NewCustomer(context, "BO-V8", enrolledBy, "41000013");
+                var customer = NewCustomer(context, "BO-V8", enrolledBy, "51000013");
                 var coffee = ProductTests.NewProduct(context, "Café V8", 10);
                 var service = new SaleService(context);
                 var sale = service.AddSale(new SaleAddDto
