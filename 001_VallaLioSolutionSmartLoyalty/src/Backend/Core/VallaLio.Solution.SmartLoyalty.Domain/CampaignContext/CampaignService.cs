@@ -431,7 +431,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
             }
 
             var customerService = new CustomerService(context);
-            customerService.NewCustomerPoints(customerId, CodeConst.EventType.BonusByCampaignPromotionalCode.Code, CodeConst.EventType.BonusByCampaignPromotionalCode.Description);
+            customerService.NewCustomerPoints(customerId, CodeConst.EventType.BonusByCampaignPromotionalCode.Code, CodeConst.EventType.BonusByCampaignPromotionalCode.Description, benefitPoints);
             return true;
       }
 
