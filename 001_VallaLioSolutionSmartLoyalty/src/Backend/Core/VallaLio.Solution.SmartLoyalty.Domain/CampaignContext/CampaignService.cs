@@ -258,7 +258,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
                     }
                     if (sort.Field.Equals("ActivatedDate", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        orderBy.Add(new OrderByExpression<Campaign, System.DateTimeOffset>(c => Convert.ToDateTime(c.ActivatedDate), sort.Direction));
+                        orderBy.Add(new OrderByExpression<Campaign, System.DateTimeOffset?>(c => c.ActivatedDate, sort.Direction));
                     }
                     if (sort.Field.Equals("CreatedDate", StringComparison.InvariantCultureIgnoreCase))
                     {
@@ -266,11 +266,11 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
                     }
                     if (sort.Field.Equals("ValidSince", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        orderBy.Add(new OrderByExpression<Campaign, System.DateTimeOffset>(c => Convert.ToDateTime(c.ValidSince), sort.Direction));
+                        orderBy.Add(new OrderByExpression<Campaign, System.DateTimeOffset?>(c => c.ValidSince, sort.Direction));
                     }
                     if (sort.Field.Equals("ValidTo", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        orderBy.Add(new OrderByExpression<Campaign, System.DateTimeOffset>(c => Convert.ToDateTime(c.ValidTo), sort.Direction));
+                        orderBy.Add(new OrderByExpression<Campaign, System.DateTimeOffset?>(c => c.ValidTo, sort.Direction));
                     }
                 }
 
