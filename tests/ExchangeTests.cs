@@ -125,7 +125,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             int exchangeId, mugId, capId;
             using (var context = database.NewContext())
             {
-                customerId = NewCustomerWithPoints(context, users, "X1", "33100100", 1000).Id;
+                customerId = NewCustomerWithPoints(context, users, "EX1", "33100100", 1000).Id;
                 mugId = NewActiveOption(context, "Taza X1", 300, NewArticle(context, "Taza X1").Id).Id;
                 capId = NewActiveOption(context, "Gorra X1", 450, NewArticle(context, "Gorra X1").Id).Id;
             }
@@ -152,6 +152,80 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             }
             using (var context = database.NewContext())
                 Assert.Equal(1000, new CustomerService(context).GetCustomer(customerId).Points);
+        }
+
+        [Fact]
+        public void ExchangeOptionRulesAnswerWithTheirCodes()
+        {
+            using (var context = database.NewContext())
+            {
+                var service = new ExchangeOptionService(context);
+                var article = NewArticle(context, "Llavero EO2");
+                Assert.Equal(BusinessRulesCode.ExchangeOptionNotExists.Code,
+                    Assert.Throws<BusinessRulesException>(() => service.ModifyExchangeOption(NewOptionDto("ninguna", 1, article.Id))).Code);
+                Assert.Equal(BusinessRulesCode.ExchangeOptionNotExists.Code,
+                    Assert.Throws<BusinessRulesException>(() => service.ActivateExchangeOption(new ExchangeOptionDto { Id = -1 })).Code);
+
+                var option = service.AddExchangeOption(NewOptionDto("llavero EO2", 80, article.Id)).AdaptToExchangeOptionDto();
+                option.DeactivateNote = "no se activó";
+                Assert.Equal(BusinessRulesCode.ExchangeOptionCanNotDeactivate.Code,
+                    Assert.Throws<BusinessRulesException>(() => service.DeactivateExchangeOption(option)).Code);
+                option.DeactivateNote = null;
+                option.DeactivatedDate = DateTimeOffset.UtcNow;
+                Assert.Equal(BusinessRulesCode.ExchangeOptionDeactivateNote.Code,
+                    Assert.Throws<BusinessRulesException>(() => service.DeactivateExchangeOption(option)).Code);
+
+                Assert.True(service.ActivateExchangeOption(option));
+                Assert.Equal(BusinessRulesCode.ExchangeOptionActivated.Code,
+                    Assert.Throws<BusinessRulesException>(() => service.ActivateExchangeOption(option)).Code);
+                option.DeactivateNote = "fin";
+                service.DeactivateExchangeOption(option);
+                Assert.Equal(BusinessRulesCode.ExchangeOptionCanNotActivate.Code,
+                    Assert.Throws<BusinessRulesException>(() => service.ActivateExchangeOption(option)).Code);
+
+                var expired = NewOptionDto("vencida EO2", 80, article.Id);
+                expired.ValidSinceDate = DateTime.Today.AddDays(-10);
+                expired.ValidToDate = DateTime.Today.AddDays(-1);
+                Assert.Equal(BusinessRulesCode.ExchangeOptionExpired.Code,
+                    Assert.Throws<BusinessRulesException>(() => service.ActivateExchangeOption(service.AddExchangeOption(expired).AdaptToExchangeOptionDto())).Code);
+            }
+        }
+
+        [Fact]
+        public void ExchangeAndInvalidationRulesAnswerWithTheirCodes()
+        {
+            Guid customerId;
+            int optionId;
+            using (var context = database.NewContext())
+            {
+                customerId = NewCustomerWithPoints(context, users, "EX2", "33200200", 250).Id;
+                optionId = NewActiveOption(context, "Remera X2", 200, NewArticle(context, "Remera X2").Id).Id;
+            }
+            using (var context = database.NewContext())
+            {
+                var service = new ExchangeService(context);
+                var customer = new CustomerService(context).GetCustomer(customerId);
+                var option = new ExchangeOptionService(context).GetExchangeOption(optionId);
+                Assert.Equal(BusinessRulesCode.CustomerPointsNotEnoughForExchange.Code,
+                    Assert.Throws<BusinessRulesException>(() => service.AddExchange(NewExchangeDto(customer, option, option))).Code);
+                var late = service.AddExchange(NewExchangeDto(customer, option));
+                late.ExchangeDate = DateTimeOffset.UtcNow.AddDays(-2);
+                context.ApplyChanges();
+                Assert.Equal(BusinessRulesCode.InvalidatingOperationOutOfDate.Code,
+                    Assert.Throws<BusinessRulesException>(() => service.InvalidateExchange(late.Id, "DNI", "33200200", customer.RegisterById)).Code);
+
+                new CustomerService(context).AddCustomerPoints(customerId, CodeConst.EventType.GiftToCustomer.Code, 200);
+                var exchange = service.AddExchange(NewExchangeDto(customer, option));
+                Assert.Equal(BusinessRulesCode.ExchangeNotValid.Code,
+                    Assert.Throws<BusinessRulesException>(() => service.InvalidateExchange(-1, "DNI", "33200200", customer.RegisterById)).Code);
+                Assert.Equal(BusinessRulesCode.BranchOfficeNotValid.Code,
+                    Assert.Throws<BusinessRulesException>(() => service.InvalidateExchange(exchange.Id, "DNI", "33200200", Guid.NewGuid())).Code);
+                Assert.Equal(BusinessRulesCode.CustomerNotValid.Code,
+                    Assert.Throws<BusinessRulesException>(() => service.InvalidateExchange(exchange.Id, "DNI", "33200201", customer.RegisterById)).Code);
+                service.InvalidateExchange(exchange.Id, "DNI", "33200200", customer.RegisterById);
+                Assert.Equal(BusinessRulesCode.InvalidateOfInvalidatedOperation.Code,
+                    Assert.Throws<BusinessRulesException>(() => service.InvalidateExchange(exchange.Id, "DNI", "33200200", customer.RegisterById)).Code);
+            }
         }
     }
 }
