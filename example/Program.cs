@@ -6,12 +6,21 @@ using VallaLio.Seed.CodeTable;
 using VallaLio.Seed.NLayer.Data;
 using VallaLio.Solution.SmartLoyalty.Domain.CalendarContext;
 using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
+using VallaLio.Solution.SmartLoyalty.Domain.ExchangeContext;
+using VallaLio.Solution.SmartLoyalty.Domain.ExchangeOptionContext;
+using VallaLio.Solution.SmartLoyalty.Domain.ProductContext;
+using VallaLio.Solution.SmartLoyalty.Domain.ReportContext;
+using VallaLio.Solution.SmartLoyalty.Domain.SaleContext;
 using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;
 using VallaLio.Solution.SmartLoyalty.Domain.Infrastructure;
 using VallaLio.Solution.SmartLoyalty.Domain.LoggContext;
 using VallaLio.Solution.SmartLoyalty.Service.BaseDto;
 using VallaLio.Solution.SmartLoyalty.Service.CalendarContext;
 using VallaLio.Solution.SmartLoyalty.Service.CustomerContext;
+using VallaLio.Solution.SmartLoyalty.Service.ExchangeContext;
+using VallaLio.Solution.SmartLoyalty.Service.ExchangeOptionContext;
+using VallaLio.Solution.SmartLoyalty.Service.ProductContext;
+using VallaLio.Solution.SmartLoyalty.Service.SaleContext;
 using VallaLio.Solution.SmartLoyalty.Service.FranchiseContext;
 
 namespace VallaLio.Solution.SmartLoyalty.Example
@@ -28,6 +37,8 @@ namespace VallaLio.Solution.SmartLoyalty.Example
 
         private static void Main()
         {
+            Guid customerId, officeId;
+            Product coffee;
             using (var context = new DataContext(typeof(Calendar).Assembly))
             {
                 context.Database.EnsureDeleted();
@@ -81,6 +92,46 @@ namespace VallaLio.Solution.SmartLoyalty.Example
                 Console.WriteLine("Customer {0} {1} ({2} {3}), card {4}, points {5}",
                                   customerDto.Person.FirstName, customerDto.Person.LastName, customerDto.Person.UidCode, customerDto.Person.UidSerie,
                                   customerDto.Card.Number, customerDto.Points);
+
+                // The customer buys two coffees at the branch office with the card: the products give the points.
+                var products = new ProductService(context);
+                var coffees = products.AddProductGroup(new ProductGroupDto { Name = "cafetería", Description = "bebidas calientes" });
+                coffee = products.AddProduct(new ProductDto { Name = "café con leche", Description = "taza grande", Points = 150, ProductGroupId = coffees.Id, ForSale = true, RetailingUnits = 1 });
+                var sale = new SaleService(context).AddSale(new SaleAddDto
+                {
+                    BranchOfficeId = office.Id, CustomerId = customer.Id, CustomerCardId = customer.ActiveCard.Id, PaymentTypeCode = "Cash",
+                    Detail = new List<SaleDetailDto> { new SaleDetailDto { ArticleId = coffee.Id, Amount = 2 } }, SalePromotions = new List<SalePromotionDto>()
+                });
+                Console.WriteLine("Sale {0} at {1}: {2} x {3}, earned {4} points", sale.Id, sale.BranchOffice.Code, sale.Detail.Single().Amount, coffee.Name, sale.PointsLog.Points);
+                customerId = customer.Id;
+                officeId = office.Id;
+            }
+
+            // A later request: the customer exchanges part of the points for a mug.
+            using (var context = new DataContext(typeof(Calendar).Assembly))
+            {
+                var options = new ExchangeOptionService(context);
+                var mug = options.AddExchangeOption(new ExchangeOptionDto
+                {
+                    Name = "taza", Description = "taza de cerámica", Points = 200, ValidSinceDate = DateTime.Today, ValidToDate = DateTime.Today.AddMonths(1),
+                    Groups = new List<ExchangeOptionGroupDto> { new ExchangeOptionGroupDto { Amount = 1, Details = new List<ExchangeOptionDetailDto> { new ExchangeOptionDetailDto { ArticleId = coffee.Id } } } }
+                });
+                options.ActivateExchangeOption(new ExchangeOptionDto { Id = mug.Id });
+                var customers = new CustomerService(context);
+                var line = Guid.NewGuid();
+                var exchange = new ExchangeService(context).AddExchange(new ExchangeDto
+                {
+                    BranchOfficeId = officeId, CustomerId = customerId, CustomerCardId = customers.GetCustomer(customerId).ActiveCard.Id,
+                    ExchangeExchangeOptions = new List<ExchangeExchangeOptionDto> { new ExchangeExchangeOptionDto { Id = line, ExchangeOptionId = mug.Id } },
+                    Detail = new List<ExchangeDetailDto> { new ExchangeDetailDto { Amount = 1, ArticleId = coffee.Id, ExchangeExchangeOptionId = line } }
+                });
+                Console.WriteLine("Exchange {0}: {1} points for '{2}'; balance {3} points", exchange.Id, exchange.PointsLog.Points, mug.Name, customers.GetCustomer(customerId).Points);
+
+                // Report001: customers, points earned by sales and points exchanged, by branch office, for today.
+                var today = new DateTimeOffset(DateTime.UtcNow.Date, TimeSpan.Zero);
+                var report = new ReportService(context).GetReport001(today, today);
+                foreach (var total in report.ResultData)
+                    Console.WriteLine("Report001 {0} = {1}", total.Key, total.Value);
             }
         }
     }

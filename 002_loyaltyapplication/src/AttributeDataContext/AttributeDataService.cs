@@ -1,23 +1,18 @@
 using System.Data;
 using System.Data.SqlClient;
-using VallaLio.Seed.Core;
-using VallaLio.Seed.NLayer.Contracts;
 using VallaLio.Seed.NLayer.Data;
 using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Seed.NLayer.Model;
-using VallaLio.Solution.LoyaltyApplication.Core.Shared;
-using VallaLio.Solution.LoyaltyApplication.Domain.CustomerContext;
-using VallaLio.Solution.LoyaltyApplication.Domain.ExchangeContext;
-using VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext;
-using VallaLio.Solution.LoyaltyApplication.Domain.LocationContext;
-using VallaLio.Solution.LoyaltyApplication.Domain.OrganizationContext;
-using VallaLio.Solution.LoyaltyApplication.Domain.PersonContext;
-using VallaLio.Solution.LoyaltyApplication.Domain.PhoneContext;
-using VallaLio.Solution.LoyaltyApplication.Domain.ProductContext;
-using VallaLio.Solution.LoyaltyApplication.Domain.PromotionContext;
-using VallaLio.Solution.LoyaltyApplication.Domain.SaleContext;
+using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
+using VallaLio.Solution.SmartLoyalty.Domain.ExchangeContext;
+using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;
+using VallaLio.Solution.SmartLoyalty.Domain.LocationContext;
+using VallaLio.Solution.SmartLoyalty.Domain.PersonContext;
+using VallaLio.Solution.SmartLoyalty.Domain.PhoneContext;
+using VallaLio.Solution.SmartLoyalty.Domain.ProductContext;
+using VallaLio.Solution.SmartLoyalty.Domain.PromotionContext;
+using VallaLio.Solution.SmartLoyalty.Domain.SaleContext;
 
-namespace VallaLio.Solution.LoyaltyApplication.Domain.AttributeDataContext
+namespace VallaLio.Solution.SmartLoyalty.Domain.AttributeDataContext
 {
     public class AttributeDataService
     {
