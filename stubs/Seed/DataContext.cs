@@ -36,10 +36,6 @@ namespace VallaLio.Seed.NLayer.Data
                 ?? DefaultConnection;
         }
 
-        /// <summary>
-        /// A retrying execution strategy makes EF Core read a query's rows at once, so that navigations can load
-        /// while the code walks the results, as EF6 did over SQL Server's multiple active result sets.
-        /// </summary>
         protected override void OnConfiguring(DbContextOptionsBuilder options)
         {
             options.UseMySql(connectionString, new MariaDbServerVersion(new Version(10, 11)),
