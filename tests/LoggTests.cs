@@ -45,9 +45,16 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Assert.Contains("<Data key=\"Code\" value=\"BO-7\" />", stored.OperationDetail);
                 Assert.DoesNotContain("Skipped", stored.OperationDetail);
 
-                service.AddLogg(new Service.LoggContext.LoggAddDto { OperationCode = "Second", OperationNote = "n", UserId = Guid.NewGuid() });
-                Assert.Equal(2, service.QueryLogg(1, 10, new SortInfo[0]).Count());
+                var userId = Guid.NewGuid();
+                var close = service.AddLogg(new Service.LoggContext.LoggAddDto { OperationCode = "CashClose", OperationNote = "n", UserId = userId });
+                var last = service.AddLogg(new Service.LoggContext.LoggAddDto { OperationCode = "CashOpen", OperationNote = "n", UserId = userId });
+                Assert.Equal(3, service.QueryLogg(1, 10, new SortInfo[0]).Count());
                 Assert.Single(service.QueryLogg(2, 1, new SortInfo[0]));
+
+                var newestFirst = service.QueryLogg(1, 10, new[] { new SortInfo { Field = "OperationDate", Direction = OrderDirection.Descending } });
+                Assert.Equal(new[] { last.Id, close.Id, id }, newestFirst.Select(l => l.Id));
+                Assert.Equal(new[] { "CashClose" }, service.QueryLogg(1, 10, new SortInfo[0], new FilterInfo { Spec = "OperationCode", Value = "CashClose" }).Select(l => l.OperationCode));
+                Assert.Equal(2, service.QueryLogg(1, 10, new SortInfo[0], new FilterInfo { Spec = "UserId", Value = userId.ToString() }).Count());
             }
         }
     }

@@ -62,6 +62,12 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.LoggContext
 
             foreach (var sort in sortInfo)
             {
+                if (sort.Field.Equals("Id", StringComparison.InvariantCultureIgnoreCase))
+                    orderByClausules.Add(new OrderByExpression<OperationLogg, int>(l => l.Id, sort.Direction));
+                if (sort.Field.Equals("OperationDate", StringComparison.InvariantCultureIgnoreCase))
+                    orderByClausules.Add(new OrderByExpression<OperationLogg, DateTimeOffset>(l => l.OperationDate, sort.Direction));
+                if (sort.Field.Equals("OperationCode", StringComparison.InvariantCultureIgnoreCase))
+                    orderByClausules.Add(new OrderByExpression<OperationLogg, string>(l => l.OperationCode, sort.Direction));
             }
 
             return ViewLogg.Query(pageIndex, pageSize, orderByClausules.ToArray(),
@@ -123,6 +129,16 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.LoggContext
         private static Specification<OperationLogg> GetLoginSpecification(FilterInfo filterInfo)
         {
             Specification<OperationLogg> spec = new TrueSpecification<OperationLogg>();
+            if (null != filterInfo)
+            {
+                if (filterInfo.Spec.Equals("OperationCode", StringComparison.InvariantCultureIgnoreCase))
+                    spec &= new DirectSpecification<OperationLogg>(l => l.OperationCode == filterInfo.Value);
+                if (filterInfo.Spec.Equals("UserId", StringComparison.InvariantCultureIgnoreCase))
+                {
+                    Guid userId = Guid.Parse(filterInfo.Value);
+                    spec &= new DirectSpecification<OperationLogg>(l => l.UserId == userId);
+                }
+            }
 
             return spec;
         }
