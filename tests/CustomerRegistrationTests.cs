@@ -58,7 +58,9 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 });
                 Assert.Null(pendingSale.CustomerId);
 
-                var customer = new CustomerService(context).AddCustomer(NewCustomerDto("31222333", card, "BO-R1", users.GetUser(staff.UserId.Value).UserName), users);
+                var customerInfo = NewCustomerDto("31222333", card, "BO-R1", users.GetUser(staff.UserId.Value).UserName);
+                customerInfo.Person.Address = new AddressDto { Street = " ", StreetNumber = "10", LocationId = FranchiseTests.NewLocation(context, "L-R1") };
+                var customer = new CustomerService(context).AddCustomer(customerInfo, users);
                 context.ApplyChanges(); // the caller's unit of work stores the pending sales linked to the customer
                 customerId = customer.Id;
                 Assert.Equal(customer.Id, customer.Person.Id);
@@ -74,9 +76,9 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Assert.Equal("31222333", login.UserName);
                 Assert.Equal(customerId.ToString(), login.Attributes.Single(a => a.AttributeCode == CodeConst.Attribute.CustomerId.Code).Value);
 
-                Assert.Equal(new[] { CodeConst.EventType.BonusByExtraDataForm.Code, CodeConst.EventType.EarnPointsByBuying.Code, CodeConst.EventType.NewCustomer.Code },
+                Assert.Equal(new[] { CodeConst.EventType.BonusByComplementaryDataForm.Code, CodeConst.EventType.BonusByExtraDataForm.Code, CodeConst.EventType.EarnPointsByBuying.Code, CodeConst.EventType.NewCustomer.Code },
                              customer.PointsLog.Select(p => p.EventTypeCode).OrderBy(c => c));
-                Assert.Equal(20 + 30, customer.Points);
+                Assert.Equal(10 + 20 + 30, customer.Points);
                 var sale = context.GetView<Sale, int>().Query(s => s.CustomerId == customerId).Single();
                 Assert.Equal(30, sale.PointsLog.Points);
             }

@@ -980,7 +980,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
             customer.EnrolledId = new Guid(attributeValue.Value);
             customer.UserId = user.Id;
             
-            if(person.AddressId != null 
+            if(person.Address != null 
                 && string.IsNullOrWhiteSpace(person.Address.Street)) 
             {
                 this.NewCustomerPoints(customer.Id, CodeConst.EventType.BonusByComplementaryDataForm.Code, CodeConst.EventType.BonusByComplementaryDataForm.Description);
