@@ -159,6 +159,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 pendings[1].SaleDate = DateTimeOffset.UtcNow.AddDays(-4); // test data: pendings 4 and 10 days old
                 pendings[2].SaleDate = DateTimeOffset.UtcNow.AddDays(-10);
                 var oldLog = new CustomerService(context).AddCustomerPoints(shop.CustomerId, CodeConst.EventType.EarnPointsByBuying.Code, 7, DateTimeOffset.UtcNow.AddDays(-100));
+                var firstDayLog = new CustomerService(context).AddCustomerPoints(shop.CustomerId, CodeConst.EventType.EarnPointsByBuying.Code, 15, Today.AddDays(-90).AddHours(12));
                 context.ApplyChanges();
                 var reports = new ReportService(context);
                 var yesterday = Today.AddDays(-1);
@@ -183,8 +184,8 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
 
                 var report005 = reports.GetReport005();
                 Assert.DoesNotContain(report005.Measures.PointsDue, p => p.Id1 < Today.Date.AddDays(-89));
-                var due = context.GetView<CustomerPointsLog, int>().GetAll().ToList().Where(l => l.LogDate < Today.AddDays(-90)).Sum(l => l.Points);
-                Assert.True(due >= oldLog.Points);
+                var due = context.GetView<CustomerPointsLog, int>().GetAll().ToList().Where(l => l.LogDate < Today.AddDays(-89)).Sum(l => l.Points);
+                Assert.True(due >= oldLog.Points + firstDayLog.Points); // the points of the report's first day are due before it
                 Assert.Equal(due.ToString(CultureInfo.InvariantCulture), Result(report005, CodeConst.ReportAttribute.PointsDueToDate));
             }
         }

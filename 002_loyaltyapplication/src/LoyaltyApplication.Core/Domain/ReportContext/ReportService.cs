@@ -309,7 +309,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
             };
 
             //// Result ---
-            var pointsBefore = this.ViewCustomerPointsLog.Query(r => r.LogDate <= dateFrom).Sum(r => (int?)r.Points) ?? 0;
+            var pointsBefore = this.ViewCustomerPointsLog.Query(r => r.LogDate < dateFrom.AddDays(1)).Sum(r => (int?)r.Points) ?? 0;
             int sumPointsBeforeReport = pointsBefore + points.Sum(r => r.Points);
 
             //// Add result.
