@@ -173,6 +173,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                     var customer = new CustomerService(context).GetCustomer(customerId);
                     Assert.Equal(500, customer.Points);
                     Assert.NotNull(customer.CustomerChances.Single().InvalidatedDate);
+                    Assert.Equal(0, new CampaignService(context).GetCustomerTotalChances(customerId)); // the chances taken back no longer count
                 }
             }
             finally

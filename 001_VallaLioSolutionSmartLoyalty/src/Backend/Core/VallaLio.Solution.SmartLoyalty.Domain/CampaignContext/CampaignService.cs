@@ -187,7 +187,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
         {
             Customer customer = ViewCustomer.Get(customerId);
 
-            var totalChances = customer.CustomerChances.Sum(c => c.Chance.Amount);
+            var totalChances = customer.CustomerChances.Where(c => !c.InvalidatedDate.HasValue).Sum(c => c.Chance.Amount);
             return totalChances;
         }
 
