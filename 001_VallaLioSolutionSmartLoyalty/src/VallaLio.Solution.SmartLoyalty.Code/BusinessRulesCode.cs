@@ -62,9 +62,7 @@ namespace VallaLio.Solution.SmartLoyalty.Code
         public static readonly BusinessRuleItem CustomerobtainedSecondaryGift = new BusinessRuleItem(nameof(CustomerobtainedSecondaryGift), "El cliente obtuvo un regalo secundario con esta compra.");
         public static readonly BusinessRuleItem ExchangeNotValid = new BusinessRuleItem(nameof(ExchangeNotValid), "El canje no es válido.");
         public static readonly BusinessRuleItem InvalidateOfInvalidatedOperation = new BusinessRuleItem(nameof(InvalidateOfInvalidatedOperation), "La operación ya fue anulada.");
-        public static readonly BusinessRuleItem InvalidatingOperationNotSameBranchoffice = new BusinessRuleItem(nameof(InvalidatingOperationNotSameBranchoffice), "La operación solo puede anularse en la sucursal donde se hizo.");
         public static readonly BusinessRuleItem InvalidatingOperationOutOfDate = new BusinessRuleItem(nameof(InvalidatingOperationOutOfDate), "La operación ya no puede anularse: pasó el plazo.");
-        public static readonly BusinessRuleItem InvalidatingPendingOperation = new BusinessRuleItem(nameof(InvalidatingPendingOperation), "No se puede anular una operación de un cliente pendiente.");
         public static readonly BusinessRuleItem LinkSalePendigFail = new BusinessRuleItem(nameof(LinkSalePendigFail), "No se pudieron vincular las compras pendientes: {0}");
         public static readonly BusinessRuleItem PointsInformedAndSet = new BusinessRuleItem(nameof(PointsInformedAndSet), "Los puntos están configurados y no deben informarse.");
         public static readonly BusinessRuleItem PointsNotSet = new BusinessRuleItem(nameof(PointsNotSet), "Los puntos no están configurados ni informados.");

@@ -13,16 +13,6 @@ namespace VallaLio.Solution.SmartLoyalty.Code
             return new CodeItem { Code = code, Name = name, Description = description };
         }
 
-        /// <summary>Kinds of customer alert given by the reports.</summary>
-        public static class AlertType
-        {
-            public static readonly CodeItem KgBySale = Item(nameof(KgBySale), "Kilos por venta", "Kilos de una venta por encima del límite");
-            public static readonly CodeItem MaxByDay = Item(nameof(MaxByDay), "Máximo por día", "Compras de un día por encima del máximo");
-            public static readonly CodeItem PointsBySale = Item(nameof(PointsBySale), "Puntos por venta", "Puntos de una venta por encima del límite");
-            public static readonly CodeItem PromotionsBySale = Item(nameof(PromotionsBySale), "Promociones por venta", "Promociones de una venta por encima del límite");
-            public static readonly CodeItem SalesByWeek = Item(nameof(SalesByWeek), "Ventas por semana", "Ventas de una semana por encima del límite");
-        }
-
         /// <summary>Applications registered in the user management service.</summary>
         public static class Application
         {
@@ -105,40 +95,18 @@ namespace VallaLio.Solution.SmartLoyalty.Code
         /// <summary>Names of the values that reports return.</summary>
         public static class ReportAttribute
         {
-            public static readonly CodeItem AlertKgBySale = Item(nameof(AlertKgBySale), "Alertas de kilos por venta", "Cantidad de alertas de kilos por venta");
-            public static readonly CodeItem AlertMaxByDay = Item(nameof(AlertMaxByDay), "Alertas de máximo por día", "Cantidad de alertas de máximo por día");
-            public static readonly CodeItem AlertPointsBySale = Item(nameof(AlertPointsBySale), "Alertas de puntos por venta", "Cantidad de alertas de puntos por venta");
-            public static readonly CodeItem AlertPromotionsBySale = Item(nameof(AlertPromotionsBySale), "Alertas de promociones por venta", "Cantidad de alertas de promociones por venta");
-            public static readonly CodeItem AlertSalesByWeek = Item(nameof(AlertSalesByWeek), "Alertas de ventas por semana", "Cantidad de alertas de ventas por semana");
-            public static readonly CodeItem AmountPromotions = Item(nameof(AmountPromotions), "Promociones", "Cantidad de promociones");
-            public static readonly CodeItem BranchOfficeTotal = Item(nameof(BranchOfficeTotal), "Sucursales", "Total de sucursales");
-            public static readonly CodeItem CustomerAveragePerWeek = Item(nameof(CustomerAveragePerWeek), "Promedio semanal de clientes", "Promedio de clientes por semana");
-            public static readonly CodeItem CustomerAverageTotal = Item(nameof(CustomerAverageTotal), "Promedio de clientes", "Promedio total de clientes");
             public static readonly CodeItem CustomerCountTotal = Item(nameof(CustomerCountTotal), "Clientes", "Total de clientes");
-            public static readonly CodeItem CustomerCountTotalPerPeriod = Item(nameof(CustomerCountTotalPerPeriod), "Clientes del período", "Total de clientes del período");
-            public static readonly CodeItem CustomerCountTotalPreviousPeriod = Item(nameof(CustomerCountTotalPreviousPeriod), "Clientes del período anterior", "Total de clientes del período anterior");
             public static readonly CodeItem ExchangePointsTotal = Item(nameof(ExchangePointsTotal), "Puntos canjeados", "Total de puntos canjeados");
             public static readonly CodeItem ExchangesCountTotal = Item(nameof(ExchangesCountTotal), "Canjes", "Total de canjes");
-            public static readonly CodeItem FranchiseGroupTotal = Item(nameof(FranchiseGroupTotal), "Franquicias", "Total de franquicias");
-            public static readonly CodeItem GenerationDate = Item(nameof(GenerationDate), "Fecha de generación", "Fecha de generación del reporte");
             public static readonly CodeItem Level1PendingsCountTotal = Item(nameof(Level1PendingsCountTotal), "Pendientes nivel 1", "Total de pendientes de nivel 1");
             public static readonly CodeItem Level2PendingsCountTotal = Item(nameof(Level2PendingsCountTotal), "Pendientes nivel 2", "Total de pendientes de nivel 2");
             public static readonly CodeItem Level3PendingsCountTotal = Item(nameof(Level3PendingsCountTotal), "Pendientes nivel 3", "Total de pendientes de nivel 3");
-            public static readonly CodeItem PendingCustomerCountTotal = Item(nameof(PendingCustomerCountTotal), "Clientes pendientes", "Total de clientes pendientes de afiliación");
             public static readonly CodeItem PendingsCountTotal = Item(nameof(PendingsCountTotal), "Pendientes", "Total de pendientes");
             public static readonly CodeItem PointsDue = Item(nameof(PointsDue), "Puntos adeudados", "Puntos adeudados del período");
             public static readonly CodeItem PointsDueToDate = Item(nameof(PointsDueToDate), "Puntos adeudados a la fecha", "Puntos adeudados hasta la fecha");
-            public static readonly CodeItem PointsNoPromotionTotalGrams = Item(nameof(PointsNoPromotionTotalGrams), "Gramos sin promoción", "Total de gramos sin promoción");
-            public static readonly CodeItem PointsPromotionTotalGrams = Item(nameof(PointsPromotionTotalGrams), "Gramos con promoción", "Total de gramos con promoción");
-            public static readonly CodeItem PromotionsCountTotal = Item(nameof(PromotionsCountTotal), "Promociones", "Total de promociones");
-            public static readonly CodeItem RegionId = Item(nameof(RegionId), "Región", "Identificador de la región");
             public static readonly CodeItem SalesPointsTotal = Item(nameof(SalesPointsTotal), "Puntos por compras", "Total de puntos por compras");
             public static readonly CodeItem SinceDate = Item(nameof(SinceDate), "Desde", "Fecha desde");
-            public static readonly CodeItem SubscriptionPointsTotal = Item(nameof(SubscriptionPointsTotal), "Puntos por alta", "Total de puntos por alta");
             public static readonly CodeItem ToDate = Item(nameof(ToDate), "Hasta", "Fecha hasta");
-            public static readonly CodeItem TotalCountDaysInProgram = Item(nameof(TotalCountDaysInProgram), "Días en el programa", "Total de días en el programa");
-            public static readonly CodeItem TotalDaysInFirstWeek = Item(nameof(TotalDaysInFirstWeek), "Días de la primera semana", "Cantidad de días de la primera semana");
-            public static readonly CodeItem TotalWeeks = Item(nameof(TotalWeeks), "Semanas", "Total de semanas");
         }
 
         /// <summary>Roles registered in the user management service.</summary>

@@ -1,9 +1,4 @@
-using System;
-using System.Collections.Generic;
 using VallaLio.Seed.NLayer.Data;
-using VallaLio.Seed.NLayer.Data.Ordering;
-using VallaLio.Seed.NLayer.Domain;
-using VallaLio.Seed.NLayer.Domain.Specification;
 using VallaLio.Solution.SmartLoyalty.Service.BaseDto;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.LocationContext
@@ -15,11 +10,6 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.LocationContext
         public LocationService(IDataContext context)
         {
             this.context = context;
-        }
-
-        private IDataView<Location, int> ViewLocation
-        {
-            get { return this.context.GetView<Location, int>(); }
         }
 
         /// <summary>
@@ -39,18 +29,6 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.LocationContext
             address.ZipCode = addressInfo.ZipCode;
             address.LocationId = addressInfo.LocationId;
             return address;
-        }
-
-        public IEnumerable<Location> QueryLocation(int pageIndex, int pageSize, ICollection<SortInfo> sortInfo, FilterInfo filterInfo)
-        {
-            var orderBy = new List<IOrderByExpression<Location>>();
-            foreach (var sort in sortInfo)
-            {
-                if (sort.Field.Equals("Name", StringComparison.InvariantCultureIgnoreCase))
-                    orderBy.Add(new OrderByExpression<Location, string>(l => l.Name, sort.Direction));
-            }
-
-            return ViewLocation.Query(pageIndex, pageSize, orderBy.ToArray(), new TrueSpecification<Location>());
         }
     }
 }
