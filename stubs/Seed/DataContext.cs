@@ -76,7 +76,8 @@ namespace VallaLio.Seed.NLayer.Data
 
         /// <summary>
         /// Creates the database with the tables of the model, then runs the SQL scripts that the model's
-        /// assembly embeds (tables that no entity maps); false when the database was there already.
+        /// assembly embeds (tables that no entity maps, their Guids in the char(36) columns of the entity
+        /// tables); false when the database was there already.
         /// </summary>
         public bool EnsureCreated()
         {
@@ -152,9 +153,8 @@ namespace VallaLio.Seed.NLayer.Data
         /// <summary>The little of SQL Server's dialect that MariaDB's MSSQL mode lacks.</summary>
         private static string ToMariaDb(string sql)
         {
-            sql = Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", RegexOptions.IgnoreCase);
             // Schemas and database names: MariaDB keeps every table in the one database of the connection.
-            sql = Regex.Replace(sql, @"\[(?:Sml|Admin|dbo|[^\]]*\.[^\]]*)\]\.", "", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\[(?:Sml|Admin|[^\]]*\.[^\]]*)\]\.", "", RegexOptions.IgnoreCase);
             // A select list's "alias = expression" items, as "expression AS alias".
             sql = Regex.Replace(sql, @"\bSELECT\b.*?\bFROM\b", select => Regex.Replace(select.Value,
                 @"(?<=\bSELECT\s+|,\s*)(\[\w+\]|\w+)\s*=\s*((?:[^,()]|\((?:[^()]|\([^()]*\))*\))+?)(?=\s*,|\s+FROM\b)", "$2 AS $1",
@@ -297,8 +297,6 @@ namespace VallaLio.Seed.NLayer.Data
 
             public T GetFirst(Specification<T> specification) { return GetFirst(specification.SatisfiedBy()); }
 
-            public IQueryable<T> Query() { return Set; }
-
             public IQueryable<T> Query(Expression<Func<T, bool>> filter) { return Set.Where(filter); }
 
             public IQueryable<T> Query(Specification<T> specification) { return Query(specification.SatisfiedBy()); }
@@ -322,8 +320,6 @@ namespace VallaLio.Seed.NLayer.Data
             public int Count(Specification<T> specification) { return Count(specification.SatisfiedBy()); }
 
             public bool Exists(Expression<Func<T, bool>> filter) { return Set.Any(filter); }
-
-            public bool Exists(Specification<T> specification) { return Exists(specification.SatisfiedBy()); }
 
             public void Reload(ref T entity, bool overwriteChanges) { context.Entry(entity).Reload(); }
         }

@@ -17,7 +17,6 @@ namespace VallaLio.Seed.NLayer.Domain
         IQueryable<T> GetAll();
         T GetFirst(Expression<Func<T, bool>> filter);
         T GetFirst(Specification<T> specification);
-        IQueryable<T> Query();
         IQueryable<T> Query(Expression<Func<T, bool>> filter);
         IQueryable<T> Query(Specification<T> specification);
         /// <summary>Page of the query; pageIndex starts at 1.</summary>
@@ -26,7 +25,6 @@ namespace VallaLio.Seed.NLayer.Domain
         int Count(Expression<Func<T, bool>> filter);
         int Count(Specification<T> specification);
         bool Exists(Expression<Func<T, bool>> filter);
-        bool Exists(Specification<T> specification);
         void Reload(ref T entity, bool overwriteChanges);
     }
 }
