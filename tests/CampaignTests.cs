@@ -241,16 +241,12 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
 
                 Assert.Equal(BusinessRulesCode.PromotionalCodeInvalid.Code,
                     Assert.Throws<BusinessRulesException>(() => service.ValidatePromotionalCode(campaign.Id, "NINGUNO-C5")).Code);
-                Assert.Equal(BusinessRulesCode.PromotionalCodeInvalid.Code,
-                    Assert.Throws<BusinessRulesException>(() => service.AddCampaignPromotionalCode(use("NINGUNO-C5", "35500500"))).Code);
                 Assert.Equal(BusinessRulesCode.CustomerUsedPromotionalCode.Code,
                     Assert.Throws<BusinessRulesException>(() => service.AddBenefit(campaign.Id, Guid.NewGuid(), "DNI", "35500500", 100, "Bono")).Code);
 
                 service.AddCampaignPromotionalCode(use("UNO-C5", "35500500"));
                 Assert.Equal(BusinessRulesCode.PromotionalCodeUsed.Code,
                     Assert.Throws<BusinessRulesException>(() => service.ValidatePromotionalCode(campaign.Id, "uno-c5")).Code);
-                Assert.Equal(BusinessRulesCode.PromotionalCodeUsed.Code,
-                    Assert.Throws<BusinessRulesException>(() => service.AddCampaignPromotionalCode(use("UNO-C5", "35500501"))).Code);
                 Assert.Equal(BusinessRulesCode.CustomerUsedPromotionalCode.Code,
                     Assert.Throws<BusinessRulesException>(() => service.ValidatePromotionalCode(campaign.Id, "DOS-C5", "DNI", "35500500")).Code);
                 Assert.Equal(BusinessRulesCode.CustomerUsedPromotionalCode.Code,

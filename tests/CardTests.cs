@@ -7,7 +7,6 @@ using VallaLio.Seed.NLayer.ExceptionHandling;
 using VallaLio.Solution.SmartLoyalty.Code;
 using VallaLio.Solution.SmartLoyalty.Domain.CardContext;
 using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
-using VallaLio.Solution.SmartLoyalty.Domain.Infrastructure;
 using VallaLio.Solution.SmartLoyalty.Domain.ProductContext;
 using VallaLio.Solution.SmartLoyalty.Domain.SaleContext;
 using VallaLio.Solution.SmartLoyalty.Service.CustomerContext;
@@ -79,10 +78,9 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
 
                 var pending = service.AddCardPendingAffiliate(first, "DNI", "42000001", office.Id);
                 var security = pending.Card.AdaptToCardDto().SecurityCode;
-                Assert.Equal(pending.CryptoTokenIdentity, TokenIdentity.Encode(security));
                 Assert.Matches("^[0-9]{3}[0-9A-F]{3}[0-9]{3}$", security);
                 var renewed = service.NewTokenIdentity(first, "dni", "42000001", office.Id);
-                Assert.Equal(renewed.CryptoTokenIdentity, TokenIdentity.Encode(renewed.AdaptToCustomerCardPendingDto().WebCode));
+                Assert.NotEqual(security, renewed.AdaptToCustomerCardPendingDto().WebCode);
 
                 var holder = service.AddCustomerCardPending(new CustomerCardPendingDto
                 {

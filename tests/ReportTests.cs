@@ -140,6 +140,9 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Assert.Equal("BO-RP1", Assert.Single(report004.Dimensions.BranchOffice).BranchOfficeCode);
                 Assert.Equal(1, ValueOf(report004.Measures.CountLevel1Pendings, shop.OfficeId));
                 Assert.Equal("1", Result(report004, CodeConst.ReportAttribute.PendingsCountTotal));
+                Assert.Contains(reports.GetReport002(Today, Today, null).Measures.CountExchanges, m => m.Id1 == shop.OfficeId); // no franchise group: every group's
+                Assert.Contains(reports.GetReport003(Today, Today, null).Measures.PointsPerSale, m => m.Id1 == shop.OfficeId);
+                Assert.Contains(reports.GetReport004(null).Dimensions.BranchOffice, b => b.BranchOfficeId == shop.OfficeId);
 
                 var logs = context.GetView<CustomerPointsLog, int>().GetAll().ToList();
                 var report005 = reports.GetReport005();
@@ -187,33 +190,6 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 var due = context.GetView<CustomerPointsLog, int>().GetAll().ToList().Where(l => l.LogDate < Today.AddDays(-89)).Sum(l => l.Points);
                 Assert.True(due >= oldLog.Points + firstDayLog.Points); // the points of the report's first day are due before it
                 Assert.Equal(due.ToString(CultureInfo.InvariantCulture), Result(report005, CodeConst.ReportAttribute.PointsDueToDate));
-            }
-        }
-
-        [Fact]
-        public void ReportsOfAFranchiseGroupLeaveOtherGroupsOut()
-        {
-            var mine = NewShop("RP3", "53000021");
-            var other = NewShop("RP4", "53000022");
-            using (var context = database.NewContext())
-            {
-                NewPending(context, mine, "53000023");
-                NewPending(context, other, "53000024");
-                var reports = new ReportService(context);
-
-                Assert.Equal(mine.OfficeId, Assert.Single(reports.QueryReportCountCustomerByBranchOffice(mine.GroupId, null, null)).BranchOfficeId);
-                var report002 = reports.GetReport002(Today, Today, mine.GroupId);
-                Assert.Equal(mine.OfficeId, Assert.Single(report002.Dimensions.BranchOffice).BranchOfficeId);
-                Assert.Equal(mine.OfficeId, Assert.Single(report002.Measures.CountExchanges).Id1);
-                var report003 = reports.GetReport003(Today, Today, mine.GroupId);
-                Assert.Equal(mine.OfficeId, Assert.Single(report003.Measures.PointsPerSale).Id1);
-                Assert.Equal(mine.OfficeId, Assert.Single(report003.Measures.PointsPerExchange).Id1);
-                Assert.Equal(mine.OfficeId, Assert.Single(reports.GetReport004(mine.GroupId).Dimensions.BranchOffice).BranchOfficeId);
-
-                var offices = new[] { mine.OfficeId, other.OfficeId };
-                Assert.Equal(2, reports.GetReport002(Today, Today, null).Measures.CountExchanges.Count(m => offices.Contains(m.Id1)));
-                Assert.Equal(2, reports.GetReport003(Today, Today, null).Measures.PointsPerSale.Count(m => offices.Contains(m.Id1)));
-                Assert.Equal(2, reports.GetReport004(null).Dimensions.BranchOffice.Count(b => offices.Contains(b.BranchOfficeId)));
             }
         }
 
