@@ -1,4 +1,3 @@
-using System.ComponentModel.DataAnnotations.Schema;
 namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
 {
     using VallaLio.Seed.NLayer.Domain;
@@ -8,6 +7,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
     using VallaLio.Solution.SmartLoyalty.Domain.SaleContext;
     using System.Collections.Generic;
     using System.ComponentModel.DataAnnotations;
+    using System.ComponentModel.DataAnnotations.Schema;
 
     public class CardPendingAffiliate : Entity<int>
     {

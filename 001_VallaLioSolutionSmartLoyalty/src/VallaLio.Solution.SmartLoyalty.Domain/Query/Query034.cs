@@ -1,14 +1,7 @@
 namespace VallaLio.Solution.SmartLoyalty.Domain.Query
 {
-    /// <summary>
-    /// The promotions a customer has already redeemed: one row (Result034) per promotion applied in a sale
-    /// of the customer that is not invalidated, whether the customer bought as a registered customer or as a
-    /// card holder pending affiliation.
-    /// {0} sales since (inclusive), {1} sales to (exclusive), {2} uid code, {3} uid serie,
-    /// {4} the promotion ids to look at, each written as &lt;i&gt;id&lt;/i&gt;.
-    /// </summary>
     internal class Query034
-    {
+    {//Busca las promociones canjeadas por un cliente: {0} desde, {1} hasta, {2} y {3} documento, {4} ids como <i>id</i>.
 
         public static string Sql
         {

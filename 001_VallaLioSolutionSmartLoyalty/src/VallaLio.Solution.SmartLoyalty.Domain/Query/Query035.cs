@@ -1,15 +1,7 @@
 namespace VallaLio.Solution.SmartLoyalty.Domain.Query
 {
-    /// <summary>
-    /// The active promotions that a point of sale must know from a given day and minute on, with their
-    /// composition: one row (Result032) per promotion detail (a promotion without groups or details gives
-    /// one row with those columns null).
-    /// {0} day and {1} minute of the day since which the promotion must still be valid;
-    /// {2} starting date, {3} expiring date, {4} starting minute, {5} expiring minute: the window, as text,
-    /// that the promotion's validity must overlap (each one null or empty for no bound).
-    /// </summary>
     internal class Query035
-    {
+    {//Busca las promociones activas para el punto de venta con su composicion: {0} dia y {1} minuto; {2} a {5} ventana como texto.
 
         public static string Sql
         {

@@ -1,12 +1,7 @@
 namespace VallaLio.Solution.SmartLoyalty.Domain.Query
 {
-    /// <summary>
-    /// The orphan articles: point-of-sale articles (SaleDetail.PosArticleRef, the franchise's article id) sold
-    /// without a matching article, one row (OrphanDto) per franchise group and franchise article, leaving out
-    /// those already settled in Admin.OrphanValid. No parameters.
-    /// </summary>
     internal class Query039
-    {
+    {//Busca los articulos huerfanos de las ventas que no estan en Admin.OrphanValid.
 
         public static string Sql
         {

@@ -1,11 +1,7 @@
 namespace VallaLio.Solution.SmartLoyalty.Domain.Query
 {
-    /// <summary>
-    /// Sets the article of the orphan sale details that Admin.OrphanValid matches to an article, then returns
-    /// one row with one column: 1 (true) once updated. No parameters.
-    /// </summary>
     internal class Query040
-    {
+    {//Asigna el articulo de Admin.OrphanValid a los detalles huerfanos y devuelve 1.
 
         public static string Sql
         {

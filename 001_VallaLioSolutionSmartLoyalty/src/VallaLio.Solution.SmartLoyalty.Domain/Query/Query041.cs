@@ -1,11 +1,7 @@
 namespace VallaLio.Solution.SmartLoyalty.Domain.Query
 {
-    /// <summary>
-    /// The settlement recorded in Admin.OrphanValid for a franchise article, if any: at most one row
-    /// (OrphanPatchedDto). {0} franchise group id, {1} franchise article id.
-    /// </summary>
     internal class Query041
-    {
+    {//Busca el articulo asignado a un articulo de franquicia: {0} franquicia, {1} articulo de franquicia.
 
         public static string Sql
         {

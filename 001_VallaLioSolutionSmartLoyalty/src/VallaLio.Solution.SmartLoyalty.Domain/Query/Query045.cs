@@ -1,11 +1,7 @@
 namespace VallaLio.Solution.SmartLoyalty.Domain.Query
 {
-    /// <summary>
-    /// The number of sales of a customer that are not invalidated: always one row (Result045).
-    /// {0} customer id.
-    /// </summary>
     internal class Query045
-    {
+    {//Busca la cantidad de compras no anuladas de un cliente: {0} cliente.
 
         public static string Sql
         {

@@ -1,13 +1,7 @@
 namespace VallaLio.Solution.SmartLoyalty.Domain.Query
 {
-    /// <summary>
-    /// Command: closes the card-holder pending affiliations of a registered customer (those with the uid of
-    /// the customer's person and no customer card yet), linking each to the customer's card: the same card if
-    /// the customer holds it, else the customer's first active card, else the customer's first card.
-    /// {0} customer id.
-    /// </summary>
     internal class Query047
-    {
+    {//Vincula las tarjetas pendientes del cliente con su tarjeta: {0} cliente.
 
         public static string Sql
         {

@@ -1,14 +1,7 @@
 namespace VallaLio.Solution.SmartLoyalty.Domain.Query
 {
-    /// <summary>
-    /// Makes the customer of a sale a candidate for a secondary gift: takes the first free secondary gift of
-    /// the location, of an activated campaign valid at the sale's date, for the sale and its customer (unless
-    /// the customer or the sale already has one), then returns one row (Result048) with the secondary gift
-    /// that this sale gave the customer, or null.
-    /// {0} location id (the state of the branch office), {1} sale id, {2} customer id.
-    /// </summary>
     internal class Query048
-    {
+    {//Asigna un regalo secundario al cliente de una venta y lo devuelve: {0} localidad, {1} venta, {2} cliente.
 
         public static string Sql
         {

@@ -124,8 +124,6 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
 
         public bool CustomerSpecial { get; set; }
 
-        public virtual ICollection<PromotionApply> AppliesTo { get; set; }
-
         #region Navegaciones
 
         /// <summary>
@@ -142,6 +140,11 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
         /// Navegación hacia las promociones aplicables por franquicias
         /// </summary>
         public virtual ICollection<PromotionApplyFranchise> ApplyFranchises { get; set; }
+
+        /// <summary>
+        /// Navegación hacia lo que aplica la promoción
+        /// </summary>
+        public virtual ICollection<PromotionApply> AppliesTo { get; set; }
 
         #endregion 
     }

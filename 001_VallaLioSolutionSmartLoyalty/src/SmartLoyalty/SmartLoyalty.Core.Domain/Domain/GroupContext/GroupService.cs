@@ -40,7 +40,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
 
         IDataView<GroupMarketingDivision, int> ViewGroupMarketingDivision
         {
-            get { return context.GetView<GroupMarketingDivision, int>(); }
+            get { return this.context.GetView<GroupMarketingDivision, int>(); }
         }
 
         #region PUBLIC METHODS
