@@ -18,7 +18,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext {
         public Service.ReportContext.Report.Report025
             GetReport025(Guid? franchiseGroupId,string timeZoneParam) {
             var localTimeZoneParam = TimeZoneInfo.FromSerializedString(timeZoneParam);
-            var localDate = DateTimeOffset.UtcNow.ToOffset(localTimeZoneParam.BaseUtcOffset);
+            var localDate = DateTimeOffset.UtcNow.ToOffset(localTimeZoneParam.GetUtcOffset(DateTime.UtcNow));
             var sqlWeeks = CreateWeeks(localDate);
             var weeks = new List<Service.ReportContext.Dimension.Week>
             {

@@ -70,13 +70,13 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
         public Report017 GetReport017(int? regionId, Guid? franchiseGroupId, DateTimeOffset? sinceDate, DateTimeOffset? toDate)
         {
             // incluyo el siguiente dia a la fecha hasta
-            toDate = toDate == null ? new DateTimeOffset?() : toDate.Value.AddDays(1).Date;
+            DateTimeOffset? toDatePlusOne = toDate == null ? new DateTimeOffset?() : toDate.Value.AddDays(1).Date;
 
             List<Result018> data = Context.ExecuteQuery<Result018, Query018>(
                                                                    regionId,
                                                                    franchiseGroupId,
                                                                    sinceDate,
-                                                                   toDate
+                                                                   toDatePlusOne
                                                                    )
                                                                    .ToList();
             return new Report017

@@ -67,8 +67,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                 },
             };
 
-            result.InputData.Add(new KeyValuePair<string, string>(ReportAttribute.SinceDate.Code, toDate.ToString(CultureInfo.InvariantCulture)));
-            result.InputData.Add(new KeyValuePair<string, string>(ReportAttribute.ToDate.Code, DateTimeOffset.UtcNow.Date.ToString(CultureInfo.InvariantCulture)));
+            result.InputData.Add(new KeyValuePair<string, string>(ReportAttribute.SinceDate.Code, sinceDate.ToString(CultureInfo.InvariantCulture)));
+            result.InputData.Add(new KeyValuePair<string, string>(ReportAttribute.ToDate.Code, toDate.ToString(CultureInfo.InvariantCulture)));
 
             result.ResultData.Add(new KeyValuePair<string, string>(ReportAttribute.PendingCustomerCountTotal.Code, customerList.Count.ToString(CultureInfo.InvariantCulture)));
 
@@ -89,7 +89,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                                                   franchiseGroupId, 
                                                   sinceDate, 
                                                   toDate.AddDays(1),
-                                                  clientTimeZoneInfo.BaseUtcOffset.ToString().Substring(0, 6))
+                                                  DateTimeOffset.UtcNow.ToOffset(clientTimeZoneInfo.GetUtcOffset(DateTime.UtcNow)).ToString("zzz", CultureInfo.InvariantCulture))
                 .ToList();
 
             var result = new Report024()
@@ -124,7 +124,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                                 select new Day()
                                 {
                                     Date = d.SaleDate.Date,
-                                    Id = d.SaleDate.Date.Day.ToString(CultureInfo.InvariantCulture) + d.SaleDate.Date.Month.ToString(CultureInfo.InvariantCulture),
+                                    Id = d.SaleDate.Date.ToString("yyyyMMdd", CultureInfo.InvariantCulture),
                                     WeekStars = ConstructDateFromWeekId(d.AlertWeekNumber, true),
                                     WeekEnds = ConstructDateFromWeekId(d.AlertWeekNumber, false)
                                 }).Distinct(new EqualityDay()).ToList(),
@@ -137,7 +137,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                                          {
                                              Id1 = d.BranchOfficeId,
                                              Id2 = d.UidCode + ":" + d.UidSerie,
-                                             Id3 = d.SaleDate.Date.Day.ToString(CultureInfo.InvariantCulture) + d.SaleDate.Date.Month.ToString(CultureInfo.InvariantCulture),
+                                             Id3 = d.SaleDate.Date.ToString("yyyyMMdd", CultureInfo.InvariantCulture),
                                              Value = d.SalesCount,
                                          }).ToList(),
                     MaxPointsBySale = (from d in saleList
@@ -146,7 +146,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                                        {
                                            Id1 = d.BranchOfficeId,
                                            Id2 = d.UidCode + ":" + d.UidSerie,
-                                           Id3 = d.SaleDate.Date.Day.ToString(CultureInfo.InvariantCulture) + d.SaleDate.Date.Month.ToString(CultureInfo.InvariantCulture),
+                                           Id3 = d.SaleDate.Date.ToString("yyyyMMdd", CultureInfo.InvariantCulture),
                                            Value = d.SalesCount,
                                        }).ToList(),
 
@@ -156,7 +156,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                                            {
                                                Id1 = d.BranchOfficeId,
                                                Id2 = d.UidCode + ":" + d.UidSerie,
-                                               Id3 = d.SaleDate.Date.Day.ToString(CultureInfo.InvariantCulture) + d.SaleDate.Date.Month.ToString(CultureInfo.InvariantCulture),
+                                               Id3 = d.SaleDate.Date.ToString("yyyyMMdd", CultureInfo.InvariantCulture),
                                                Value = d.SalesCount,
                                            }).ToList(),
                     MaxKgByBuy = (from d in saleList
@@ -165,7 +165,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                                   {
                                       Id1 = d.BranchOfficeId,
                                       Id2 = d.UidCode + ":" + d.UidSerie,
-                                      Id3 = d.SaleDate.Date.Day.ToString(CultureInfo.InvariantCulture) + d.SaleDate.Date.Month.ToString(CultureInfo.InvariantCulture),
+                                      Id3 = d.SaleDate.Date.ToString("yyyyMMdd", CultureInfo.InvariantCulture),
                                       Value = d.SalesCount,
                                   }).ToList(),
                     MaxFrequencyByWeek = (from d in saleList
@@ -174,7 +174,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                                           {
                                               Id1 = d.BranchOfficeId,
                                               Id2 = d.UidCode + ":" + d.UidSerie,
-                                              Id3 = d.SaleDate.Date.Day.ToString(CultureInfo.InvariantCulture) + d.SaleDate.Date.Month.ToString(CultureInfo.InvariantCulture),
+                                              Id3 = d.SaleDate.Date.ToString("yyyyMMdd", CultureInfo.InvariantCulture),
                                               Value = d.SalesCount,
                                           }).ToList()
                    },

@@ -31,7 +31,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
         {
             var timezoneinfo = TimeZoneInfo.FromSerializedString(timeZoneParam);
 
-            var date = DateTimeOffset.UtcNow.ToOffset(timezoneinfo.BaseUtcOffset).Date;
+            var date = DateTimeOffset.UtcNow.ToOffset(timezoneinfo.GetUtcOffset(DateTime.UtcNow)).Date;
 
             var weeks = this.CreateWeeks(date);
 

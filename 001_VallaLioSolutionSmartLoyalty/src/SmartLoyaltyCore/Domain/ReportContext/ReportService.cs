@@ -46,7 +46,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 			    counts.Add(new OneDimension<int, decimal>()
 			    {
                     Id1 = i + 1,
-			        Value = resultCollection.Where(c => iniDate <= c.FormDate && c.FormDate <= iniDate.AddDays(6)).Select(c => c.FormDate).Count()
+			        Value = resultCollection.Where(c => iniDate <= c.FormDate && c.FormDate < iniDate.AddDays(7)).Select(c => c.FormDate).Count()
 			    });
 
 				iniDate = iniDate.AddDays(7);

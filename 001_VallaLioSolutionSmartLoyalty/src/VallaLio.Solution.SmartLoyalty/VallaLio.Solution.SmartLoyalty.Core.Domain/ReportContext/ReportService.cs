@@ -134,7 +134,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
             TimeZoneInfo ukTime = TimeZoneInfo.FromSerializedString(timeZoneParam);
 
             // Execute query 013
-            var queryR = Context.ExecuteQuery<Result013, Query013>(ukTime.BaseUtcOffset.ToString().Substring(0, 6), sinceDate, toDate.AddDays(1), franchiseGroupId, regionId).ToList();
+            var queryR = Context.ExecuteQuery<Result013, Query013>(DateTimeOffset.UtcNow.ToOffset(ukTime.GetUtcOffset(DateTime.UtcNow)).ToString("zzz", CultureInfo.InvariantCulture), sinceDate, toDate.AddDays(1), franchiseGroupId, regionId).ToList();
 
             SvcRep.Report.Report014 report014 = new SvcRep.Report.Report014
             {

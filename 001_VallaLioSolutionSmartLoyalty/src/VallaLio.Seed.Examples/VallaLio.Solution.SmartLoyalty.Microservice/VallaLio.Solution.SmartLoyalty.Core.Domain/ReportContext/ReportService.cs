@@ -26,15 +26,15 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
             DateTimeOffset? toDatePlusOne = toDate == null ? (DateTimeOffset?)null : ((DateTimeOffset)toDate).AddDays(1);
             
             //Results
-            var Result019 = Context.ExecuteQuery<Result019, Query019>(sinceDate, toDatePlusOne, franchiseGroupId,regionId, myZone.BaseUtcOffset.ToString().Substring(0,6)).ToList();
+            var Result019 = Context.ExecuteQuery<Result019, Query019>(sinceDate, toDatePlusOne, franchiseGroupId,regionId, DateTimeOffset.UtcNow.ToOffset(myZone.GetUtcOffset(DateTime.UtcNow)).ToString("zzz", CultureInfo.InvariantCulture)).ToList();
             #region Report
             Report018 report18 = new Report018();
             //Dimensions
 
-            report18.Dimensions.SaleDate = Result019.Select(d => new VallaLio.Solution.SmartLoyalty.Service.ReportContext.Dimension.Day{Id=d.PromotionSaleDate.Day.ToString(CultureInfo.InvariantCulture) + d.PromotionSaleDate.Month.ToString(CultureInfo.InvariantCulture), Date = d.PromotionSaleDate.Date}).Distinct(new EqualityDay()).ToList();
+            report18.Dimensions.SaleDate = Result019.Select(d => new VallaLio.Solution.SmartLoyalty.Service.ReportContext.Dimension.Day{Id=d.PromotionSaleDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture), Date = d.PromotionSaleDate.Date}).Distinct(new EqualityDay()).ToList();
             report18.Dimensions.Promotions = Result019.Select(p => new Service.ReportContext.Dimension.Promotion{PromotionId=p.PromotionId, PromotionName=p.PromotionName}).Distinct(new EqualityPromotion()).ToList();
             //Measure
-            report18.Measures.PromotionAmount = Result019.Select(c => new Service.ReportContext.Measure.TwoDimension<string, int,int> { Id1 = c.PromotionSaleDate.Day.ToString(CultureInfo.InvariantCulture) + c.PromotionSaleDate.Month.ToString(CultureInfo.InvariantCulture), Id2=c.PromotionId, Value = c.Amount }).ToList();    
+            report18.Measures.PromotionAmount = Result019.Select(c => new Service.ReportContext.Measure.TwoDimension<string, int,int> { Id1 = c.PromotionSaleDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture), Id2=c.PromotionId, Value = c.Amount }).ToList();    
           
             //Calcular totales de promociones y usos a mostrar.
             var amountPromotions = Result019.GroupBy(p => p.PromotionId).Count();

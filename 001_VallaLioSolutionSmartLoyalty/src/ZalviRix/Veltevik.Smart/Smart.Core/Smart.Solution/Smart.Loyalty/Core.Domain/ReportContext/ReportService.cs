@@ -40,7 +40,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                     }).ToList()
                 }
             };
-            report020.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.FranchiseGroupTotal.Code, report020.Dimensions.BranchOffice.Count.ToString(CultureInfo.InvariantCulture)));
+            report020.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.FranchiseGroupTotal.Code, report020.Dimensions.BranchOffice.Select(d => d.FranchiseGroupId).Distinct().Count().ToString(CultureInfo.InvariantCulture)));
             report020.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerCountTotal.Code, report020.Measures.TotalCustomer.Sum(d => d.Value).ToString(CultureInfo.InvariantCulture)));
             return report020;
         }
