@@ -179,7 +179,6 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
 
                 dto = NewPromotionDto("reglas J28r");
                 dto.Id = service.AddPromotion(dto).Id;
-                dto.DeactivateNote = "baja";
                 Assert.Equal(BusinessRulesCode.PromotionCanNotDeactivate.Code, code(() => service.DeactivatePromotion(dto)));
                 dto.DeactivateNote = null;
                 dto.DeactivatedDate = DateTimeOffset.UtcNow;
@@ -221,9 +220,14 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
         {
             var utc = TimeZoneInfo.Utc.ToSerializedString();
             var ids = new Dictionary<string, int>();
+            int lastDayId;
             using (var context = database.NewContext())
             {
                 var service = new PromotionService(context);
+                var lastDay = service.GetPromotion(NewActive(service, NewPromotionDto("último día J28g")));
+                lastDay.ValidToDate = lastDay.ValidSinceDate; // test data: today is its last day
+                context.ApplyChanges();
+                lastDayId = lastDay.Id;
                 ids["active"] = NewActive(service, NewPromotionDto("activa J28f"));
                 ids["pending"] = service.AddPromotion(NewPromotionDto("pendiente J28f")).Id;
                 var tomorrow = NewPromotionDto("mañana J28f");
@@ -244,6 +248,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Assert.Equal(new[] { "active", "pending", "tomorrow" }, found("AvailableNotActive", utc));
                 Assert.Equal(new[] { "pending" }, found("StartingVigencyAndNotActive", utc));
                 Assert.Equal(new[] { "active" }, found("AvailableActiveAndVigency", utc));
+                Assert.Contains(service.QueryPromotion(1, 1000, new List<SortInfo>(), new FilterInfo { Spec = "AvailableActiveAndVigency", Value = utc }), p => p.Id == lastDayId); // all its last day
                 Assert.Equal(new[] { "active", "ended" }, found("ListPromotion", ids["active"] + "," + ids["ended"]));
                 Assert.Equal(4, service.CountPromotion(new FilterInfo { Spec = "FullSearch", Value = "J28f" }));
             }
@@ -313,6 +318,15 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Func<IEnumerable<string>> forOffice = () => service.QueryPromotion(1, 1000, new List<SortInfo>(), active, officeId)
                     .Select(p => ids.Single(i => i.Value == p.Id).Key).OrderBy(k => k);
                 Assert.Equal(new[] { "country", "office", "region", "state", "workday" }, forOffice());
+                Assert.Equal(5, service.QueryPromotion(1, 5, new List<SortInfo> { new SortInfo { Field = "Id", Direction = OrderDirection.Descending } }, active, officeId).Count());
+
+                // a time zone in daylight saving time, two hours ahead of its base offset: the later promotion's window is now there
+                var summer = TimeZoneInfo.CreateCustomTimeZone("Verano J29", TimeSpan.Zero, "Verano J29", "Verano J29", "Verano J29", new[]
+                {
+                    TimeZoneInfo.AdjustmentRule.CreateAdjustmentRule(DateTime.MinValue.Date, DateTime.MaxValue.Date, TimeSpan.FromHours(2),
+                        TimeZoneInfo.TransitionTime.CreateFixedDateRule(DateTime.MinValue, 1, 1), TimeZoneInfo.TransitionTime.CreateFixedDateRule(DateTime.MinValue.AddDays(1).AddTicks(-10000), 12, 31))
+                });
+                Assert.Contains(service.QueryPromotion(1, 1000, new List<SortInfo>(), new FilterInfo { Spec = "Active", Value = summer.ToSerializedString() }, officeId), p => p.Id == ids["later"]);
 
                 var calendar = new CalendarService(context);
                 var day = calendar.AddCalendar(holiday);

@@ -149,6 +149,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.PromotionContext
             ITypeAdapter adapter;
             
             adapter = TypeAdapterFactory.CreateTypeAdapter();
+            var deactivatedDate = promotion.DeactivatedDate;
             adapter.Adapt<Promotion>(
                 new
                 {
@@ -184,7 +185,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.PromotionContext
                 (promotionInfo.MarketingDivisions);
 
             if (promotionInfo.DeactivateNote != null)
-                promotion.DeactivatedDate = new DateTimeOffset(DateTime.Now);
+                promotion.DeactivatedDate = deactivatedDate ?? new DateTimeOffset(DateTime.Now);
 
             ViewPromotions.Modify(promotion);
             return promotion;
@@ -313,7 +314,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.PromotionContext
         }
         static Specification<Promotion> SpecPromotionByAvailable(TimeZoneInfo timeZone)
         {
-            DateTime now = DateTime.UtcNow.Add(timeZone.BaseUtcOffset);
+            DateTime now = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow));
             DateTime nowDate = now.Date;
 
             Specification<Promotion> spec = new DirectSpecification<Promotion>(
@@ -324,7 +325,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.PromotionContext
         }
         static Specification<Promotion> SpecPromotionByActive(IDataContext context, TimeZoneInfo timeZone)
         {
-            DateTime now = DateTime.UtcNow.Add(timeZone.BaseUtcOffset);
+            DateTime now = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow));
             DateTime nowDate = now.Date;
             int nowMins = (now.Minute + (now.Hour * 60));
             int tomorrowMins = (24 * 60) + nowMins;

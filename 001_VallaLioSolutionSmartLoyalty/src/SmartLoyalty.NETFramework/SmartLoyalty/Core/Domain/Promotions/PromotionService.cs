@@ -243,12 +243,12 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
                 throw BusinessRulesCode.PromotionNotExists.NewBusinessException();
             }
 
-            if (promotionInfo.DeactivatedDate != null && promotionInfo.DeactivateNote == null)
+            if (promotionInfo.DeactivatedDate != null && string.IsNullOrWhiteSpace(promotionInfo.DeactivateNote))
             {
                 throw BusinessRulesCode.PromotionDeactivateNote.NewBusinessException();
             }
 
-            if (promotion.ActivatedDate == null && promotionInfo.DeactivateNote != null)
+            if (promotion.ActivatedDate == null)
             {
                 throw BusinessRulesCode.PromotionCanNotDeactivate.NewBusinessException();
             }
@@ -317,7 +317,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
         /// </summary>
         public int GetMaxPromotionId()
         {
-            return this.ViewPromotions.GetAll().Max(p => p.Id);
+            return this.ViewPromotions.GetAll().Max(p => (int?)p.Id) ?? 0;
         }
 
         /// <summary>
@@ -430,12 +430,12 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
             Guid branchOffice)
         {
             IEnumerable<Promotion> prList = this.QueryPromotion(
-                pageIndex,
-                pageSize,
+                1,
+                int.MaxValue,
                 sortInfo,
                 filterInfo);
 
-            return this.PromotionsApplies(prList, branchOffice);
+            return this.PromotionsApplies(prList, branchOffice).Skip((pageIndex - 1) * pageSize).Take(pageSize);
         }
 
         /// <summary>
@@ -1011,7 +1011,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
 
         private static Specification<Promotion> SpecPromotionByAvailable(TimeZoneInfo timeZone)
         {
-            var date = DateTime.UtcNow.Add(timeZone.BaseUtcOffset);
+            var date = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow));
             DateTime nowDate = date.Date;
             Specification<Promotion> specification = new DirectSpecification<Promotion>(p => p.ActivatedDate.HasValue 
             && !p.DeactivatedDate.HasValue 
@@ -1021,7 +1021,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
 
         private static Specification<Promotion> SpecPromotionByVigencyNotActivated(TimeZoneInfo timeZone)
         {
-            var date = DateTime.UtcNow.Add(timeZone.BaseUtcOffset);
+            var date = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow));
             DateTime nowDate = date.Date;
             Specification<Promotion> specification = new DirectSpecification<Promotion>(p => !p.DeactivatedDate.HasValue);
             specification &= new DirectSpecification<Promotion>(p => nowDate <= p.ValidToDate);
@@ -1030,17 +1030,17 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
 
         private static Specification<Promotion> SpecPromotionAvailableActiveAndVigency(TimeZoneInfo timeZone)
         {
-            var now = DateTime.UtcNow.Add(timeZone.BaseUtcOffset);
+            var now = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow));
             Specification<Promotion> specification = new DirectSpecification<Promotion>(
                 p => p.ActivatedDate.HasValue && !p.DeactivatedDate.HasValue);
             specification &= new DirectSpecification<Promotion>(p => now >= p.ValidSinceDate);
-            specification &= new DirectSpecification<Promotion>(p => now <= p.ValidToDate);
+            specification &= new DirectSpecification<Promotion>(p => now.Date <= p.ValidToDate);
             return specification;
         }
 
         private static Specification<Promotion> SpecStartingVigencyAndNotActive(TimeZoneInfo timeZone)
         {
-            var date = DateTime.UtcNow.Add(timeZone.BaseUtcOffset);
+            var date = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow));
             DateTime nowDate = date.Date;
             Specification<Promotion> specification = new DirectSpecification<Promotion>(p => !p.ActivatedDate.HasValue );
             specification &= new DirectSpecification<Promotion>(p => nowDate <= p.ValidToDate);
@@ -1064,7 +1064,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
 
         private static Specification<Promotion> SpecPromotionByActiveWithForCustomer(IDataContext context, TimeZoneInfo timeZone)
         {
-            var date = DateTime.UtcNow.Add(timeZone.BaseUtcOffset);
+            var date = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow));
             DateTime nowDate = date.Date;
             int nowMins = date.Minute + (date.Hour * 60);
             int tomorrowMins = 1440 + nowMins;
