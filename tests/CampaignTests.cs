@@ -76,6 +76,8 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             using (var context = database.NewContext())
             {
                 var service = new CampaignService(context);
+                var older = service.AddCampaign(new CampaignDto { Name = "Otra C1", Description = "El mismo código", CreatedDate = DateTimeOffset.UtcNow });
+                context.GetView<PromotionalCode, int>().Add(new PromotionalCode { CampaignId = older.Id, Code = "BIENVENIDA-C1" });
                 var campaign = CodesCampaignWith(context, "BIENVENIDA-C1", "VERANO-C1");
                 Assert.True(service.ValidatePromotionalCode(campaign.Id, "bienvenida-c1"));
                 Assert.True(service.ValidatePromotionalCode(campaign.Id, "BIENVENIDA-C1", "DNI", "35100100"));
@@ -93,7 +95,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 var service = new CampaignService(context);
                 var campaign = CodesCampaignWith(context);
                 Assert.Equal("BIENVENIDA-C1", service.GetPromotionalCode("DNI", "35100100"));
-                Assert.Equal("BIENVENIDA-C1", service.ValidateReservePromotionalCode("BIENVENIDA-C1", "DNI", "35100100").Code);
+                Assert.Equal("BIENVENIDA-C1", service.ValidateReservePromotionalCode("bienvenida-c1", "DNI", "35100100").Code);
                 Assert.Null(service.ValidateReservePromotionalCode("VERANO-C1", "DNI", "35100100"));
                 var code = service.GetPromotionalCode("verano-c1");
                 Assert.Equal(code.Id, service.GetPromotionalCode(campaign.Id, "VERANO-C1").Id);
@@ -131,7 +133,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             {
                 var customer = new CustomerService(context).GetCustomer(customerId);
                 Assert.Equal(20 + 100, customer.Points);
-                Assert.Equal(CodeConst.EventType.BonusByCampaignPromotionalCode.Description, customer.PointsLog.Single(p => p.EventTypeCode == CodeConst.EventType.BonusByCampaignPromotionalCode.Code).Note);
+                Assert.Equal("Bono amigo", customer.PointsLog.Single(p => p.EventTypeCode == CodeConst.EventType.BonusByCampaignPromotionalCode.Code).Note);
                 Assert.Equal(customerId, new CampaignService(context).GetCampaignPromotionalCode(CodesCampaignWith(context).Id, "DNI", "35200200").CustomerId);
             }
         }

@@ -167,7 +167,6 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                     Assert.Throws<BusinessRulesException>(() => service.ActivateExchangeOption(new ExchangeOptionDto { Id = -1 })).Code);
 
                 var option = service.AddExchangeOption(NewOptionDto("llavero EO2", 80, article.Id)).AdaptToExchangeOptionDto();
-                option.DeactivateNote = "no se activó";
                 Assert.Equal(BusinessRulesCode.ExchangeOptionCanNotDeactivate.Code,
                     Assert.Throws<BusinessRulesException>(() => service.DeactivateExchangeOption(option)).Code);
                 option.DeactivateNote = null;

@@ -124,6 +124,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.ExchangeOptionContext
             }
 
             ITypeAdapter adapter = TypeAdapterFactory.CreateTypeAdapter();
+            var deactivatedDate = exchangeOption.DeactivatedDate;
 
             adapter.Adapt(new
             {
@@ -146,7 +147,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.ExchangeOptionContext
 
             if (exchangeOptionInfo.DeactivateNote != null)
             {
-                exchangeOption.DeactivatedDate = new DateTimeOffset(DateTime.Now);
+                exchangeOption.DeactivatedDate = deactivatedDate ?? new DateTimeOffset(DateTime.Now);
             }
 
             return exchangeOption;
@@ -293,7 +294,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.ExchangeOptionContext
 
         private static Specification<ExchangeOption> SpecExchangeOptionByActive(TimeZoneInfo timeZone)
         {
-            DateTime localDate = DateTime.UtcNow.Add(timeZone.BaseUtcOffset);
+            DateTime localDate = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow));
             
             DateTime nowDate = localDate.Date;
                        

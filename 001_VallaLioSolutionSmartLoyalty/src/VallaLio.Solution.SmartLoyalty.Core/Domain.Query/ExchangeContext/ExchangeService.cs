@@ -138,7 +138,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeContext
 
                     if (chances.Any(c => exchangeInfo.Detail.Any(d => c.ArticleId == d.ArticleId)))
                     {
-                        if (customer.CustomerChances.Where(c => !c.InvalidatedDate.HasValue).Sum(c => c.Chance.Amount) >= 40000)
+                        if (customer.CustomerChances.Where(c => !c.InvalidatedDate.HasValue).Sum(c => c.Chance.Amount) + exchangeInfo.Detail.Sum(d => chances.Where(c => c.ArticleId == d.ArticleId).Select(c => c.Amount).FirstOrDefault()) > 40000)
                         {
                             throw BusinessRulesCode.CustomerHasMaxExchangeChances.NewBusinessException();
                         }

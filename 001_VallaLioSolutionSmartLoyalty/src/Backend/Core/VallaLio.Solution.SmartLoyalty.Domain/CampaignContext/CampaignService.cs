@@ -423,7 +423,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
             }
 
             var campaignsPromotionalCodes = GetsCampaingPromotionalCodes(uidCode, uidSerie);
-            foreach (var campaignPromotionalCodeLocal in campaignsPromotionalCodes)
+            foreach (var campaignPromotionalCodeLocal in campaignsPromotionalCodes.Where(c => c.PromotionalCode.CampaignId == campaingId))
             {
                 campaignPromotionalCodeLocal.CustomerId = customerId;
 
@@ -431,7 +431,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
             }
 
             var customerService = new CustomerService(context);
-            customerService.NewCustomerPoints(customerId, CodeConst.EventType.BonusByCampaignPromotionalCode.Code, CodeConst.EventType.BonusByCampaignPromotionalCode.Description, benefitPoints);
+            customerService.NewCustomerPoints(customerId, CodeConst.EventType.BonusByCampaignPromotionalCode.Code, benefitDescription, benefitPoints);
             return true;
       }
 
@@ -462,7 +462,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
             foreach (var campaignPromotionalCode in campaignsPromotionalCodes.ToArray())
             {
                 var promotionalCode = ViewPromotionalCode.Get(campaignPromotionalCode.PromotionalCodeId);
-                if (promotionalCode.Code.Equals(code))
+                if (promotionalCode.Code.Equals(code, StringComparison.InvariantCultureIgnoreCase))
                 {
                     return promotionalCode;
                 }
@@ -523,7 +523,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
 
             ValidatePromotionalCode(campaign.Id, campaignPromotionalCodeInfo.PromotionalCode.Code);
 
-            PromotionalCode promotionalCode = ViewPromotionalCode.Query(p => p.Code.Equals(campaignPromotionalCodeInfo.PromotionalCode.Code, StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
+            PromotionalCode promotionalCode = ViewPromotionalCode.Query(p => p.Code.Equals(campaignPromotionalCodeInfo.PromotionalCode.Code, StringComparison.InvariantCultureIgnoreCase) && p.CampaignId == campaign.Id).FirstOrDefault();
 
             if (promotionalCode == null)
             {
@@ -586,28 +586,28 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
 
         private static Specification<Campaign> SpecCampaignByValidTo(TimeZoneInfo timeZone)
         {
-            DateTime nowDate = DateTime.UtcNow.Add(timeZone.BaseUtcOffset).Date;
+            DateTime nowDate = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow)).Date;
             Specification<Campaign> spec = new DirectSpecification<Campaign>(c => c.ActivatedDate.HasValue && c.ValidSince.HasValue && c.ValidSince <= nowDate && c.ValidTo.HasValue && nowDate <= c.ValidTo);
             return spec;
         }
 
         private static Specification<Campaign> SpecCampaignByValidSince(TimeZoneInfo timeZone)
         {
-            DateTime nowDate = DateTime.UtcNow.Add(timeZone.BaseUtcOffset).Date;
+            DateTime nowDate = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow)).Date;
             Specification<Campaign> spec = new DirectSpecification<Campaign>(c => c.ValidSince.HasValue && c.ValidSince >= nowDate);
             return spec;
         }
 
         private static Specification<Campaign> SpecCampaignByActivatedDate(TimeZoneInfo timeZone)
         {
-            DateTime nowDate = DateTime.UtcNow.Add(timeZone.BaseUtcOffset).Date;
+            DateTime nowDate = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow)).Date;
             Specification<Campaign> spec = new DirectSpecification<Campaign>(c => c.ActivatedDate.HasValue && c.ActivatedDate >= nowDate);
             return spec;
         }
 
         private static Specification<Campaign> SpecCampaignByCreatedDate(TimeZoneInfo timeZone)
         {
-            DateTime nowDate = DateTime.UtcNow.Add(timeZone.BaseUtcOffset).Date;
+            DateTime nowDate = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow)).Date;
             Specification<Campaign> spec = new DirectSpecification<Campaign>(c => c.CreatedDate >= nowDate);
             return spec;
         }

@@ -173,7 +173,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeOptionContext
                 throw BusinessRulesCode.ExchangeOptionDeactivateNote.NewBusinessException();
             }
 
-            if (!exchangeOption.ActivatedDate.HasValue && exchangeOptionInfo.DeactivateNote != null)
+            if (!exchangeOption.ActivatedDate.HasValue)
             {
                 throw BusinessRulesCode.ExchangeOptionCanNotDeactivate.NewBusinessException();
             }
@@ -390,7 +390,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeOptionContext
 
         private static Specification<ExchangeOption> SpecExchangeOptionByActive(TimeZoneInfo timeZone)
         {
-            DateTime nowDate = DateTime.UtcNow.Add(timeZone.BaseUtcOffset).Date;
+            DateTime nowDate = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow)).Date;
 
             Specification<ExchangeOption> specification = new DirectSpecification<ExchangeOption>(p => p.ActivatedDate.HasValue && !p.DeactivatedDate.HasValue);
 
@@ -401,7 +401,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeOptionContext
 
         private static Specification<ExchangeOption> SpecExchangeOptionByAvailable(TimeZoneInfo timeZone)
         {
-            DateTime nowDate = DateTime.UtcNow.Add(timeZone.BaseUtcOffset).Date;
+            DateTime nowDate = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow)).Date;
 
             Specification<ExchangeOption> specification = new DirectSpecification<ExchangeOption>(p => p.ActivatedDate.HasValue && !p.DeactivatedDate.HasValue);
 
@@ -412,7 +412,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeOptionContext
 
         private static Specification<ExchangeOption> SpecExchangeOptionByAvailableActiveAndVigency(TimeZoneInfo timeZone)
         {
-            DateTime nowDate = DateTime.UtcNow.Add(timeZone.BaseUtcOffset).Date;
+            DateTime nowDate = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow)).Date;
 
             Specification<ExchangeOption> specification = new DirectSpecification<ExchangeOption>(p => p.ActivatedDate.HasValue && !p.DeactivatedDate.HasValue);
 
