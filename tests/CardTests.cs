@@ -55,6 +55,8 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 var card = service.GetCard(id);
                 Assert.Equal(("OTRO TITULAR", (DateTime?)DateTime.Today.AddYears(2)), (card.Holder, card.ValidTo));
                 Assert.Equal(id, service.GetCard(number).Id);
+                Assert.Equal(id, service.GetCard(number, true).Id); // active from the day it is issued
+                Assert.Null(service.GetCard(number).AdaptToCardInfoDto().UidSerie); // no holder yet
 
                 Assert.Equal(BusinessRulesCode.CardExists.Code,
                     Assert.Throws<BusinessRulesException>(() => service.AddCard(new CardDto { Number = number })).Code);
@@ -146,8 +148,6 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
 
                 Assert.Equal(BusinessRulesCode.EditPendingCardNotBelongToBranchOffice.Code, Assert.Throws<BusinessRulesException>(() =>
                     service.ModifyUidInCardPending(new FixPendingCardDto { OldUidCode = "DNI", OldUidSerie = "43000001", UidCode = "DNI", UidSerie = "1", BranchOfficeId = other.Id })).Code);
-                Assert.Equal(BusinessRulesCode.CustomerIdAndCardNumberNotCompatible.Code, Assert.Throws<BusinessRulesException>(() =>
-                    service.ModifyUidInCardPending(new FixPendingCardDto { OldUidCode = "dni", OldUidSerie = "43000001", UidCode = "DNI", UidSerie = "1", BranchOfficeId = office.Id })).Code);
 
                 Assert.Equal(BusinessRulesCode.DeactivateCardNotExists.Code, Assert.Throws<BusinessRulesException>(() =>
                     service.DeactivateCustomerPendingCard(new CardDto { Number = old, FranchiseGroupId = group.Id, UidCode = "DNI", UidSerie = "43000001" })).Code);
@@ -223,8 +223,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 var office = FranchiseTests.NewOffice(context, FranchiseTests.NewGroup(context, users, "FG-CD5").Id, "BO-CD5");
                 var service = new CardService(context);
                 var pending = service.AddCardPendingAffiliate(Cards.NewNumber(), "DNI", "45000001", office.Id);
-                var points = PendingPoints("45000001", 10);
-                points.CardPendingAffiliateId = pending.Id;
+                var points = PendingPoints("45000001", 10); // the holder is found by the uid
                 points.Id = service.AddCardPendingAffiliatePoints(points).Id;
                 service.InvalidateCardPendingAffiliatePoints(points);
 

@@ -91,7 +91,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
 
             foreach (var cardPending in cardPendingAffiliate)
             {
-                if (!cardPending.CustomerUidCode.Equals(fixPendingCardDto.OldUidCode) || !cardPending.CustomerUidSerie.Equals(fixPendingCardDto.OldUidSerie))
+                if (!cardPending.CustomerUidCode.Equals(fixPendingCardDto.OldUidCode, StringComparison.InvariantCultureIgnoreCase) || !cardPending.CustomerUidSerie.Equals(fixPendingCardDto.OldUidSerie, StringComparison.InvariantCultureIgnoreCase))
                 {
                     throw BusinessRulesCode.CustomerIdAndCardNumberNotCompatible.NewBusinessException();
                 }
@@ -470,7 +470,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
             var now = DateTime.UtcNow.Date;
             Specification<Card> spec = new DirectSpecification<Card>(r =>
                 r.Number.Equals(number, StringComparison.InvariantCultureIgnoreCase) &&
-                r.ActivatedDate <= now &&
+                r.ActivatedDate < now.AddDays(1) &&
                 r.ValidSince <= now &&
                 ((r.ValidTo) == null || (r.ValidTo >= now)) &&
                 r.DeactivatedDate == null
@@ -545,7 +545,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
             
             CardPendingAffiliatePoints cardPendingAffiliatePoints = new CardPendingAffiliatePoints
             {
-                CardPendingAffiliateId = cardPendingAffiliatePointsInfo.CardPendingAffiliateId,
+                CardPendingAffiliateId = cardPendingAffiliate.Id,
                 Concept = cardPendingAffiliatePointsInfo.Concept,
                 ProcessedDate = DateTimeOffset.UtcNow,
                 Points = cardPendingAffiliatePointsInfo.Points

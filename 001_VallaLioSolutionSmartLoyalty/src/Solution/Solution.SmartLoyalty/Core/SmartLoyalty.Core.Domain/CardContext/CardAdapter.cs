@@ -112,8 +112,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
                 FranchiseGroupId = entity.BranchOffice.FranchiseGroupId,
                 FranchiseGroupName = entity.BranchOffice.FranchiseGroup.Name,
                 FranchiseGroupCode = entity.BranchOffice.FranchiseGroup.Code,
-                UidCode = entity.CardPendingAffiliate != null ? entity.CardPendingAffiliate.CustomerUidCode : entity.CustomerCard.Customer.Person.UidCode,
-                UidSerie = entity.CardPendingAffiliate != null ? entity.CardPendingAffiliate.CustomerUidSerie : entity.CustomerCard.Customer.Person.UidSerie,
+                UidCode = entity.CardPendingAffiliate != null ? entity.CardPendingAffiliate.CustomerUidCode : entity.CustomerCard == null ? null : entity.CustomerCard.Customer.Person.UidCode,
+                UidSerie = entity.CardPendingAffiliate != null ? entity.CardPendingAffiliate.CustomerUidSerie : entity.CustomerCard == null ? null : entity.CustomerCard.Customer.Person.UidSerie,
                 ExchangeActivated = entity.ExchangeActivated != null ? true : false
             };
 
