@@ -59,7 +59,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Assert.Null(pendingSale.CustomerId);
 
                 var customerInfo = NewCustomerDto("31222333", card, "BO-R1", users.GetUser(staff.UserId.Value).UserName);
-                customerInfo.Person.Address = new AddressDto { Street = " ", StreetNumber = "10", LocationId = FranchiseTests.NewLocation(context, "L-R1") };
+                customerInfo.Person.Address = new AddressDto { Street = "mitre", StreetNumber = "10", LocationId = FranchiseTests.NewLocation(context, "L-R1") };
                 var customer = new CustomerService(context).AddCustomer(customerInfo, users);
                 context.ApplyChanges(); // the caller's unit of work stores the pending sales linked to the customer
                 customerId = customer.Id;

@@ -84,6 +84,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 info.Person.LastName = "Ríos";
                 info.Person.Email = "rios@correo.com";
                 info.VisedAndFiled = true;
+                info.UserId = Guid.NewGuid(); // a request's user id is not the customer's login
                 service.ModifyCustomer(info, users);
 
                 service.AddCustomerCard(customerId, new CardDto { Number = newCard, BranchOfficeId = customer.RegisterById, ValidSince = DateTime.Today });

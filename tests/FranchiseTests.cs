@@ -67,7 +67,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 var locationId = NewLocation(context, "Rosario");
                 service.ModifyFranchiseGroup(new FranchiseGroupSaveDto
                 {
-                    Id = group.Id, UserId = group.UserId, Code = "FG-A1", Name = "norte", Email = "otro@fg.com",
+                    Id = group.Id, UserId = Guid.NewGuid(), Code = "FG-A1", Name = "norte", Email = "otro@fg.com", // a request's user id is not the group's login
                     Address = new AddressDto { Street = "san martín", StreetNumber = "100", LocationId = locationId },
                     Phones = new List<PhoneDto>()
                 }, users);
@@ -188,11 +188,13 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Assert.Equal(BusinessRulesCode.BranchOfficeActivatedDateCannotBeMinorToday.Code,
                     Assert.Throws<BusinessRulesException>(() => service.ActivateBranchOffice(new BranchOfficeDto { Id = office.Id, ActivatedDate = DateTimeOffset.UtcNow.AddDays(-2) })).Code);
                 Assert.Equal(BusinessRulesCode.BranchOfficeDeactivateWithoutActivate.Code,
-                    Assert.Throws<BusinessRulesException>(() => service.DeactivateBranchOffice(new BranchOfficeDto { Id = office.Id, DeactivateNote = "x" })).Code);
+                    Assert.Throws<BusinessRulesException>(() => service.DeactivateBranchOffice(new BranchOfficeDto { Id = office.Id })).Code);
                 Assert.Equal(BusinessRulesCode.BranchOfficeDeactivateNote.Code,
                     Assert.Throws<BusinessRulesException>(() => service.DeactivateBranchOffice(new BranchOfficeDto { Id = office.Id, DeactivatedDate = DateTimeOffset.UtcNow })).Code);
 
-                service.ActivateBranchOffice(new BranchOfficeDto { Id = office.Id, ActivatedDate = DateTimeOffset.UtcNow });
+                var from = DateTimeOffset.UtcNow.AddDays(2);
+                service.ActivateBranchOffice(new BranchOfficeDto { Id = office.Id, ActivatedDate = from });
+                Assert.Equal(from, service.GetBranchOffice(office.Id).ActivatedDate);
                 Assert.Equal(BusinessRulesCode.BranchOfficeIsAlreadyActivated.Code,
                     Assert.Throws<BusinessRulesException>(() => service.ActivateBranchOffice(new BranchOfficeDto { Id = office.Id, ActivatedDate = DateTimeOffset.UtcNow })).Code);
                 service.DeactivateBranchOffice(new BranchOfficeDto { Id = office.Id, DeactivateNote = "x" });
@@ -203,6 +205,8 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                     Assert.Throws<BusinessRulesException>(() => service.MigrateBranchOfficeToFranchiseGroup(new MigrateBranchOfficeDto { Id = office.Id, NewFranchiseGroupId = Guid.NewGuid() })).Code);
                 Assert.Equal(BusinessRulesCode.BranchOfficeByCodeNotExists.Code,
                     Assert.Throws<BusinessRulesException>(() => service.ModifyBranchOffice(new BranchOfficeDto { Id = Guid.NewGuid(), Code = "NONE", Phones = new List<PhoneDto>() })).Code);
+                Assert.Equal(BusinessRulesCode.DuplicateCode.Code, Assert.Throws<BusinessRulesException>(() => service.ModifyBranchOffice(
+                    new BranchOfficeDto { Id = NewOffice(context, groupId, "BO-D2").Id, Code = "bo-d1", Phones = new List<PhoneDto>() })).Code);
             }
         }
 

@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using VallaLio.Business.Membership.Helper;
+using VallaLio.Business.Membership.Service.BaseDto;
 using VallaLio.Business.Membership.Service.UserManagement;
 using VallaLio.Seed.NLayer.Data;
 using VallaLio.Seed.NLayer.ExceptionHandling;
 using VallaLio.Solution.SmartLoyalty.Code;
+using VallaLio.Solution.SmartLoyalty.Domain.CustomerContext;
 using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext;
 using VallaLio.Solution.SmartLoyalty.Domain.GroupContext;
+using VallaLio.Solution.SmartLoyalty.Domain.PersonContext;
 using VallaLio.Solution.SmartLoyalty.Service.BaseDto;
 using VallaLio.Solution.SmartLoyalty.Service.FranchiseContext;
 using VallaLio.Solution.SmartLoyalty.Service.GroupContext;
@@ -65,12 +69,13 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 var info = FranchiseAdapter.AdaptToFranchiseStaffDto(staff);
                 var save = new FranchiseStaffSaveDto
                 {
-                    Id = staff.Id, UserId = info.UserId, FranchiseGroupId = group.Id, StaffRoleCode = "Seller", Roles = new List<string>(),
+                    Id = staff.Id, UserId = users.GetUser("FAFG-S1").Id, FranchiseGroupId = group.Id, StaffRoleCode = "Seller", Roles = new List<string>(),
                     Staff = info.Staff, DeactivateNote = "baja"
                 };
                 save.Staff.Person.LastName = "gómez";
                 service.ModifyFranchiseStaff(save, users);
                 Assert.Equal("gómez", users.GetUser(staff.UserId.Value).LastName);
+                Assert.Equal("Administrator", users.GetUser("FAFG-S1").LastName); // the request's user id is not the staff's login
             }
             using (var context = database.NewContext())
             {
@@ -107,6 +112,10 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             using (var context = database.NewContext())
             {
                 var service = new GroupService(context);
+                var earlier = new UserDto();
+                earlier.SetUserName("GS27555666DNI");
+                earlier.SetPassword("propia");
+                users.AddUser(earlier).IsActive = false; // a switched-off login of the person's, with a password of its own
                 var staff = service.AddGroupStaff(new GroupStaffSaveDto
                 {
                     StaffRoleCode = CodeConst.StaffRole.GroupEmployee.Code, Roles = new List<string> { "Marketing" }, Staff = NewStaffDto("27555666", "ana", "luz")
@@ -114,6 +123,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
 
                 var login = users.GetUser("GS27555666DNI");
                 Assert.Equal(login.Id, staff.UserId);
+                Assert.Equal(UserHelper.GetCryptoPass(login.UserName, "propia", login.GetCryptoPass()), login.GetCryptoPass());
                 Assert.Equal(CodeConst.Scope.Group.Code, login.Attributes.Single(a => a.AttributeCode == CodeConst.Attribute.Scope.Code).Value);
                 Assert.Equal(CodeConst.StaffRole.GroupEmployee.Code, login.Attributes.Single(a => a.AttributeCode == CodeConst.Attribute.StaffRole.Code).Value);
                 Assert.Equal(staff.Id.ToString(), login.Attributes.Single(a => a.AttributeCode == CodeConst.Attribute.GroupStaffId.Code).Value);
@@ -122,7 +132,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Assert.False(info.IsCustomer);
                 service.ModifyGroupStaff(new GroupStaffSaveDto
                 {
-                    Id = staff.Id, UserId = info.UserId, StaffRoleCode = "Manager", Roles = new List<string>(), Staff = info.Staff
+                    Id = staff.Id, UserId = users.AddUser(new UserDto()).Id, StaffRoleCode = "Manager", Roles = new List<string>(), Staff = info.Staff
                 }, users);
                 Assert.Equal("Manager", users.GetUser(staff.UserId.Value).Attributes.Single(a => a.AttributeCode == CodeConst.Attribute.StaffRole.Code).Value);
 
@@ -148,6 +158,39 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 context.GetView<GroupMarketingDivision, int>().Add(new GroupMarketingDivision { Name = "Interior" });
                 context.ApplyChanges();
                 Assert.Contains(service.GetGroupMarketingDivisions(), d => d.Name == "Interior");
+            }
+        }
+
+        [Fact]
+        public void GroupStaffWhoIsACustomerMustKeepTheCustomersDataAndShowsNoCardWhenNoneIsActive()
+        {
+            Guid customerId;
+            using (var context = database.NewContext())
+                customerId = ExchangeTests.NewCustomerWithPoints(context, users, "GS3", "37666777", 20).Id;
+            using (var context = database.NewContext())
+            {
+                var customer = new CustomerService(context).GetCustomer(customerId);
+                var blankEmail = new StaffDto { Person = customer.Person.AdaptPersonDto() };
+                blankEmail.Person.Email = " ";
+                Assert.Equal(BusinessRulesCode.StaffCustomerModifyNotAllowed.Code, Assert.Throws<BusinessRulesException>(() => new GroupService(context).AddGroupStaff(
+                    new GroupStaffSaveDto { StaffRoleCode = "Manager", Roles = new List<string>(), Staff = blankEmail }, users)).Code);
+            }
+            Guid staffId;
+            using (var context = database.NewContext())
+            {
+                var customer = new CustomerService(context).GetCustomer(customerId);
+                staffId = new GroupService(context).AddGroupStaff(new GroupStaffSaveDto
+                {
+                    StaffRoleCode = "Manager", Roles = new List<string>(), Staff = new StaffDto { Person = customer.Person.AdaptPersonDto() }
+                }, users).Id;
+                customer.ActiveCard.Card.DeactivatedDate = DateTimeOffset.UtcNow; // test data: the customer's one card deactivated
+                context.ApplyChanges();
+            }
+            using (var context = database.NewContext())
+            {
+                var info = GroupAdapter.AdaptToGroupStaffDto(new GroupService(context).GetGroupStaff(staffId));
+                Assert.True(info.IsCustomer);
+                Assert.Null(info.CustomerCardNumber);
             }
         }
     }

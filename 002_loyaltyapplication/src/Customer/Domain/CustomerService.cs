@@ -207,7 +207,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
                 throw new BusinessRulesException(BusinessRulesCode.CustomerNotExists.Message, BusinessRulesCode.CustomerNotExists.Code);
             }
 
-            var user = userManagementSvc.GetUser(customerInfo.UserId);
+            var user = userManagementSvc.GetUser(customer.UserId);
             user.Email = string.IsNullOrWhiteSpace(customerInfo.Person.Email) ? "nomail@none.com" : customerInfo.Person.Email;
             user.UidSerie = customerInfo.Person.UidSerie;
             user.UidCode = customerInfo.Person.UidCode;
@@ -512,7 +512,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
                     })
                 .ToList();
 
-            var pointsBeforeStarting = customer.PointsLog.Where(r => r.LogDate <= fromDate).Sum(r => r.Points);
+            var pointsBeforeStarting = customer.PointsLog.Where(r => r.LogDate < fromDate).Sum(r => r.Points);
 
             foreach(var item in customerMovementsDto.PointsMovements.OrderBy(r => r.Date))
             {
@@ -981,7 +981,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
             customer.UserId = user.Id;
             
             if(person.Address != null 
-                && string.IsNullOrWhiteSpace(person.Address.Street)) 
+                && !string.IsNullOrWhiteSpace(person.Address.Street)) 
             {
                 this.NewCustomerPoints(customer.Id, CodeConst.EventType.BonusByComplementaryDataForm.Code, CodeConst.EventType.BonusByComplementaryDataForm.Description);
             }

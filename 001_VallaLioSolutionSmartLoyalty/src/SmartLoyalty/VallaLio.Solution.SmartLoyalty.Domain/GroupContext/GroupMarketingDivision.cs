@@ -16,6 +16,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
         {
             this.Promotions = new HashSet<Promotion>();
             this.ExchangeOptions = new HashSet<ExchangeOption>();
+            this.BranchOffices = new HashSet<BranchOffice>();
         }
 
         /// <summary>

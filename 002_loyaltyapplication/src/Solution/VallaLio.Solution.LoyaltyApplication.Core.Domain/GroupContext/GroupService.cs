@@ -167,7 +167,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.GroupContext
             // Update GroupStaff
             ITypeAdapter Adapter = TypeAdapterFactory.CreateTypeAdapter();
 
-            var user = userManagementSvc.GetUser(groupStaffInfo.UserId);
+            var user = userManagementSvc.GetUser(groupStaff.UserId.Value);
             user.Email = groupStaffInfo.Staff.Person.Email;
             user.UidSerie = groupStaffInfo.Staff.Person.UidSerie;
             user.UidCode = groupStaffInfo.Staff.Person.UidCode;
@@ -180,7 +180,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.GroupContext
             var staffSvc = new StaffService(context);                     
             staffSvc.UpdateStaff(groupStaffInfo.Staff, groupStaff.Staff);
 
-            groupStaffInfo.DeactivatedDate = groupStaffInfo.DeactivateNote == null ? (DateTimeOffset?)null : DateTimeOffset.Now;
+            groupStaffInfo.DeactivatedDate = groupStaffInfo.DeactivateNote == null ? (DateTimeOffset?)null : groupStaff.DeactivatedDate ?? DateTimeOffset.Now;
             Adapter.Adapt(new
             {
                 groupStaffInfo.StaffRoleCode,

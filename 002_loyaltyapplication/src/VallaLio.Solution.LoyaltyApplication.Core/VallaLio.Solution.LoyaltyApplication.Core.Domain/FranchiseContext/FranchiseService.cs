@@ -104,13 +104,13 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext
 
             if (!franchiseGroup.Code.Equals(franchiseInfo.Code))
             {
-                if (EvalExistsFranchiseGroup(franchiseInfo.Code))
+                if (EvalExistsFranchiseGroup(franchiseInfo.Code, franchiseGroup.Id))
                 {
                     throw new BusinessRulesException(BusinessRulesCode.DuplicateUid.Message, BusinessRulesCode.DuplicateUid.Code);
                 }
             }
 
-            var user = userManagementApplicationSvc.GetUser(franchiseInfo.UserId);
+            var user = userManagementApplicationSvc.GetUser(franchiseGroup.UserId);
 
             user.Email = franchiseInfo.Email;
 
@@ -147,7 +147,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext
             
             var typeAdapter = TypeAdapterFactory.CreateTypeAdapter();
 
-            var user = userManagementSvc.GetUser(franchiseStaffInfo.UserId);
+            var user = userManagementSvc.GetUser(strffFranchiseSaved.UserId.Value);
 
             user.Email = franchiseStaffInfo.Staff.Person.Email;
             
@@ -164,7 +164,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext
             var staffService = new StaffService(context);
 
             staffService.UpdateStaff(franchiseStaffInfo.Staff, strffFranchiseSaved.Staff);
-            franchiseStaffInfo.DeactivatedDate = franchiseStaffInfo.DeactivateNote != null ? (DateTimeOffset?)DateTimeOffset.Now : null;
+            franchiseStaffInfo.DeactivatedDate = franchiseStaffInfo.DeactivateNote != null ? (DateTimeOffset?)(strffFranchiseSaved.DeactivatedDate ?? DateTimeOffset.Now) : null;
 
             typeAdapter.Adapt(new {franchiseStaffInfo.StaffRoleCode, franchiseStaffInfo.DeactivatedDate, franchiseStaffInfo.DeactivateNote}, strffFranchiseSaved);
 
@@ -204,9 +204,14 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext
                 throw new BusinessRulesException(BusinessRulesCode.BranchOfficeDeactivateWithoutActivate.Message, BusinessRulesCode.BranchOfficeDeactivateWithoutActivate.Code);
             }
 
+            if (EvalExistsBranchOffice(branchOfficeInfo.Code, branchOfficeSaved.Id))
+            {
+                throw BusinessRulesCode.DuplicateCode.NewBusinessException();
+            }
+
             MergeBranchOfficePhone(branchOfficeInfo, branchOfficeSaved);
 
-            branchOfficeInfo.DeactivatedDate = branchOfficeInfo.DeactivateNote != null ? (DateTimeOffset?)DateTimeOffset.Now : null;
+            branchOfficeInfo.DeactivatedDate = branchOfficeInfo.DeactivateNote != null ? (DateTimeOffset?)(branchOfficeSaved.DeactivatedDate ?? DateTimeOffset.Now) : null;
             
             var locationSvc = new LocationContext.LocationService(context);
 

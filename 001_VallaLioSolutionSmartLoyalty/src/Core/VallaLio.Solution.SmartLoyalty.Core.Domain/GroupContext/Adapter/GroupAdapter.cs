@@ -36,7 +36,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
                 DependOf = entity.DependOf.AdaptToGroupStaffDto(),
                 Staff = entity.Staff.AdaptToStaffDto(),
                 IsCustomer = entity.Staff.Person.Customer != null,
-                CustomerCardNumber = entity.Staff.Person.Customer == null ? null : entity.Staff.Person.Customer.ActiveCard.Card.Number
+                CustomerCardNumber = entity.Staff.Person.Customer == null || entity.Staff.Person.Customer.ActiveCard == null ? null : entity.Staff.Person.Customer.ActiveCard.Card.Number
             };
         }
 

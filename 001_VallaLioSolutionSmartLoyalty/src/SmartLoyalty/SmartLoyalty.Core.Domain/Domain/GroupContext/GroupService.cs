@@ -169,7 +169,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
 
             TrimGroupStaff(groupStaffInfo);
 
-            var user = userManagementSvc.GetUser(groupStaffInfo.UserId);
+            var user = userManagementSvc.GetUser(groupStaff.UserId.Value);
 
             user.Email = groupStaffInfo.Staff.Person.Email;
             user.UidSerie = groupStaffInfo.Staff.Person.UidSerie;
@@ -186,7 +186,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
 
             staffSvc.UpdateStaff(groupStaffInfo.Staff, groupStaff.Staff);
 
-            groupStaffInfo.DeactivatedDate = groupStaffInfo.DeactivateNote != null ? (DateTimeOffset?)DateTimeOffset.UtcNow : null;
+            groupStaffInfo.DeactivatedDate = groupStaffInfo.DeactivateNote != null ? (DateTimeOffset?)(groupStaff.DeactivatedDate ?? DateTimeOffset.UtcNow) : null;
 
             GroupAdapter.AdaptToGroupStaff(groupStaffInfo, groupStaff);
 
@@ -369,11 +369,11 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
 
         private bool VerifyCustomerBasicData(Customer customer, GroupStaffSaveDto staff)
         {
-            return staff.Staff.Person.FirstName.Equals(customer.Person.FirstName, StringComparison.CurrentCultureIgnoreCase)
-                   && staff.Staff.Person.LastName.Equals(customer.Person.LastName, StringComparison.CurrentCultureIgnoreCase)
-                   && staff.Staff.Person.Email.Equals(customer.Person.Email, StringComparison.CurrentCultureIgnoreCase)
-                   && staff.Staff.Person.UidCode.Equals(customer.Person.UidCode, StringComparison.CurrentCultureIgnoreCase)
-                   && staff.Staff.Person.UidSerie.Equals(customer.Person.UidSerie, StringComparison.CurrentCultureIgnoreCase);
+            return string.Equals(staff.Staff.Person.FirstName, customer.Person.FirstName, StringComparison.CurrentCultureIgnoreCase)
+                   && string.Equals(staff.Staff.Person.LastName, customer.Person.LastName, StringComparison.CurrentCultureIgnoreCase)
+                   && string.Equals(staff.Staff.Person.Email, customer.Person.Email, StringComparison.CurrentCultureIgnoreCase)
+                   && string.Equals(staff.Staff.Person.UidCode, customer.Person.UidCode, StringComparison.CurrentCultureIgnoreCase)
+                   && string.Equals(staff.Staff.Person.UidSerie, customer.Person.UidSerie, StringComparison.CurrentCultureIgnoreCase);
         }
 
         private MasiveEmployeePointsAsignationDto AsignPointToEmployee(MasiveEmployeePointsAsignationDto employeePointsAsignationInfo, int points, ICustomerApplicationService customerSvc)

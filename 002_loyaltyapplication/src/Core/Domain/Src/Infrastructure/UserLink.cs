@@ -82,7 +82,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.Infrastructure
                 user.SetAttributeValue(CodeConst.Attribute.StaffRole.Code, (string)data.StaffRoleCode, true);
 
             user.SetUserName(UserName);
-            user.SetPassword(Password);
+            if (userFromSvc == null)
+                user.SetPassword(Password);
             return userFromSvc == null ? userManagementSvc.AddUser(user) : userManagementSvc.ModifyUser(user);
         }
     }

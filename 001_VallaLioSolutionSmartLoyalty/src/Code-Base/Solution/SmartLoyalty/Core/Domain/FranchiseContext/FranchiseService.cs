@@ -69,7 +69,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 		{
 			var branchOfficeActivated = this.EnableBranOffice(branOfficeInfo);
 			this.context.ApplyChanges();
-			return branchOfficeActivated.ActivatedDate.HasValue;
+			return branchOfficeActivated.ActivatedDate.HasValue && !branchOfficeActivated.DeactivatedDate.HasValue;
 		}
 
 		internal FranchiseGroup AddFranchiseGroup(FranchiseGroupSaveDto franchiseInfo, IUserManagementApplicationService userManagementSvc)
@@ -708,7 +708,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 			//Fin verifica cliente antes de modificar persona y staff
 
 			//Actualizar Usuario
-			var user = userManagementSvc.GetUser(franchiseStaffInfo.UserId);
+			var user = userManagementSvc.GetUser(staff.UserId.Value);
 			user.Email = franchiseStaffInfo.Staff.Person.Email;
 			user.UidSerie = franchiseStaffInfo.Staff.Person.UidSerie;
 			user.UidCode = franchiseStaffInfo.Staff.Person.UidCode;
@@ -725,7 +725,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 			//Fin actualizar personas
 
 			//Actualiza franquiciado
-			franchiseStaffInfo.DeactivatedDate = franchiseStaffInfo.DeactivateNote != null ? (DateTimeOffset?)DateTimeOffset.UtcNow : null;
+			franchiseStaffInfo.DeactivatedDate = franchiseStaffInfo.DeactivateNote != null ? (DateTimeOffset?)(staff.DeactivatedDate ?? DateTimeOffset.UtcNow) : null;
 			FranchiseAdapter.AdaptToFranchiseStaff(franchiseStaffInfo, staff);
 			//Fin actualizar franquiciado
 
@@ -743,13 +743,13 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 				throw new BusinessRulesException(string.Format("No existe la franquicia solicitada. Id: {0}, Name: {1}", franchiseInfo.Id, franchiseInfo.Name), "FranchiseNotExists");
 			}
 
-			if (!result.Code.Equals(franchiseInfo.Code) && EvalExistsFranchiseGroup(franchiseInfo.Code))
+			if (!result.Code.Equals(franchiseInfo.Code) && EvalExistsFranchiseGroup(franchiseInfo.Code, result.Id))
 			{
 				throw new BusinessRulesException(BusinessRulesCode.DuplicateUid.Message, BusinessRulesCode.DuplicateUid.Code);
 			}
 
 			//Actualiza Usuario
-			var user = userManagementApplicationSvc.GetUser(franchiseInfo.UserId);
+			var user = userManagementApplicationSvc.GetUser(result.UserId);
 			user.Email = franchiseInfo.Email;
 			user.UidSerie = franchiseInfo.Code;
 			user.UidCode = CodeConst.UidType.FranchiseGroupCode.Code;
@@ -800,11 +800,16 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 				throw BusinessRulesCode.BranchOfficeDeactivateWithoutActivate.NewBusinessException();
 			}
 
+			if (this.EvalExistsBranchOffice(branchOfficeInfo.Code, branchOffice.Id))
+			{
+				throw BusinessRulesCode.DuplicateCode.NewBusinessException();
+			}
+
 			//Actualiza Telefóno
 			this.MergeBranchOfficePhone(branchOfficeInfo, branchOffice);
 			//Fin Telefóno
 
-			branchOfficeInfo.DeactivatedDate = branchOfficeInfo.DeactivateNote != null ? (DateTimeOffset?)DateTimeOffset.UtcNow : null;
+			branchOfficeInfo.DeactivatedDate = branchOfficeInfo.DeactivateNote != null ? (DateTimeOffset?)(branchOffice.DeactivatedDate ?? DateTimeOffset.UtcNow) : null;
 
 			//Actualiza Dirección
 			var locationSvc = new LocationService(this.context);
@@ -844,7 +849,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 				return branpOffice;
 			}
 
-            branpOffice.ActivatedDate = DateTimeOffset.UtcNow;
+            branpOffice.ActivatedDate = branOfficeInfo.ActivatedDate;
             branpOffice.DeactivateNote = null;
             branpOffice.DeactivatedDate = null;
             this.ViewBranchOffice.Modify(branpOffice);
@@ -867,7 +872,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 			}
             branchOfficeInfo.DeactivateNote = branchOfficeInfo.DeactivateNote == null ? null : branchOfficeInfo.DeactivateNote.Trim();
 
-            if (branpOffice.ActivatedDate == null && branchOfficeInfo.DeactivateNote != null)
+            if (branpOffice.ActivatedDate == null)
 			{
 				throw BusinessRulesCode.BranchOfficeDeactivateWithoutActivate.NewBusinessException();
 			}
@@ -1036,16 +1041,16 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 		private bool EvalExistsManualExchangeEnabled(Guid branchoOfficeId)
 		{
 			var currentManualexchangeEnabled = this.GetManualExchangeEnabled(branchoOfficeId);
-			return (currentManualexchangeEnabled != null) && branchoOfficeId.Equals(currentManualexchangeEnabled.BranchOfficeId);
+			return (currentManualexchangeEnabled != null) && branchoOfficeId.Equals(currentManualexchangeEnabled.BranchOfficeId) && !currentManualexchangeEnabled.DeactivatedDate.HasValue;
 		}
 
 		private bool VerifyCustomerBasicData(Customer customer, FranchiseStaffSaveDto staff)
 		{
-			return staff.Staff.Person.FirstName.Equals(customer.Person.FirstName, StringComparison.CurrentCultureIgnoreCase)
-				&& staff.Staff.Person.LastName.Equals(customer.Person.LastName, StringComparison.CurrentCultureIgnoreCase)
-				&& staff.Staff.Person.Email.Equals(customer.Person.Email, StringComparison.CurrentCultureIgnoreCase)
-				&& staff.Staff.Person.UidCode.Equals(customer.Person.UidCode, StringComparison.CurrentCultureIgnoreCase)
-				&& staff.Staff.Person.UidSerie.Equals(customer.Person.UidSerie, StringComparison.CurrentCultureIgnoreCase);
+			return string.Equals(staff.Staff.Person.FirstName, customer.Person.FirstName, StringComparison.CurrentCultureIgnoreCase)
+				&& string.Equals(staff.Staff.Person.LastName, customer.Person.LastName, StringComparison.CurrentCultureIgnoreCase)
+				&& string.Equals(staff.Staff.Person.Email, customer.Person.Email, StringComparison.CurrentCultureIgnoreCase)
+				&& string.Equals(staff.Staff.Person.UidCode, customer.Person.UidCode, StringComparison.CurrentCultureIgnoreCase)
+				&& string.Equals(staff.Staff.Person.UidSerie, customer.Person.UidSerie, StringComparison.CurrentCultureIgnoreCase);
 		}
 	}
 }
