@@ -108,6 +108,9 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 var disabled = service.ModifyProduct(new ProductDto { Id = productId, Name = "Alfajor PT2", ProductGroupId = usedGroupId, DisableNote = "discontinuado" });
                 Assert.NotNull(service.GetProduct(productId).DisabledDate);
                 Assert.Equal("discontinuado", disabled.DisableNote);
+                var since = disabled.DisabledDate;
+                service.ModifyProduct(new ProductDto { Id = productId, Name = "Alfajor PT2 grande", ProductGroupId = usedGroupId, DisableNote = "discontinuado" });
+                Assert.Equal(since, service.GetProduct(productId).DisabledDate); // a later change keeps the date it was disabled
             }
         }
     }

@@ -75,6 +75,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Assert.Equal("Pérez", dto.Responsibles.Single().GroupStaff.Staff.Person.LastName);
 
                 dto.Locations.RemoveAll(l => l.LocationId == jujuy);
+                dto.Locations.Single(l => l.LocationId == salta).Id = 0; // listed without its link's id
                 dto.Locations.Add(new RegionLocationDto { LocationId = cordoba });
                 dto.Responsibles.Clear();
                 service.ModifyRegion(dto);

@@ -383,7 +383,10 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Assert.Equal(new[] { second.Id, first.Id }, query("SaleByTodaySaleDateCustomerUid", "DNI,51000012", 1, 10));
                 var window = DateTime.Now.AddDays(-1).Ticks + "," + DateTime.Now.AddDays(1).Ticks;
                 Assert.Equal(new[] { second.Id }, query("SaleCustomerUidPromoId", "DNI,51000012," + expired.Id + "," + window, 1, 10));
-                Assert.Equal(new[] { second.Id }, query("SaleDate", second.SaleDate.ToString("o"), 1, 10));
+                Assert.Equal(new[] { second.Id, first.Id }, service.QuerySale(1, 10, byDate, new List<FilterInfo>
+                {
+                    new FilterInfo { Spec = "SaleDate", Value = second.SaleDate.ToString("yyyy-MM-dd") }, new FilterInfo { Spec = "SaleCustomerUid", Value = "DNI,51000012" }
+                }).Select(s => s.Id));
                 Assert.Contains(invalidated.Id, service.QuerySale(1, 1000, byDate, null).Select(s => s.Id));
 
                 Assert.Equal(3, service.GetCountSalePromotion(current.Id));
@@ -413,8 +416,8 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Assert.Equal(new[] { 2, 1 }, orphans.Select(o => o.ArticlesQuantity));
                 Assert.Null(service.GetOrphan(groupId, 8801));
 
-                Assert.Null(service.AddOrphanPatched(new OrphanPatchedDto { FranchiseGroupId = groupId, FranchiseArticleId = 8801, SmartLoyaltyArticleId = coffee.Id }));
-                Assert.Null(service.AddOrphanPatched(new OrphanPatchedDto { FranchiseGroupId = groupId, FranchiseArticleId = 8802 }));
+                Assert.Equal(coffee.Id, service.AddOrphanPatched(new OrphanPatchedDto { FranchiseGroupId = groupId, FranchiseArticleId = 8801, SmartLoyaltyArticleId = coffee.Id }).SmartLoyaltyArticleId);
+                Assert.Equal(8802, service.AddOrphanPatched(new OrphanPatchedDto { FranchiseGroupId = groupId, FranchiseArticleId = 8802 }).FranchiseArticleId);
                 Assert.Equal(coffee.Id, service.GetOrphan(groupId, 8801).SmartLoyaltyArticleId);
                 Assert.Null(service.GetOrphan(groupId, 8802).SmartLoyaltyArticleId);
                 Assert.Null(service.AddOrphanPatched(new OrphanPatchedDto { FranchiseGroupId = groupId, FranchiseArticleId = 8801, SmartLoyaltyArticleId = -1 }));

@@ -107,7 +107,12 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.RegionContext
 
             TrimRegion(regionInfo);
 
-            regionDB.Code = regionInfo.Code;
+            if (regionInfo.Code != null && ViewRegions.Exists(r => r.Id != regionDB.Id && r.Code.Equals(regionInfo.Code, StringComparison.InvariantCultureIgnoreCase)))
+            {
+                throw BusinessRulesCode.RegionExists.NewBusinessException();
+            }
+
+            regionDB.Code = regionInfo.Code == null ? regionDB.Code : regionInfo.Code;
             regionDB.Name = regionInfo.Name;
             regionDB.Description = regionInfo.Description;
 
@@ -245,14 +250,14 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.RegionContext
             foreach(var regionLocations in region.Locations)
             {
                 var regionLocationDtoIsNotInBase = regionInfo.Locations.FirstOrDefault(
-                f => f.Id == regionLocations.Id);
+                f => f.Id == regionLocations.Id || f.LocationId == regionLocations.LocationId);
                 if (null == regionLocationDtoIsNotInBase)
                 {
                     regionLocationRemoveIds.Add(regionLocations.Id);
                 }
                 else
                 {
-                    regionLocationDtoIsNotInBase.LocationId = regionLocations.Id;
+                    regionLocationDtoIsNotInBase.Id = regionLocations.Id;
                 }
             }
 

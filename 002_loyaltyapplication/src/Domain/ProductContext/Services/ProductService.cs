@@ -130,6 +130,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ProductContext
                 throw BusinessRulesCode.ProductNotExists.NewBusinessException();
 
             var adapter = TypeAdapterFactory.CreateTypeAdapter();
+            var disabledDate = originalProduct.DisabledDate;
 
             adapter.Adapt(new
             {
@@ -152,7 +153,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ProductContext
             }else
                 if (productInfo.DisableNote != null)
                 {
-                   originalProduct.DisabledDate = new DateTimeOffset(DateTime.Now);
+                   originalProduct.DisabledDate = disabledDate ?? new DateTimeOffset(DateTime.Now);
 
                 }
 
@@ -359,7 +360,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ProductContext
         private static Specification<Product> SpecProductByFullSearch(string value)
         {
             Specification<Product> spec = new DirectSpecification<Product>(e => e.Name.ToLower().Contains(value.ToLower()));
-            spec |= new DirectSpecification<Product>(e => e.ProductGroup.Name.Contains(value.ToLower()));
+            spec |= new DirectSpecification<Product>(e => e.ProductGroup.Name.ToLower().Contains(value.ToLower()));
 
             int valueId;
             if (int.TryParse(value, out valueId))

@@ -87,8 +87,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                                                            }).ToList();
 
             //// Add filters.
-            report001.InputData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.SinceDate.Code, sinceDate.ToString()));
-            report001.InputData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.ToDate.Code, toDate.ToString()));
+            report001.InputData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.SinceDate.Code, sinceDate.ToString(CultureInfo.InvariantCulture)));
+            report001.InputData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.ToDate.Code, toDate.ToString(CultureInfo.InvariantCulture)));
 
             //// Add result.
             report001.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerCountTotal.Code, customers.Sum(r => r.CountCustomers).ToString(CultureInfo.InvariantCulture)));

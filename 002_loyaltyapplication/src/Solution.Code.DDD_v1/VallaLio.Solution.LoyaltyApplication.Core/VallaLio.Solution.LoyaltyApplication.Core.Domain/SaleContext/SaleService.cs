@@ -63,7 +63,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.SaleContext
             {
                 if (sorting.Field.Equals("SaleDate", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    orderDto.Add(new OrderByExpression<Sale, string>(s => s.SaleDate.ToString(), sorting.Direction));
+                    orderDto.Add(new OrderByExpression<Sale, DateTimeOffset>(s => s.SaleDate, sorting.Direction));
                 }
             }
             return ViewSale.Query(pageIndex, pageSize, orderDto.ToArray(), GetSaleSpecification(filterInfo));
@@ -267,7 +267,8 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.SaleContext
 
         static Specification<Sale> SpecSaleBySaleDate(string value)
         {
-            return new DirectSpecification<Sale>(s => s.SaleDate.Equals(DateTimeOffset.Parse(value)));
+            var saleDate = DateTimeOffset.Parse(value);
+            return new DirectSpecification<Sale>(s => s.SaleDate >= saleDate && s.SaleDate < saleDate.AddDays(1));
         }
 
         static SalePendingAffiliate NewPendingAffiliate(string uidCode, string uidSerie, string cardNumber, int points)

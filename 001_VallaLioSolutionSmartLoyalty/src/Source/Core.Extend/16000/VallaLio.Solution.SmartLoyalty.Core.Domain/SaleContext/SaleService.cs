@@ -382,6 +382,11 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
 
             var sale = ViewSale.Get(id);
 
+            if (sale == null)
+            {
+                throw BusinessRulesCode.SaleNotValid.NewBusinessException();
+            }
+
             /***************************START ISPENDING CUSTOMER /**************************************/
 
             if (sale.CustomerId.HasValue)
@@ -745,8 +750,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
         /// <param name="value">fecha de venta</param>
         private static Specification<Sale> SpecSaleBySaleDate(string value)
         {
+            var saleDate = DateTimeOffset.Parse(value);
             return new DirectSpecification<Sale>(
-                s => s.SaleDate.Equals(DateTimeOffset.Parse(value)));
+                s => s.SaleDate >= saleDate && s.SaleDate < saleDate.AddDays(1));
         }
 
         /// <summary>
@@ -1077,7 +1083,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
 
             var newOrphan = Context.ExecuteQuery<OrphanPatchedDto>("INSERT INTO [VallaLio.Solution.SmartLoyalty].[Admin].[OrphanValid] VALUES (@FG,@FAI,@SLAI)", parameters).ToList();
 
-            return newOrphan.FirstOrDefault();
+            return GetOrphan(orphanPatchedInfo.FranchiseGroupId, orphanPatchedInfo.FranchiseArticleId);
         }
 
         private void CustomerWinsSecondaryGift(int secondaryGiftId, Sale sale, SaleGiftDto result)

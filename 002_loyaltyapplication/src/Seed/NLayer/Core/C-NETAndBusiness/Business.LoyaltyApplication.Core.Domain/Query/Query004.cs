@@ -8,7 +8,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.Query
         {
             get
             {
-                return "SELECT FranchiseGroup.Id as FranchiseGroupId, FranchiseGroup.Name as FranchiseGroupName, BranchOffice.Id as BranchOfficeId, BranchOffice.Name as BranchOfficeName, SUM(CustomerPointsLog.Points) AS TotalPoints FROM Sale INNER JOIN BranchOffice ON (BranchOffice.Id = Sale.BranchOfficeId) INNER JOIN FranchiseGroup ON (FranchiseGroup.Id = BranchOffice.FranchiseGroupId) INNER JOIN CustomerPointsLog ON (CustomerPointsLog.Id = Sale.PointsLogId) WHERE (Sale.SaleDate >= {0}) AND (Sale.SaleDate <= {1}) AND (({2} IS NULL) OR (BranchOffice.FranchiseGroupId = {2})) GROUP BY FranchiseGroup.Id, FranchiseGroup.Name, BranchOffice.Id, BranchOffice.Name;";
+                return "SELECT FranchiseGroup.Id as FranchiseGroupId, FranchiseGroup.Name as FranchiseGroupName, BranchOffice.Id as BranchOfficeId, BranchOffice.Name as BranchOfficeName, SUM(CustomerPointsLog.Points) AS TotalPoints FROM Sale INNER JOIN BranchOffice ON (BranchOffice.Id = Sale.BranchOfficeId) INNER JOIN FranchiseGroup ON (FranchiseGroup.Id = BranchOffice.FranchiseGroupId) INNER JOIN CustomerPointsLog ON (CustomerPointsLog.Id = Sale.PointsLogId) WHERE (Sale.SaleDate >= {0}) AND (Sale.SaleDate <= {1}) AND (({2} IS NULL) OR (BranchOffice.FranchiseGroupId = {2})) AND Sale.InvalidatedPointsLogId IS NULL GROUP BY FranchiseGroup.Id, FranchiseGroup.Name, BranchOffice.Id, BranchOffice.Name;";
             }
         }
 
