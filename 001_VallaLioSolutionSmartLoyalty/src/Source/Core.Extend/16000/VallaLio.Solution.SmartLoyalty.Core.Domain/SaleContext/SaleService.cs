@@ -1081,7 +1081,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
                 }
             };
 
-            var newOrphan = Context.ExecuteQuery<OrphanPatchedDto>("INSERT INTO [VallaLio.Solution.SmartLoyalty].[Admin].[OrphanValid] VALUES (@FG,@FAI,@SLAI)", parameters).ToList();
+            Context.ExecuteQuery<OrphanPatchedDto>("INSERT INTO [VallaLio.Solution.SmartLoyalty].[Admin].[OrphanValid] VALUES (@FG,@FAI,@SLAI)", parameters).ToList();
 
             return GetOrphan(orphanPatchedInfo.FranchiseGroupId, orphanPatchedInfo.FranchiseArticleId);
         }
