@@ -43,8 +43,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 
 		public IEnumerable<Result030> QueryReportCountCustomerByBranchOffice(Guid franchiseGroupId, DateTime? sinceDate, DateTime? toDate, int? limitSale = 0)
 		{
-			DateTime? toDate2 = (toDate == null ? null : new DateTime?(toDate.Value.AddDays(1d).Date));
-			return Context.ExecuteQuery<Result030, Query030>(sinceDate, toDate2, franchiseGroupId, null, limitSale);
+			DateTime? toDateExclusive = (toDate == null ? null : new DateTime?(toDate.Value.AddDays(1d).Date));
+			return Context.ExecuteQuery<Result030, Query030>(sinceDate, toDateExclusive, franchiseGroupId, null, limitSale);
 		}
 
 		public ReportCountCustomerByStatusDto QueryReportCountCustomerByStatus()
@@ -56,50 +56,46 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 				return new ReportCountCustomerByStatusDto();
 			}
 
-			ReportCountCustomerByStatusDto reportCountCustomerByStatusDto = new ReportCountCustomerByStatusDto()
+			return new ReportCountCustomerByStatusDto()
 			                                                                {
 				                                                                CountCardPending = result024.CountCardPending,
 				                                                                CountCustomer = result024.CountCustomer,
 				                                                                CountCustomerPending = result024.CountCustomerPending,
 			                                                                };
-
-			return reportCountCustomerByStatusDto;
 		}
 
 		public IEnumerable<Result036> QueryReportCountCustomersAndPendingCustomers()
 		{
-			var data = Context.ExecuteQuery<Result036, Query036>();
-			return data;
+			return Context.ExecuteQuery<Result036, Query036>();
 		}
 
 		public IEnumerable<Result037> QueryReportCardsIndicator()
 		{
-			var data = Context.ExecuteQuery<Result037, Query037>().ToList();
-			return data;
+			return Context.ExecuteQuery<Result037, Query037>().ToList();
 		}
 
 
 		public ReportResultsDto GetReportResults(DateTime? sinceDate, DateTime? toDate)
 		{
-			DateTime? sinceDate2 = sinceDate == null ? null : new DateTime?(sinceDate.Value.Date);
-			DateTime? toDate2 = toDate == null ? null : new DateTime?(toDate.Value.Date.AddDays(1d));
-			DateTime? toDate4 = toDate == null ? DateTime.UtcNow.Date.AddDays(-60) : toDate.Value.Date.AddDays(-60);
+			DateTime? sinceDay = sinceDate == null ? null : new DateTime?(sinceDate.Value.Date);
+			DateTime? toDateExclusive = toDate == null ? null : new DateTime?(toDate.Value.Date.AddDays(1d));
+			DateTime? indexSinceDate = toDate == null ? DateTime.UtcNow.Date.AddDays(-60) : toDate.Value.Date.AddDays(-60);
 
-			Result027 sumCustomerTypeSalePoint = Context.ExecuteQuery<Result027, Query027B>(sinceDate2, toDate2).FirstOrDefault();
-			Result027 sumCustomerTypeGiftPoint = Context.ExecuteQuery<Result027, Query027C>(sinceDate2, toDate2).FirstOrDefault();
-			Result027 sumBranchOfficeIdExchange = Context.ExecuteQuery<Result027, Query027D>(sinceDate2, toDate2).FirstOrDefault();
-			Result027 sumTotalPaybackGift = Context.ExecuteQuery<Result027, Query027E>(sinceDate2, toDate2).FirstOrDefault();
-			Result027 sumTotalPaybackClub = Context.ExecuteQuery<Result027, Query027F>(sinceDate2, toDate2).FirstOrDefault();
-			Result027 indexPointExchange = Context.ExecuteQuery<Result027, Query027G>(toDate4, toDate2).FirstOrDefault();
-			Result027 sumBranchOfficeIdSale = Context.ExecuteQuery<Result027, Query027H>(sinceDate2, toDate2).FirstOrDefault();
-			Result027 sumPendingPoints = Context.ExecuteQuery<Result027, Query027A>(sinceDate2, toDate2).FirstOrDefault();
+			Result027 sumCustomerTypeSalePoint = Context.ExecuteQuery<Result027, Query027B>(sinceDay, toDateExclusive).FirstOrDefault();
+			Result027 sumCustomerTypeGiftPoint = Context.ExecuteQuery<Result027, Query027C>(sinceDay, toDateExclusive).FirstOrDefault();
+			Result027 sumBranchOfficeIdExchange = Context.ExecuteQuery<Result027, Query027D>(sinceDay, toDateExclusive).FirstOrDefault();
+			Result027 sumTotalPaybackGift = Context.ExecuteQuery<Result027, Query027E>(sinceDay, toDateExclusive).FirstOrDefault();
+			Result027 sumTotalPaybackClub = Context.ExecuteQuery<Result027, Query027F>(sinceDay, toDateExclusive).FirstOrDefault();
+			Result027 indexPointExchange = Context.ExecuteQuery<Result027, Query027G>(indexSinceDate, toDateExclusive).FirstOrDefault();
+			Result027 sumBranchOfficeIdSale = Context.ExecuteQuery<Result027, Query027H>(sinceDay, toDateExclusive).FirstOrDefault();
+			Result027 sumPendingPoints = Context.ExecuteQuery<Result027, Query027A>(sinceDay, toDateExclusive).FirstOrDefault();
 
 			if (sumCustomerTypeSalePoint == null || sumCustomerTypeGiftPoint == null || sumTotalPaybackClub == null || sumBranchOfficeIdSale == null || sumTotalPaybackGift == null || sumBranchOfficeIdExchange == null)
 			{
 				return new ReportResultsDto();
 			}
 
-			var reportResults = new ReportResultsDto()
+			return new ReportResultsDto()
 			                    {
 				                    SaleKgs = sumCustomerTypeSalePoint.SaleKgs,
 				                    ClubPromoKgs = sumTotalPaybackGift.ClubPromotionKg,
@@ -111,23 +107,22 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 				                    IndexPointExchangeKgs = indexPointExchange == null ? 0m : indexPointExchange.ExchangeOnePointKgs,
 				                    PendingPointsKgs = (long)Math.Round(((sumPendingPoints == null ? 0 : sumPendingPoints.PendingPoints))*(indexPointExchange == null ? 0m : indexPointExchange.ExchangeOnePointKgs))
 			                    };
-			return reportResults;
 		}
 
 		public IEnumerable<Result030> QueryReportCountCustomerByFranchise(DateTime? sinceDate, DateTime? toDate, int? regionId, int? limitCountPendingSales = 0)
 		{
-			DateTime? toDate2 = (toDate == null ? null : new DateTime?(toDate.Value.AddDays(1d).Date));
-			return Context.ExecuteQuery<Result030, Query030>(sinceDate, toDate2, null, regionId, limitCountPendingSales);
+			DateTime? toDateExclusive = (toDate == null ? null : new DateTime?(toDate.Value.AddDays(1d).Date));
+			return Context.ExecuteQuery<Result030, Query030>(sinceDate, toDateExclusive, null, regionId, limitCountPendingSales);
 		}
 
 		public Report001 GetReport001(DateTimeOffset sinceDate, DateTimeOffset toDate, int? regionId)
 		{
-			var queryResult1 = Context.ExecuteQuery<Result004, Query004>(sinceDate.Date, toDate.AddDays(1d).Date, null, regionId).ToList();
-			var queryResult2 = Context.ExecuteQuery<Result005, Query005>(sinceDate.Date, toDate.AddDays(1d).Date, null, regionId).ToList();
-			var queryResult3 = Context.ExecuteQuery<Result003, Query003>(toDate.AddDays(1d).Date, regionId).ToList();
+			var salePoints = Context.ExecuteQuery<Result004, Query004>(sinceDate.Date, toDate.AddDays(1d).Date, null, regionId).ToList();
+			var exchangePoints = Context.ExecuteQuery<Result005, Query005>(sinceDate.Date, toDate.AddDays(1d).Date, null, regionId).ToList();
+			var customerCounts = Context.ExecuteQuery<Result003, Query003>(toDate.AddDays(1d).Date, regionId).ToList();
 
 			var franchiseService = new FranchiseService(this.Context);
-			var branchofficeList = franchiseService.GetAllBranchOffice().Where(bo => !bo.AddressId.Equals(null)).Distinct();
+			var branchOffices = franchiseService.GetAllBranchOffice().Where(bo => !bo.AddressId.Equals(null)).Distinct();
 
 
 			var report = new Report001()
@@ -135,7 +130,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 				             //Dimensiones
 				             Dimensions =
 				             {
-					             BranchOffice = branchofficeList.Select(r => new DimensionBranchOffice()
+					             BranchOffice = branchOffices.Select(r => new DimensionBranchOffice()
 					                                                         {
 						                                                         BranchOfficeId = r.Id,
 						                                                         BranchOfficeName = r.Name,
@@ -154,17 +149,17 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 				             //Medidas
 				             Measures =
 				             {
-					             CountCustomers = queryResult3.Select(r => new OneDimension<Guid, int>()
+					             CountCustomers = customerCounts.Select(r => new OneDimension<Guid, int>()
 					                                                       {
 						                                                       Id1 = r.BranchOfficeId,
 						                                                       Value = r.CountCustomers
 					                                                       }).ToList(),
-					             PointsPerSale = queryResult1.Select(r => new OneDimension<Guid, int>()
+					             PointsPerSale = salePoints.Select(r => new OneDimension<Guid, int>()
 					                                                      {
 						                                                      Id1 = r.BranchOfficeId,
 						                                                      Value = r.TotalPoints
 					                                                      }).ToList(),
-					             PointsPerExchange = queryResult2.Select(r => new OneDimension<Guid, int>()
+					             PointsPerExchange = exchangePoints.Select(r => new OneDimension<Guid, int>()
 					                                                          {
 						                                                          Id1 = r.BranchOfficeId,
 						                                                          Value = r.TotalPoints
@@ -175,9 +170,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 			report.InputData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.SinceDate.Code, sinceDate.ToString()));
 			report.InputData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.ToDate.Code, toDate.ToString()));
 
-			report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerCountTotal.Code, queryResult3.Sum(r => r.CountCustomers).ToString(CultureInfo.InvariantCulture)));
-			report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.SalesPointsTotal.Code, queryResult1.Sum(r => r.TotalPoints).ToString(CultureInfo.InvariantCulture)));
-			report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.ExchangePointsTotal.Code, queryResult2.Sum(r => r.TotalPoints).ToString(CultureInfo.InvariantCulture)));
+			report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerCountTotal.Code, customerCounts.Sum(r => r.CountCustomers).ToString(CultureInfo.InvariantCulture)));
+			report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.SalesPointsTotal.Code, salePoints.Sum(r => r.TotalPoints).ToString(CultureInfo.InvariantCulture)));
+			report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.ExchangePointsTotal.Code, exchangePoints.Sum(r => r.TotalPoints).ToString(CultureInfo.InvariantCulture)));
 
 			return report;
 		}

@@ -63,16 +63,16 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
         {
             public bool Equals(ReportCustomer x, ReportCustomer y)
             {
-                var xy = x.CustomerUidCode + ":" + x.CustomerUidSerie;
-                var yy = y.CustomerUidCode + ":" + y.CustomerUidSerie;
-                if (xy == yy && x.BranchOfficeId == y.BranchOfficeId) return true;
+                var keyX = x.CustomerUidCode + ":" + x.CustomerUidSerie;
+                var keyY = y.CustomerUidCode + ":" + y.CustomerUidSerie;
+                if (keyX == keyY && x.BranchOfficeId == y.BranchOfficeId) return true;
                 return false;
             }
 
             public int GetHashCode(ReportCustomer obj)
             {
-                string hCode = obj.CustomerUidCode + ":" + obj.CustomerUidSerie + obj.BranchOfficeId;
-                return hCode.GetHashCode();
+                string key = obj.CustomerUidCode + ":" + obj.CustomerUidSerie + obj.BranchOfficeId;
+                return key.GetHashCode();
             }
         }
         

@@ -49,7 +49,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                     {
                         ExchangeOptionId = r.ExchangeOptionId,
                         ExchangeOptionName = r.ExchangeOptionName
-                    }).Distinct(new EqualityExchange()).ToList()
+                    }).Distinct(new EqualityExchangeOption()).ToList()
                 },
                 Measures =
                 {

@@ -82,7 +82,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                     Direction = OrderDirection.Ascending,
                     Field = "Name"
                 }
-            }, (FilterInfo)null)
+            }, null)
             .ToList();
 
             if (regionId.HasValue)

@@ -25,16 +25,16 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
         public Report005 GetReport005(DateTimeOffset? sinceDate = null, DateTimeOffset? toDate = null)
         {
             toDate = toDate ?? DateTimeOffset.UtcNow;
-            var subSinceDate = toDate.Value.AddDays(-69);
-            sinceDate = sinceDate ?? subSinceDate;
-            sinceDate = sinceDate < subSinceDate ? subSinceDate : sinceDate;
-            sinceDate = sinceDate.Value.AddDays(-DayOfWeek(sinceDate.Value.Date, false)).Date;
-            toDate = toDate.Value.AddDays(-DayOfWeek(toDate.Value.Date, false)).Date;
+            var weekLimit = toDate.Value.AddDays(-69);
+            sinceDate = sinceDate ?? weekLimit;
+            sinceDate = sinceDate < weekLimit ? weekLimit : sinceDate;
+            sinceDate = sinceDate.Value.AddDays(-DayOfWeekIndex(sinceDate.Value.Date, false)).Date;
+            toDate = toDate.Value.AddDays(-DayOfWeekIndex(toDate.Value.Date, false)).Date;
 
             var items = Context.ExecuteQuery<Result006, Query006>(sinceDate, toDate).ToList();
             var pointsPreviousDate = ViewCustomerPointsLog.Query(r => r.LogDate < sinceDate).Sum(r => r.Points) ?? 0;
             var pointsToDate = pointsPreviousDate + items.Sum(r => r.Points);
-            var quantityWeeks = (int) ((toDate.Value.Date - sinceDate.Value.Date).Days + 1)/7;
+            var quantityWeeks = ((toDate.Value.Date - sinceDate.Value.Date).Days + 1)/7;
 
             var result = new Report005();
             var dimensions = new System.Collections.ObjectModel.Collection<Service.ReportContext.Dimension.Week>();
@@ -76,8 +76,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 
             var franchiseAverageCustomer = Context.ExecuteQuery<Result007, Query007>(sinceDate, toDate).ToList();
 
-            var franchiseGroupService = new CustomerService(Context);
-            var customerCountTotal = franchiseGroupService.CountCustomer();
+            var customerService = new CustomerService(Context);
+            var customerCountTotal = customerService.CountCustomer();
             var franchiseList = franchiseAverageCustomer.Select(r => new Service.ReportContext.Dimension.FranchiseGroup
                 {
                     FranchiseGroupName = r.FranchiseGroupName,

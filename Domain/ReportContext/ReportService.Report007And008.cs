@@ -22,14 +22,14 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 			DateTimeOffset weekLimit = toDate.Value.AddDays(-69);
 			sinceDate = sinceDate ?? weekLimit;
 			sinceDate = sinceDate < weekLimit ? weekLimit : sinceDate;
-			sinceDate = sinceDate.Value.AddDays(-DayOfWeek(sinceDate.Value.Date)).Date;
-			toDate = toDate.Value.AddDays(-DayOfWeek(toDate.Value.Date)).Date;
+			sinceDate = sinceDate.Value.AddDays(-DayOfWeekIndex(sinceDate.Value.Date)).Date;
+			toDate = toDate.Value.AddDays(-DayOfWeekIndex(toDate.Value.Date)).Date;
 			var resultCollection = Context.ExecuteQuery<Result008, Query008>(sinceDate, toDate).ToList();
 			int numberCustomerPreviousPeriod = ViewCustomer.Count(r => r.FormDate < sinceDate);
 			var customerService = new CustomerService(Context);
 			int numberCustomer = customerService.CountCustomer();
-			int weekQuantity = (int)((toDate.Value.Date - sinceDate.Value.Date).Days + 1) / 7;
-			var temp = new Report007();
+			int weekQuantity = ((toDate.Value.Date - sinceDate.Value.Date).Days + 1) / 7;
+			var report = new Report007();
 			var weeks = new Collection<Week>();
 			var counts = new Collection<OneDimension<int, decimal>>();
 			DateTime iniDate = sinceDate.Value.Date;
@@ -52,20 +52,20 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 				iniDate = iniDate.AddDays(7);
 			}
 
-			temp.Dimensions.Week = weeks;
-            temp.Measures.CountCustomer = counts;
+			report.Dimensions.Week = weeks;
+            report.Measures.CountCustomer = counts;
 
 			int quantityTotal = resultCollection.Count;
 
 			var averageWeek = weekQuantity == 0 ? 0 : quantityTotal / weekQuantity;
 
-			temp.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerCountTotal.Code, numberCustomer.ToString(CultureInfo.InvariantCulture)));
-			temp.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerCountTotalPerPeriod.Code, quantityTotal.ToString(CultureInfo.InvariantCulture)));
-			temp.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerCountTotalPreviousPeriod.Code, numberCustomerPreviousPeriod.ToString(CultureInfo.InvariantCulture)));
-			temp.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerAveragePerWeek.Code, averageWeek.ToString(CultureInfo.InvariantCulture)));
-			temp.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.SinceDate.Code, sinceDate.Value.Ticks.ToString(CultureInfo.InvariantCulture)));
-			temp.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.ToDate.Code, toDate.Value.Ticks.ToString(CultureInfo.InvariantCulture)));
-		    return temp;
+			report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerCountTotal.Code, numberCustomer.ToString(CultureInfo.InvariantCulture)));
+			report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerCountTotalPerPeriod.Code, quantityTotal.ToString(CultureInfo.InvariantCulture)));
+			report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerCountTotalPreviousPeriod.Code, numberCustomerPreviousPeriod.ToString(CultureInfo.InvariantCulture)));
+			report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerAveragePerWeek.Code, averageWeek.ToString(CultureInfo.InvariantCulture)));
+			report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.SinceDate.Code, sinceDate.Value.Ticks.ToString(CultureInfo.InvariantCulture)));
+			report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.ToDate.Code, toDate.Value.Ticks.ToString(CultureInfo.InvariantCulture)));
+		    return report;
 		}
 
         public Report008 GetReport008(DateTimeOffset? sinceDate = null, DateTimeOffset? toDate = null)
@@ -75,16 +75,16 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
             var resultCollection = Context.ExecuteQuery<Result007, Query007>(sinceDate, toDate).ToList();
             var customerService = new CustomerService(Context);
             int numberCustomer = customerService.CountCustomer();
-		    var franchiseGroup = resultCollection.Select(r => new FranchiseGroup
+		    var franchiseGroups = resultCollection.Select(r => new FranchiseGroup
 		    {
 		        FranchiseGroupName = r.FranchiseGroupName,
 		        FranchiseGroupId = r.FranchiseGroupId,
 		        FranchiseGroupCode = r.FranchiseGroupCode
 		    }).Distinct(new EqualityFranchiseGroup()).ToList();
 
-            var temp = new Report008();
-		    temp.Dimensions.FranchiseGroup = franchiseGroup;
-		    temp.Measures.AverageCustomer = resultCollection.GroupBy(p => p.FranchiseGroupId).Select(g => new OneDimension <Guid,decimal>() {
+            var report = new Report008();
+		    report.Dimensions.FranchiseGroup = franchiseGroups;
+		    report.Measures.AverageCustomer = resultCollection.GroupBy(p => p.FranchiseGroupId).Select(g => new OneDimension <Guid,decimal>() {
                 Id1 = g.Key,
                 Value = decimal.Divide(g.Sum(s => s.QuantityCustomer), g.Count())
             }).ToList();
@@ -93,22 +93,22 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 		    decimal averageTotal = franchiseGroupTotal == 0 ? 0 : decimal.Divide(franchiseGroupTotal, resultCollection.Count);
 
 		    if (sinceDate.HasValue)
-		        temp.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.SinceDate.Code, sinceDate.Value.Ticks.ToString(CultureInfo.InvariantCulture)));
+		        report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.SinceDate.Code, sinceDate.Value.Ticks.ToString(CultureInfo.InvariantCulture)));
 		    else
 		    {
 		        DateTimeOffset minDate = resultCollection.Count > 0 ? resultCollection.Min(fr => fr.BranchOfficeActivatedDate) : DateTimeOffset.UtcNow;
-		        temp.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.SinceDate.Code, minDate.Ticks.ToString(CultureInfo.InvariantCulture)));
+		        report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.SinceDate.Code, minDate.Ticks.ToString(CultureInfo.InvariantCulture)));
             }
 
-            temp.ResultData.Add(toDate.HasValue
+            report.ResultData.Add(toDate.HasValue
 		        ? new KeyValuePair<string, string>(CodeConst.ReportAttribute.ToDate.Code, toDate.Value.Ticks.ToString(CultureInfo.InvariantCulture))
 		        : new KeyValuePair<string, string>(CodeConst.ReportAttribute.ToDate.Code, DateTimeOffset.UtcNow.Ticks.ToString(CultureInfo.InvariantCulture)));
 
-            temp.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerCountTotalPerPeriod.Code, franchiseGroupTotal.ToString(CultureInfo.InvariantCulture)));
-		    temp.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerAverageTotal.Code, averageTotal.ToString(CultureInfo.InvariantCulture)));
-		    temp.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerCountTotal.Code, numberCustomer.ToString(CultureInfo.InvariantCulture)));
-		    temp.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.FranchiseGroupTotal.Code, franchiseGroup.Count.ToString(CultureInfo.InvariantCulture)));
-            return temp;
+            report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerCountTotalPerPeriod.Code, franchiseGroupTotal.ToString(CultureInfo.InvariantCulture)));
+		    report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerAverageTotal.Code, averageTotal.ToString(CultureInfo.InvariantCulture)));
+		    report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.CustomerCountTotal.Code, numberCustomer.ToString(CultureInfo.InvariantCulture)));
+		    report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.FranchiseGroupTotal.Code, franchiseGroups.Count.ToString(CultureInfo.InvariantCulture)));
+            return report;
         }
     }
 }

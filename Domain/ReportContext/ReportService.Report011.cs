@@ -18,9 +18,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
         {          
             DateTimeOffset? to = toDate == null ? null : (DateTimeOffset?)toDate.Value.AddDays(1).Date;
 
-            var dataQuery = Context.ExecuteQuery<Result030, Query030>(sinceDate, to, franchiseGroupId).ToList();
+            var customerCounts = Context.ExecuteQuery<Result030, Query030>(sinceDate, to, franchiseGroupId).ToList();
 
-            var dataQuery001 = Context.ExecuteQuery<Result001, Query001>(franchiseGroupId).ToList();
+            var pendingCards = Context.ExecuteQuery<Result001, Query001>(franchiseGroupId).ToList();
 
             var branchOfficeDetails = Context.ExecuteQuery<Result010, Query010>(franchiseGroupId).ToList();
 
@@ -47,24 +47,24 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                     CountLevel1Pendings = branchOfficeEntities.Select(r => new OneDimension<Guid, int>
                     {
                         Id1 = r.BranchOfficeId,
-                        Value = dataQuery001.Count(s => s.PendingDate.Date > range[0] && s.BranchOfficeId.Equals(r.BranchOfficeId))
+                        Value = pendingCards.Count(s => s.PendingDate.Date > range[0] && s.BranchOfficeId.Equals(r.BranchOfficeId))
                     }).ToList(),
                     CountLevel2Pendings = branchOfficeEntities.Select(r => new OneDimension<Guid, int>
                     {
                         Id1 = r.BranchOfficeId,
-                        Value = dataQuery001.Count(s => s.PendingDate.Date <= range[0] && s.PendingDate.Date > range[1] && s.BranchOfficeId.Equals(r.BranchOfficeId))
+                        Value = pendingCards.Count(s => s.PendingDate.Date <= range[0] && s.PendingDate.Date > range[1] && s.BranchOfficeId.Equals(r.BranchOfficeId))
                     }).ToList(),
                     CountLevel3Pendings = branchOfficeEntities.Select(r => new OneDimension<Guid, int>
                     {
                         Id1 = r.BranchOfficeId,
-                        Value = dataQuery001.Count(s => s.PendingDate.Date <= range[1] && s.BranchOfficeId.Equals(r.BranchOfficeId))
+                        Value = pendingCards.Count(s => s.PendingDate.Date <= range[1] && s.BranchOfficeId.Equals(r.BranchOfficeId))
                     }).ToList(),
                     CountDaysInProgram = branchOfficeDetails.Select(r => new OneDimension<Guid, int>
                     {
                         Id1 = r.BranchOfficeId,
                         Value = (DateTimeOffset.Now.Subtract(r.BranchOfficeActivatedDate)).Days
                     }).ToList(),
-                    CountCustomers = branchOfficeDetails.GroupJoin(dataQuery, bo => bo.BranchOfficeId, cc => cc.BranchOfficeId,(bo, join1) => new {bo, join1} )
+                    CountCustomers = branchOfficeDetails.GroupJoin(customerCounts, bo => bo.BranchOfficeId, cc => cc.BranchOfficeId,(bo, join1) => new {bo, join1} )
                     .SelectMany(a => a.join1.DefaultIfEmpty(), (a, j1) => new OneDimension<Guid, int>
                     {
                         Id1 = a.bo.BranchOfficeId,                       
@@ -73,7 +73,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                 }
             };
 
-            result.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.PendingsCountTotal.Code , dataQuery001.Count().ToString(CultureInfo.InvariantCulture)));
+            result.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.PendingsCountTotal.Code , pendingCards.Count().ToString(CultureInfo.InvariantCulture)));
             result.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.Level1PendingsCountTotal.Code , result.Measures.CountLevel1Pendings.Sum(r => r.Value).ToString(CultureInfo.InvariantCulture)));
             result.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.Level2PendingsCountTotal.Code , result.Measures.CountLevel2Pendings.Sum(r => r.Value).ToString(CultureInfo.InvariantCulture)));
             result.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.Level3PendingsCountTotal.Code , result.Measures.CountLevel3Pendings.Sum(r => r.Value).ToString(CultureInfo.InvariantCulture)));

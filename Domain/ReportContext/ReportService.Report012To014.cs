@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Db = VallaLio.Solution.SmartLoyalty.Domain.DataBase;
 using SvcRep = VallaLio.Solution.SmartLoyalty.Service.ReportContext;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
@@ -21,20 +20,20 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 
         public SvcRep.Report.Report012 GetReport012(DateTimeOffset sinceDate, DateTimeOffset toDate, Guid? franchiseGroupId, int? regionId)
         {
-            var queryR = Context.ExecuteQuery<Result011, Query011>(sinceDate.Date, toDate.AddDays(1).Date, franchiseGroupId, regionId).ToList();
+            var rows = Context.ExecuteQuery<Result011, Query011>(sinceDate.Date, toDate.AddDays(1).Date, franchiseGroupId, regionId).ToList();
 
             SvcRep.Report.Report012 report012 = new SvcRep.Report.Report012
             {
                 // Config dimensions list
                 Dimensions =
                 {
-                    Exchange = queryR.Select(r => new ExchangeOption
+                    Exchange = rows.Select(r => new ExchangeOption
                     {
                         ExchangeOptionName = r.ExchangeOptionName,
                         ExchangeOptionId = r.ExchangeOptionId
 
-                    }).Distinct(new EqualityExchange()).ToList(),
-                    BranchOffice = queryR.Select(r => new BranchOffice
+                    }).Distinct(new EqualityExchangeOption()).ToList(),
+                    BranchOffice = rows.Select(r => new BranchOffice
                     {
                         BranchOfficeId = r.BranchOfficeId,
                         BranchOfficeCode = r.BranchOfficeCode,
@@ -54,7 +53,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                 // Config measure list
                 Measures =
                 {
-                    ExchangeDate = queryR.Select(r => new TwoDimension<Guid, int, DateTimeOffset>
+                    ExchangeDate = rows.Select(r => new TwoDimension<Guid, int, DateTimeOffset>
                     {
                         Id1 = r.BranchOfficeId,
                         Id2 = r.ExchangeOptionId,
@@ -68,7 +67,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
             report012.InputData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.ToDate.Code, toDate.ToString(CultureInfo.InvariantCulture)));
 
             // Config result
-            report012.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.ExchangesCountTotal.Code, queryR.Count().ToString(CultureInfo.InvariantCulture)));
+            report012.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.ExchangesCountTotal.Code, rows.Count().ToString(CultureInfo.InvariantCulture)));
 
             return report012;
         }
@@ -79,20 +78,20 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 
         public SvcRep.Report.Report013 GetReport013(DateTimeOffset sinceDate, DateTimeOffset toDate, Guid? franchiseGroupId)
         {
-            var queryR = Context.ExecuteQuery<Result012, Query012>(sinceDate.Date, toDate.AddDays(1).Date, franchiseGroupId).ToList();
+            var rows = Context.ExecuteQuery<Result012, Query012>(sinceDate.Date, toDate.AddDays(1).Date, franchiseGroupId).ToList();
 
             SvcRep.Report.Report013 report013 = new SvcRep.Report.Report013
             {
                 // Config dimensions list
                 Dimensions =
                 {
-                    Promotion = queryR.Select(r => new Promotion
+                    Promotion = rows.Select(r => new Promotion
                     {
                         PromotionName = r.PromotionName,
                         PromotionId = r.PromotionId
 
                     }).Distinct(new EqualityPromotion()).ToList(),
-                    BranchOffice = queryR.Select(r => new BranchOffice
+                    BranchOffice = rows.Select(r => new BranchOffice
                     {
                         BranchOfficeId = r.BranchOfficeId,
                         BranchOfficeCode = r.BranchOfficeCode,
@@ -106,7 +105,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                 // Config measure list
                 Measures =
                 {
-                    PromotionDate = queryR.Select(r => new TwoDimension<Guid, int, DateTimeOffset>
+                    PromotionDate = rows.Select(r => new TwoDimension<Guid, int, DateTimeOffset>
                     {
                         Id1 = r.BranchOfficeId,
                         Id2 = r.PromotionId,
@@ -119,7 +118,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
             report013.InputData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.ToDate.Code, toDate.ToString(CultureInfo.InvariantCulture)));
 
             // Config result
-            report013.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.PromotionsCountTotal.Code, queryR.Count().ToString(CultureInfo.InvariantCulture)));
+            report013.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.PromotionsCountTotal.Code, rows.Count().ToString(CultureInfo.InvariantCulture)));
 
             return report013;
         }
@@ -131,24 +130,24 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
         public SvcRep.Report.Report014 GetReport014(DateTimeOffset sinceDate, DateTimeOffset toDate, Guid? franchiseGroupId, string timeZoneParam, int? regionId)
         {
             // Get Time Zone for data base
-            TimeZoneInfo ukTime = TimeZoneInfo.FromSerializedString(timeZoneParam);
+            TimeZoneInfo clientTimeZone = TimeZoneInfo.FromSerializedString(timeZoneParam);
 
             // Execute query 013
-            var queryR = Context.ExecuteQuery<Result013, Query013>(DateTimeOffset.UtcNow.ToOffset(ukTime.GetUtcOffset(DateTime.UtcNow)).ToString("zzz", CultureInfo.InvariantCulture), sinceDate, toDate.AddDays(1), franchiseGroupId, regionId).ToList();
+            var rows = Context.ExecuteQuery<Result013, Query013>(DateTimeOffset.UtcNow.ToOffset(clientTimeZone.GetUtcOffset(DateTime.UtcNow)).ToString("zzz", CultureInfo.InvariantCulture), sinceDate, toDate.AddDays(1), franchiseGroupId, regionId).ToList();
 
             SvcRep.Report.Report014 report014 = new SvcRep.Report.Report014
             {
                 // Config dimensions list
                 Dimensions =
                 {
-                    Promotion = queryR.Select(r => new Promotion
+                    Promotion = rows.Select(r => new Promotion
                     {
                         PromotionName = r.PromotionName,
                         PromotionId = r.PromotionId,
                         PromotionOnlyLoyal = r.PromotionOnlyLoyal
                     }).Distinct(new EqualityPromotion()).ToList(),
 
-                    BranchOffice = queryR.Select(r => new BranchOffice
+                    BranchOffice = rows.Select(r => new BranchOffice
                     {
                         BranchOfficeId = r.BranchOfficeId,
                         BranchOfficeCode = r.BranchOfficeCode,
@@ -165,13 +164,13 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 
                     }).Distinct(new EqualityBranchOffice()).ToList(),
 
-                    Date = queryR.Select(r => r.PromotionDate).Distinct().ToList()
+                    Date = rows.Select(r => r.PromotionDate).Distinct().ToList()
                 },
 
                 // Config measure list
                 Measures =
                 {
-                    PromotionCountByDate = queryR.Select(r => new ThreeDimension<Guid, int, DateTime, int>
+                    PromotionCountByDate = rows.Select(r => new ThreeDimension<Guid, int, DateTime, int>
                     {
                         Id1 = r.BranchOfficeId,
                         Id2 = r.PromotionId,
@@ -185,7 +184,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
             report014.InputData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.ToDate.Code, toDate.ToString(CultureInfo.InvariantCulture)));
 
             // Config result
-            report014.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.PromotionsCountTotal.Code, queryR.Sum(r => r.CountPromotions).ToString(CultureInfo.InvariantCulture)));
+            report014.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.PromotionsCountTotal.Code, rows.Sum(r => r.CountPromotions).ToString(CultureInfo.InvariantCulture)));
 
             return report014;
         }

@@ -29,21 +29,20 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 		/// <returns>Report query result</returns>
 		public Service.ReportContext.Report.Report016 GetReport016(Guid? franchiseGroupId, string timeZoneParam)
         {
-            var timezoneinfo = TimeZoneInfo.FromSerializedString(timeZoneParam);
+            var timeZone = TimeZoneInfo.FromSerializedString(timeZoneParam);
 
-            var date = DateTimeOffset.UtcNow.ToOffset(timezoneinfo.GetUtcOffset(DateTime.UtcNow)).Date;
+            var date = DateTimeOffset.UtcNow.ToOffset(timeZone.GetUtcOffset(DateTime.UtcNow)).Date;
 
             var weeks = this.CreateWeeks(date);
 
             var dimensionsWeeks = new List<Service.ReportContext.Dimension.Week>();
-            dimensionsWeeks.Add(new Service.ReportContext.Dimension.Week { Id = weeks.FirstOrDefault(w => w.WeekId == 1).WeekId, SinceDate = weeks.FirstOrDefault(w => w.WeekId == 1).SqlSinceDate.Ticks, ToDate = weeks.FirstOrDefault(w => w.WeekId == 1).SqlToDate.AddDays(-1).Ticks, TotalDays = weeks.FirstOrDefault(w => w.WeekId == 1).CantDaysWeek });
-            dimensionsWeeks.Add(new Service.ReportContext.Dimension.Week { Id = weeks.FirstOrDefault(w => w.WeekId == 2).WeekId, SinceDate = weeks.FirstOrDefault(w => w.WeekId == 2).SqlSinceDate.Ticks, ToDate = weeks.FirstOrDefault(w => w.WeekId == 2).SqlToDate.AddDays(-1).Ticks, TotalDays = weeks.FirstOrDefault(w => w.WeekId == 2).CantDaysWeek });
-            dimensionsWeeks.Add(new Service.ReportContext.Dimension.Week { Id = weeks.FirstOrDefault(w => w.WeekId == 3).WeekId, SinceDate = weeks.FirstOrDefault(w => w.WeekId == 3).SqlSinceDate.Ticks, ToDate = weeks.FirstOrDefault(w => w.WeekId == 3).SqlToDate.AddDays(-1).Ticks, TotalDays = weeks.FirstOrDefault(w => w.WeekId == 3).CantDaysWeek });
-            dimensionsWeeks.Add(new Service.ReportContext.Dimension.Week { Id = weeks.FirstOrDefault(w => w.WeekId == 4).WeekId, SinceDate = weeks.FirstOrDefault(w => w.WeekId == 4).SqlSinceDate.Ticks, ToDate = weeks.FirstOrDefault(w => w.WeekId == 4).SqlToDate.AddDays(-1).Ticks, TotalDays = weeks.FirstOrDefault(w => w.WeekId == 4).CantDaysWeek });
+            dimensionsWeeks.Add(new Service.ReportContext.Dimension.Week { Id = weeks.FirstOrDefault(w => w.WeekId == 1).WeekId, SinceDate = weeks.FirstOrDefault(w => w.WeekId == 1).SqlSinceDate.Ticks, ToDate = weeks.FirstOrDefault(w => w.WeekId == 1).SqlToDate.AddDays(-1).Ticks, TotalDays = weeks.FirstOrDefault(w => w.WeekId == 1).DaysInWeek });
+            dimensionsWeeks.Add(new Service.ReportContext.Dimension.Week { Id = weeks.FirstOrDefault(w => w.WeekId == 2).WeekId, SinceDate = weeks.FirstOrDefault(w => w.WeekId == 2).SqlSinceDate.Ticks, ToDate = weeks.FirstOrDefault(w => w.WeekId == 2).SqlToDate.AddDays(-1).Ticks, TotalDays = weeks.FirstOrDefault(w => w.WeekId == 2).DaysInWeek });
+            dimensionsWeeks.Add(new Service.ReportContext.Dimension.Week { Id = weeks.FirstOrDefault(w => w.WeekId == 3).WeekId, SinceDate = weeks.FirstOrDefault(w => w.WeekId == 3).SqlSinceDate.Ticks, ToDate = weeks.FirstOrDefault(w => w.WeekId == 3).SqlToDate.AddDays(-1).Ticks, TotalDays = weeks.FirstOrDefault(w => w.WeekId == 3).DaysInWeek });
+            dimensionsWeeks.Add(new Service.ReportContext.Dimension.Week { Id = weeks.FirstOrDefault(w => w.WeekId == 4).WeekId, SinceDate = weeks.FirstOrDefault(w => w.WeekId == 4).SqlSinceDate.Ticks, ToDate = weeks.FirstOrDefault(w => w.WeekId == 4).SqlToDate.AddDays(-1).Ticks, TotalDays = weeks.FirstOrDefault(w => w.WeekId == 4).DaysInWeek });
 
-            var dimensionWeeks = dimensionsWeeks;
 
-            var report016 = this.Context.ExecuteQuery<Result017, Query017>(franchiseGroupId, date.Date).ToList();
+            var alertRows = this.Context.ExecuteQuery<Result017, Query017>(franchiseGroupId, date.Date).ToList();
 
             // Create a report object
             var report = new Service.ReportContext.Report.Report016()
@@ -51,7 +50,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                 Dimensions =
                     {
                         Customer =
-                            report016.Select(
+                            alertRows.Select(
                                 c =>
                                     new Service.ReportContext.Dimension.ReportCustomer
 											{
@@ -62,12 +61,12 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                                         CustomerUidSerie = c.UidSerie
                                     })
                                             .Distinct(new EqualityReportCustomer()).ToList(),
-                        Week = dimensionWeeks,
+                        Week = dimensionsWeeks,
                     },
                 Measures =
                     {
                         CustomerTotalSalesByWeek =
-                            report016.Where(c => c.AlertType.Equals(CodeConst.AlertType.SalesByWeek.Code)).Select(
+                            alertRows.Where(c => c.AlertType.Equals(CodeConst.AlertType.SalesByWeek.Code)).Select(
                                 s =>
                                     new TwoDimension<string, int, int>
                                     {
@@ -76,7 +75,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                                         Value = s.ValueAlert
                                     }).ToList(),
                         CustomerMaxDailyFrequency =
-                            report016.Where(d => d.AlertType.Equals(CodeConst.AlertType.MaxByDay.Code)).Select(
+                            alertRows.Where(d => d.AlertType.Equals(CodeConst.AlertType.MaxByDay.Code)).Select(
                                 s =>
                                     new TwoDimension<string, int, int>
                                     {
@@ -85,7 +84,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                                         Value = s.ValueAlert
                                     }).ToList(),
                         CustomerMaxKgsBySale =
-                            report016.Where(u => u.AlertType.Equals(CodeConst.AlertType.KgBySale.Code)).Select(
+                            alertRows.Where(u => u.AlertType.Equals(CodeConst.AlertType.KgBySale.Code)).Select(
                                 s =>
                                     new TwoDimension<string, int, int>
                                     {
@@ -94,7 +93,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                                         Value = s.ValueAlert
                                     }).ToList(),
                         CustomerMaxPointsBySale =
-                            report016.Where(p => p.AlertType.Equals(CodeConst.AlertType.PointsBySale.Code)).Select(
+                            alertRows.Where(p => p.AlertType.Equals(CodeConst.AlertType.PointsBySale.Code)).Select(
                                 s =>
                                     new TwoDimension<string, int, int>
                                     {
@@ -103,7 +102,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                                         Value = s.ValueAlert
                                     }).ToList(),
                         CustomerMaxPromotionsBySale =
-                            report016.Where(pr => pr.AlertType.Equals(CodeConst.AlertType.PromotionsBySale.Code)).Select
+                            alertRows.Where(pr => pr.AlertType.Equals(CodeConst.AlertType.PromotionsBySale.Code)).Select
                                 (
                                     s =>
                                         new TwoDimension<string, int, int>
@@ -115,8 +114,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                     },
             };
 
-            report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.TotalWeeks.Code, dimensionWeeks.Count().ToString(CultureInfo.InvariantCulture)));
-            report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.TotalDaysInFirstWeek.Code, weeks.FirstOrDefault(w=>w.WeekId == 1).CantDaysWeek.ToString(CultureInfo.InvariantCulture)));
+            report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.TotalWeeks.Code, dimensionsWeeks.Count().ToString(CultureInfo.InvariantCulture)));
+            report.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.TotalDaysInFirstWeek.Code, weeks.FirstOrDefault(w=>w.WeekId == 1).DaysInWeek.ToString(CultureInfo.InvariantCulture)));
 
             return report;
         }

@@ -17,8 +17,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext {
     partial class ReportService:DomainService{
         public Service.ReportContext.Report.Report025
             GetReport025(Guid? franchiseGroupId,string timeZoneParam) {
-            var localTimeZoneParam = TimeZoneInfo.FromSerializedString(timeZoneParam);
-            var localDate = DateTimeOffset.UtcNow.ToOffset(localTimeZoneParam.GetUtcOffset(DateTime.UtcNow));
+            var clientTimeZone = TimeZoneInfo.FromSerializedString(timeZoneParam);
+            var localDate = DateTimeOffset.UtcNow.ToOffset(clientTimeZone.GetUtcOffset(DateTime.UtcNow));
             var sqlWeeks = CreateWeeks(localDate);
             var weeks = new List<Service.ReportContext.Dimension.Week>
             {
@@ -27,28 +27,28 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext {
                     Id =sqlWeeks.FirstOrDefault(w=>w.WeekId==1).WeekId,                    
                     SinceDate=sqlWeeks.FirstOrDefault(w=>w.WeekId==1).SqlSinceDate.Ticks,
                     ToDate=sqlWeeks.FirstOrDefault(w=>w.WeekId==1).SqlToDate.AddDays(-1).Ticks,
-                    TotalDays = sqlWeeks.FirstOrDefault(w=>w.WeekId==1).CantDaysWeek                    
+                    TotalDays = sqlWeeks.FirstOrDefault(w=>w.WeekId==1).DaysInWeek                    
                 },
                 new Service.ReportContext.Dimension.Week
                 {
                     Id =sqlWeeks.FirstOrDefault(w=>w.WeekId==2).WeekId,                    
                     SinceDate=sqlWeeks.FirstOrDefault(w=>w.WeekId==2).SqlSinceDate.Ticks,
                     ToDate=sqlWeeks.FirstOrDefault(w=>w.WeekId==2).SqlToDate.AddDays(-1).Ticks,
-                    TotalDays = sqlWeeks.FirstOrDefault(w=>w.WeekId==2).CantDaysWeek                    
+                    TotalDays = sqlWeeks.FirstOrDefault(w=>w.WeekId==2).DaysInWeek                    
                 },
                 new Service.ReportContext.Dimension.Week
                 {
                     Id =sqlWeeks.FirstOrDefault(w=>w.WeekId==3).WeekId,                    
                     SinceDate=sqlWeeks.FirstOrDefault(w=>w.WeekId==3).SqlSinceDate.Ticks,
                     ToDate=sqlWeeks.FirstOrDefault(w=>w.WeekId==3).SqlToDate.AddDays(-1).Ticks,
-                    TotalDays = sqlWeeks.FirstOrDefault(w=>w.WeekId==3).CantDaysWeek                    
+                    TotalDays = sqlWeeks.FirstOrDefault(w=>w.WeekId==3).DaysInWeek                    
                 },
                 new Service.ReportContext.Dimension.Week
                 {
                     Id =sqlWeeks.FirstOrDefault(w=>w.WeekId==4).WeekId,                    
                     SinceDate=sqlWeeks.FirstOrDefault(w=>w.WeekId==4).SqlSinceDate.Ticks,
                     ToDate=sqlWeeks.FirstOrDefault(w=>w.WeekId==4).SqlToDate.AddDays(-1).Ticks,
-                    TotalDays = sqlWeeks.FirstOrDefault(w=>w.WeekId==4).CantDaysWeek                    
+                    TotalDays = sqlWeeks.FirstOrDefault(w=>w.WeekId==4).DaysInWeek                    
                 }                                                    
             };
 
@@ -68,7 +68,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext {
                 weeks.Count().ToString(CultureInfo.InvariantCulture)));
             report025.ResultData.Add(new KeyValuePair<string, string>(
                 CodeConst.ReportAttribute.TotalDaysInFirstWeek.Code,
-                sqlWeeks.FirstOrDefault(w=>w.WeekId==1).CantDaysWeek
+                sqlWeeks.FirstOrDefault(w=>w.WeekId==1).DaysInWeek
                     .ToString(CultureInfo.InvariantCulture)));
             report025.ResultData.Add(new KeyValuePair<string, string>(
                 CodeConst.ReportAttribute.AlertMaxByDay.Code,
@@ -94,49 +94,48 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext {
         }
         public ICollection<Result031>
             GetProgramBeginDate() {
-            var foo = Context.ExecuteQuery<Result031, Query031>().ToList<Result031>();
-                return foo;
+            return Context.ExecuteQuery<Result031, Query031>().ToList<Result031>();
         }
-        private static int DayOfWeek(DateTime minDate,bool reverse = false) {
-            int resp = 0;
-            switch (minDate.DayOfWeek) {
+        private static int DayOfWeekIndex(DateTime date,bool reverse = false) {
+            int dayIndex = 0;
+            switch (date.DayOfWeek) {
                 case System.DayOfWeek.Monday:
-                    resp = reverse == false ? 0 : 6;
+                    dayIndex = reverse == false ? 0 : 6;
                     break;
                 case System.DayOfWeek.Tuesday:
-                    resp = reverse == false ? 1 : 5;
+                    dayIndex = reverse == false ? 1 : 5;
                     break;
                 case System.DayOfWeek.Wednesday:
-                    resp = reverse == false ? 2 : 4;
+                    dayIndex = reverse == false ? 2 : 4;
                     break;
                 case System.DayOfWeek.Thursday:
-                    resp = 3;
+                    dayIndex = 3;
                     break;
                 case System.DayOfWeek.Friday:
-                    resp = reverse == false ? 4 : 2;
+                    dayIndex = reverse == false ? 4 : 2;
                     break;
                 case System.DayOfWeek.Saturday:
-                    resp = reverse == false ? 5 : 1;
+                    dayIndex = reverse == false ? 5 : 1;
                     break;
                 case System.DayOfWeek.Sunday:
-                    resp = reverse == false ? 6 : 0;
+                    dayIndex = reverse == false ? 6 : 0;
                     break;
             }
 
-            return resp;
+            return dayIndex;
         }
-        private static List<WeeksSql> CreateWeeks(DateTimeOffset today)
+        private static List<SqlWeek> CreateWeeks(DateTimeOffset today)
         {
             today = today.Date;
             DateTime lastDayWeek;
-            List<WeeksSql> weeks = new List<WeeksSql>();
-            var toDayOfWeek = DayOfWeek(today.Date,false);
+            List<SqlWeek> weeks = new List<SqlWeek>();
+            var toDayOfWeek = DayOfWeekIndex(today.Date,false);
             if (toDayOfWeek == 6)
             {
-                weeks.Add(new WeeksSql
+                weeks.Add(new SqlWeek
                 {
                     WeekId = 1,
-                    CantDaysWeek = 1,
+                    DaysInWeek = 1,
                     SqlSinceDate = today,
                     SqlToDate = today.AddDays(1)
                 });
@@ -144,59 +143,59 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext {
             }
             else
             {
-                lastDayWeek = today.AddDays(-DayOfWeek(today.Date,false) - 1).Date;
-                weeks.Add(new WeeksSql
+                lastDayWeek = today.AddDays(-DayOfWeekIndex(today.Date,false) - 1).Date;
+                weeks.Add(new SqlWeek
                 {
                     WeekId = 1,
-                    CantDaysWeek = (today - lastDayWeek).Days + 1,
+                    DaysInWeek = (today - lastDayWeek).Days + 1,
                     SqlSinceDate = lastDayWeek,
                     SqlToDate = today.AddDays(1)
                 });
             }
-            weeks.Add( new WeeksSql
+            weeks.Add( new SqlWeek
             {
                 WeekId = 2,
-                CantDaysWeek = (lastDayWeek - lastDayWeek.AddDays(-7)).Days,
+                DaysInWeek = (lastDayWeek - lastDayWeek.AddDays(-7)).Days,
                 SqlSinceDate = lastDayWeek.AddDays(-7),
                 SqlToDate = lastDayWeek,
             });
-            weeks.Add(new WeeksSql
+            weeks.Add(new SqlWeek
             {
                 WeekId = 3,
-                CantDaysWeek = (lastDayWeek.AddDays(-7) - lastDayWeek.AddDays(-14)).Days,
+                DaysInWeek = (lastDayWeek.AddDays(-7) - lastDayWeek.AddDays(-14)).Days,
                 SqlSinceDate = lastDayWeek.AddDays(-14),
                 SqlToDate = lastDayWeek.AddDays(-7),
             });
-            weeks.Add(new WeeksSql
+            weeks.Add(new SqlWeek
             {
                 WeekId = 4,
-                CantDaysWeek = (lastDayWeek.AddDays(-14) - lastDayWeek.AddDays(-21)).Days,
+                DaysInWeek = (lastDayWeek.AddDays(-14) - lastDayWeek.AddDays(-21)).Days,
                 SqlSinceDate = lastDayWeek.AddDays(-21),
                 SqlToDate = lastDayWeek.AddDays(-14),
             });
             return weeks;
         }
-        private DateTime ConstructDateFromWeekId(string weekId, bool starsOrEnds)
+        private DateTime ConstructDateFromWeekId(string weekId, bool weekStart)
         {
             var year = int.Parse(weekId.Substring(0, 4));
             var week = weekId.Length > 6 ? 
                 int.Parse(weekId.Substring(5,2)):int.Parse(weekId.Substring(5,1));
 
-            var ciCurr = CultureInfo.CurrentCulture;
+            var culture = CultureInfo.CurrentCulture;
             var date = new DateTime(year, 1, 1);
             var firstDayOfFirstWeek =
-                (int)ciCurr.DateTimeFormat.FirstDayOfWeek - (int)date.DayOfWeek;
+                (int)culture.DateTimeFormat.FirstDayOfWeek - (int)date.DayOfWeek;
             var firstDayWeek = date.AddDays(firstDayOfFirstWeek);
-            var weekNumOfFirstDayWeek = ciCurr.Calendar.GetWeekOfYear(
+            var weekNumOfFirstDayWeek = culture.Calendar.GetWeekOfYear(
                                                             date,
-                                                            ciCurr.DateTimeFormat.CalendarWeekRule,
-                                                            ciCurr.DateTimeFormat.FirstDayOfWeek);
+                                                            culture.DateTimeFormat.CalendarWeekRule,
+                                                            culture.DateTimeFormat.FirstDayOfWeek);
 
             if(weekNumOfFirstDayWeek<=1 || weekNumOfFirstDayWeek>50)
             {
                 week--;
             }                        
-            return starsOrEnds==true ? firstDayWeek.AddDays(week * 7) :
+            return weekStart==true ? firstDayWeek.AddDays(week * 7) :
                 firstDayWeek.AddDays(week * 7).AddDays(6);
         }
 
@@ -205,9 +204,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext {
             return c.FormDate;
         }
 
-        private struct WeeksSql {
+        private struct SqlWeek {
             public int WeekId { get; set; }
-            public int CantDaysWeek { get; set;}
+            public int DaysInWeek { get; set;}
             public DateTimeOffset SqlSinceDate { get; set; }
             public DateTimeOffset SqlToDate { get; set; }            
         }
@@ -238,7 +237,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext {
             }
         }
 
-        class EqualityExchange : IEqualityComparer<ExchangeOption>
+        class EqualityExchangeOption : IEqualityComparer<ExchangeOption>
         {
             public bool Equals(ExchangeOption x, ExchangeOption y)
             {
