@@ -115,7 +115,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Assert.Equal(first, service.GetFirstCard("DNI", "42000011").Card.Number);
                 Assert.Equal(first, service.GetFirstActivatedCard("DNI", "42000011").Number);
                 Assert.Equal(service.GetCard(first).ActivatedDate, service.GetActivatedDateCard("DNI", "42000011"));
-                Assert.Equal(second, service.GetPengindCardByNewestSecutiryCode("DNI", "42000011").Card.Number);
+                Assert.Equal(second, service.GetPendingCardByNewestSecurityCode("DNI", "42000011").Card.Number);
                 Assert.Equal("extraviada", service.GetCard(web).DeactivateNote);
                 Assert.Null(service.GetCardPendingAffiliate("DNI", "42000002"));
             }

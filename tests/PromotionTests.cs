@@ -378,11 +378,11 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
             }
             using (var context = database.NewContext())
             {
-                var available = new PromotionService(context).PromotionCustomerByAvailibility("DNI", "29029002", officeId, utc);
+                var available = new PromotionService(context).PromotionCustomerByAvailability("DNI", "29029002", officeId, utc);
                 Func<Dictionary<int, int>, IEnumerable<string>> names = d => d.Where(a => ids.ContainsValue(a.Key)).Select(a => ids.Single(i => i.Value == a.Key).Key + ":" + a.Value).OrderBy(k => k);
                 Assert.Equal(new[] { "office:1", "once:0", "special:1" }, names(available));
                 // a card holder not yet registered: the sales of the pending affiliation count
-                Assert.Equal(new[] { "once:1", "special:2" }, names(new PromotionService(context).PromotionCustomerByAvailibility("DNI", "29029003", officeId, utc)));
+                Assert.Equal(new[] { "once:1", "special:2" }, names(new PromotionService(context).PromotionCustomerByAvailability("DNI", "29029003", officeId, utc)));
             }
         }
     }

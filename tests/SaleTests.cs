@@ -411,7 +411,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Assert.Equal(0, sale.PointsLog.Points);
                 var groupId = office.FranchiseGroupId;
 
-                var orphans = service.QueryOphan().Where(o => o.FranchiseGroupId == groupId).ToList();
+                var orphans = service.QueryOrphan().Where(o => o.FranchiseGroupId == groupId).ToList();
                 Assert.Equal(new[] { 8801, 8802 }, orphans.Select(o => o.FranchiseArticleId));
                 Assert.Equal(new[] { 2, 1 }, orphans.Select(o => o.ArticlesQuantity));
                 Assert.Null(service.GetOrphan(groupId, 8801));
@@ -422,7 +422,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Assert.Null(service.GetOrphan(groupId, 8802).SmartLoyaltyArticleId);
                 Assert.Null(service.AddOrphanPatched(new OrphanPatchedDto { FranchiseGroupId = groupId, FranchiseArticleId = 8801, SmartLoyaltyArticleId = -1 }));
                 Assert.Equal(coffee.Id, service.GetOrphan(groupId, 8801).SmartLoyaltyArticleId);
-                Assert.DoesNotContain(service.QueryOphan(), o => o.FranchiseGroupId == groupId);
+                Assert.DoesNotContain(service.QueryOrphan(), o => o.FranchiseGroupId == groupId);
 
                 Assert.True(service.OrphanArticleUpdate());
                 var details = context.GetView<SaleDetail, int>().Query(d => d.SaleId == sale.Id).OrderBy(d => d.PosArticleRef).Select(d => d.ArticleId).ToList();

@@ -19,13 +19,12 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.AttributeValueContext
         public static T AdaptTo<T>(this AttributeValueDto dto) where T : AttributeValue, new()
         {
             if (dto == null) return default(T);
-            var instance = new T
+            return new T
             {
                 Id = dto.Id,
                 AttributeCode = dto.AttributeCode,
                 Value = dto.Value
             };
-            return instance;
         }
 
         public static void AdaptToAttributeValue(this AttributeValueDto dto, AttributeValue to)

@@ -86,9 +86,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
             return ViewGifts.GetFirst(g => g.Id.Equals(promotionGiftId)) as PromotionGift;
         }
 
-        public ChanceGift GetChanceGiftById(int chanceGifttId)
+        public ChanceGift GetChanceGiftById(int chanceGiftId)
         {
-            return ViewGifts.GetFirst(g => g.Id.Equals(chanceGifttId)) as ChanceGift;
+            return ViewGifts.GetFirst(g => g.Id.Equals(chanceGiftId)) as ChanceGift;
         }
 
         
@@ -104,9 +104,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
                 throw new NotImplementedException("No hay Gift, y no estaba previsto.");
             }
 
-            float remainingPercentaje = (chanceGiftType.Percent / promotionGifts.Count());
+            float remainingPercentage = (chanceGiftType.Percent / promotionGifts.Count());
             
-            return GetRandomGift(promotionGifts, remainingPercentaje);
+            return GetRandomGift(promotionGifts, remainingPercentage);
         }
 
         public GiftType GetGiftType(int giftTypeId)
@@ -134,8 +134,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
             PromotionGift promotionGift = gift as PromotionGift;
             if (promotionGift != null)        
             {
-                TimeZoneInfo northArgentina = TimeZoneInfo.FindSystemTimeZoneById(ArgentinaTimeZoneId);
-                DateTime today = sale.SaleDate.Add(northArgentina.BaseUtcOffset).Date;
+                TimeZoneInfo argentinaTimeZone = TimeZoneInfo.FindSystemTimeZoneById(ArgentinaTimeZoneId);
+                DateTime today = sale.SaleDate.Add(argentinaTimeZone.BaseUtcOffset).Date;
 
 
                 CustomerPromotion customerPromotion = new CustomerPromotion
@@ -187,8 +187,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
         {
             Customer customer = ViewCustomer.Get(customerId);
 
-            var totalChances = customer.CustomerChances.Where(c => !c.InvalidatedDate.HasValue).Sum(c => c.Chance.Amount);
-            return totalChances;
+            return customer.CustomerChances.Where(c => !c.InvalidatedDate.HasValue).Sum(c => c.Chance.Amount);
         }
 
         internal Exchange DoChancesExchange(Guid customerId, Guid branchOfficeId, int exchangeOptionId )
@@ -274,9 +273,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
                     }
                 }
 
-                var query = ViewCampaign.Query(pageIndex, pageSize, orderBy.ToArray(), GetCampaignSpecification(filterInfo));
-
-                return query;
+                return ViewCampaign.Query(pageIndex, pageSize, orderBy.ToArray(), GetCampaignSpecification(filterInfo));
             }
             catch (DataException)
             {
@@ -310,7 +307,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
                 ActivatedDate = campaignInfo.ActivatedDate == null ? (DateTimeOffset?)null : campaignInfo.ActivatedDate.Value.ToUniversalTime(),
                 CreatedDate = campaignInfo.CreatedDate,
                 ValidSince = campaignInfo.ValidSince == null ? (DateTimeOffset?)null : campaignInfo.ValidSince.Value.ToUniversalTime(),
-                ValidTo = campaignInfo.ValidTo == null ? (DateTimeOffset?)null : (DateTimeOffset?)campaignInfo.ValidTo.Value.ToUniversalTime()
+                ValidTo = campaignInfo.ValidTo == null ? (DateTimeOffset?)null : campaignInfo.ValidTo.Value.ToUniversalTime()
             };
 
 
@@ -321,12 +318,12 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
    
      
 
-        internal bool ValidatePromotionalCode(int campaingId, string code, Guid customerId)
+        internal bool ValidatePromotionalCode(int campaignId, string code, Guid customerId)
         {
-            if (!ValidatePromotionalCode(campaingId, code)) return false;
-            if (!ValidatePromotionalCode(campaingId, customerId)) return false;
+            if (!ValidatePromotionalCode(campaignId, code)) return false;
+            if (!ValidatePromotionalCode(campaignId, customerId)) return false;
 
-            var campaignPromotionalCode = CustomerNotApplyPromotionalCode(code, customerId, campaingId);
+            var campaignPromotionalCode = CustomerNotApplyPromotionalCode(code, customerId, campaignId);
             if (campaignPromotionalCode != null)
             {
                 throw BusinessRulesCode.CustomerNotApplyPromotionalCode.NewBusinessException();
@@ -336,16 +333,16 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
             return true;
         }
 
-        internal bool ValidatePromotionalCode(int campaingId, string code, string uidCode, string uidSerie)
+        internal bool ValidatePromotionalCode(int campaignId, string code, string uidCode, string uidSerie)
         {
-            if (!ValidatePromotionalCode(campaingId, code)) return false;
+            if (!ValidatePromotionalCode(campaignId, code)) return false;
 
-            if (GetCampaignPromotionalCode(campaingId, uidCode, uidSerie) != null)
+            if (GetCampaignPromotionalCode(campaignId, uidCode, uidSerie) != null)
             {
                 throw BusinessRulesCode.CustomerUsedPromotionalCode.NewBusinessException();
             }
 
-            var campaignPromotionalCode = PendingCustomerExistsCampaignPromotionalCode(campaingId, uidCode, uidSerie);
+            var campaignPromotionalCode = PendingCustomerExistsCampaignPromotionalCode(campaignId, uidCode, uidSerie);
             if (campaignPromotionalCode != null)
             {
                 throw BusinessRulesCode.CustomerUsedPromotionalCode.NewBusinessException();
@@ -354,15 +351,15 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
             return true;
         }
 
-        internal bool ValidatePromotionalCode(int campaingId, string code)
+        internal bool ValidatePromotionalCode(int campaignId, string code)
         {
-            var promotionalCodeValid = PromotionalCodeInvalid(code, campaingId);
+            var promotionalCodeValid = FindPromotionalCode(code, campaignId);
             if (promotionalCodeValid == null)
             {
                 throw BusinessRulesCode.PromotionalCodeInvalid.NewBusinessException();
             }
 
-            var promotionalCodeUsed = PromotionalCodeUsed(code, campaingId);
+            var promotionalCodeUsed = PromotionalCodeUsed(code, campaignId);
             if (promotionalCodeUsed != null)
             {
                 throw BusinessRulesCode.PromotionalCodeUsed.NewBusinessException();
@@ -371,9 +368,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
             return true;
         }
 
-        internal bool ValidatePromotionalCode(int campaingId, Guid customerId)
+        internal bool ValidatePromotionalCode(int campaignId, Guid customerId)
         {
-            var customerExceedsPromotionalCodes = CustomerExceedsPromotionalCodes(customerId, campaingId);
+            var customerExceedsPromotionalCodes = CustomerExceedsPromotionalCodes(customerId, campaignId);
             if (customerExceedsPromotionalCodes != null && customerExceedsPromotionalCodes.Any())
             {
                 throw BusinessRulesCode.CustomerExceedsPromotionalCodes.NewBusinessException();
@@ -388,15 +385,15 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
             return true;
         }
 
-        internal bool ValidatePromotionalCode(int campaingId, string uidCode, string uidSerie)
+        internal bool ValidatePromotionalCode(int campaignId, string uidCode, string uidSerie)
         {
-            var campaignPromotionalCode = PendingCustomerExistsCampaignPromotionalCode(campaingId, uidCode, uidSerie);
+            var campaignPromotionalCode = PendingCustomerExistsCampaignPromotionalCode(campaignId, uidCode, uidSerie);
             if (campaignPromotionalCode != null)
             {
                 throw BusinessRulesCode.CustomerUsedPromotionalCode.NewBusinessException();
             }
 
-            var customerExceedsPromotionalCodes = PendingCustomerExceedsPromotionalCodes(campaingId, uidCode, uidSerie);
+            var customerExceedsPromotionalCodes = PendingCustomerExceedsPromotionalCodes(campaignId, uidCode, uidSerie);
             if (customerExceedsPromotionalCodes != null && customerExceedsPromotionalCodes.Any())
             {
                 throw BusinessRulesCode.CustomerExceedsPromotionalCodes.NewBusinessException();
@@ -405,25 +402,25 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
             return true;
         }
 
-      internal bool AddBenefit(int campaingId, Guid customerId, string uidCode, string uidSerie, int benefitPoints, string benefitDescription)
+      internal bool AddBenefit(int campaignId, Guid customerId, string uidCode, string uidSerie, int benefitPoints, string benefitDescription)
         {
 
-            bool SavedBenefit = NewBenefit(campaingId, customerId, uidCode, uidSerie, benefitPoints, benefitDescription);
+            bool savedBenefit = NewBenefit(campaignId, customerId, uidCode, uidSerie, benefitPoints, benefitDescription);
             context.ApplyChanges();
-            return SavedBenefit;
+            return savedBenefit;
 
         }
 
-      internal bool NewBenefit(int campaingId, Guid customerId, string uidCode, string uidSerie, int benefitPoints, string benefitDescription)
+      internal bool NewBenefit(int campaignId, Guid customerId, string uidCode, string uidSerie, int benefitPoints, string benefitDescription)
         {
-            var campaignPromotionalCode = PendingCustomerExistsCampaignPromotionalCode(campaingId, uidCode, uidSerie);
+            var campaignPromotionalCode = PendingCustomerExistsCampaignPromotionalCode(campaignId, uidCode, uidSerie);
             if (campaignPromotionalCode == null)
             {
                 throw BusinessRulesCode.CustomerUsedPromotionalCode.NewBusinessException();
             }
 
-            var campaignsPromotionalCodes = GetsCampaingPromotionalCodes(uidCode, uidSerie);
-            foreach (var campaignPromotionalCodeLocal in campaignsPromotionalCodes.Where(c => c.PromotionalCode.CampaignId == campaingId))
+            var campaignsPromotionalCodes = GetCampaignPromotionalCodes(uidCode, uidSerie);
+            foreach (var campaignPromotionalCodeLocal in campaignsPromotionalCodes.Where(c => c.PromotionalCode.CampaignId == campaignId))
             {
                 campaignPromotionalCodeLocal.CustomerId = customerId;
 
@@ -437,7 +434,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
 
       internal string GetPromotionalCode(string uidCode, string uidSerie)
         {
-            var result = GetsCampaingPromotionalCodes(uidCode, uidSerie).FirstOrDefault();
+            var result = GetCampaignPromotionalCodes(uidCode, uidSerie).FirstOrDefault();
             if (result != null)
             {
                 return result.PromotionalCode.Code;
@@ -457,7 +454,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
 
         internal PromotionalCode ValidateReservePromotionalCode(string code, string uidCode, string uidSerie)
         {
-            var campaignsPromotionalCodes = GetsCampaingPromotionalCodes(uidCode, uidSerie);
+            var campaignsPromotionalCodes = GetCampaignPromotionalCodes(uidCode, uidSerie);
 
             foreach (var campaignPromotionalCode in campaignsPromotionalCodes.ToArray())
             {
@@ -476,18 +473,18 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
             return ViewCampaignPromotionalCode.Query(cpc => cpc.PromotionalCodeId.Equals(promotionalCodeId) && cpc.CustomerId == null).FirstOrDefault();
         }
 
-        internal CampaignPromotionalCode GetCampaignPromotionalCode(int campaingId, string uidCode, string uidSerie)
+        internal CampaignPromotionalCode GetCampaignPromotionalCode(int campaignId, string uidCode, string uidSerie)
         {
-            return GetsCampaignPromotionalCode(campaingId, uidCode, uidSerie);
+            return GetsCampaignPromotionalCode(campaignId, uidCode, uidSerie);
         }
 
-        internal PromotionalCode GetPromotionalCode(int campaingId, string code)
+        internal PromotionalCode GetPromotionalCode(int campaignId, string code)
         {
             var orderBy = new List<IOrderByExpression<PromotionalCode>>
                           {
                             new OrderByExpression<PromotionalCode,System.Int32>(pc=>pc.CampaignId, OrderDirection.Descending) 
                           };
-            return ViewPromotionalCode.Query(1, 1, orderBy.ToArray(), promotionalCode => promotionalCode.Code.Equals(code, StringComparison.InvariantCultureIgnoreCase) && promotionalCode.CampaignId == campaingId).FirstOrDefault();
+            return ViewPromotionalCode.Query(1, 1, orderBy.ToArray(), promotionalCode => promotionalCode.Code.Equals(code, StringComparison.InvariantCultureIgnoreCase) && promotionalCode.CampaignId == campaignId).FirstOrDefault();
         }
 
         internal IQueryable<ExchangeOption> GetChanceExchangeList()
@@ -587,41 +584,35 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
         private static Specification<Campaign> SpecCampaignByValidTo(TimeZoneInfo timeZone)
         {
             DateTime nowDate = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow)).Date;
-            Specification<Campaign> spec = new DirectSpecification<Campaign>(c => c.ActivatedDate.HasValue && c.ValidSince.HasValue && c.ValidSince <= nowDate && c.ValidTo.HasValue && nowDate <= c.ValidTo);
-            return spec;
+            return new DirectSpecification<Campaign>(c => c.ActivatedDate.HasValue && c.ValidSince.HasValue && c.ValidSince <= nowDate && c.ValidTo.HasValue && nowDate <= c.ValidTo);
         }
 
         private static Specification<Campaign> SpecCampaignByValidSince(TimeZoneInfo timeZone)
         {
             DateTime nowDate = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow)).Date;
-            Specification<Campaign> spec = new DirectSpecification<Campaign>(c => c.ValidSince.HasValue && c.ValidSince >= nowDate);
-            return spec;
+            return new DirectSpecification<Campaign>(c => c.ValidSince.HasValue && c.ValidSince >= nowDate);
         }
 
         private static Specification<Campaign> SpecCampaignByActivatedDate(TimeZoneInfo timeZone)
         {
             DateTime nowDate = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow)).Date;
-            Specification<Campaign> spec = new DirectSpecification<Campaign>(c => c.ActivatedDate.HasValue && c.ActivatedDate >= nowDate);
-            return spec;
+            return new DirectSpecification<Campaign>(c => c.ActivatedDate.HasValue && c.ActivatedDate >= nowDate);
         }
 
         private static Specification<Campaign> SpecCampaignByCreatedDate(TimeZoneInfo timeZone)
         {
             DateTime nowDate = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow)).Date;
-            Specification<Campaign> spec = new DirectSpecification<Campaign>(c => c.CreatedDate >= nowDate);
-            return spec;
+            return new DirectSpecification<Campaign>(c => c.CreatedDate >= nowDate);
         }
 
         private static Specification<Campaign> SpecCampaignByName(string value)
         {
-            Specification<Campaign> spec = new DirectSpecification<Campaign>(c => c.Name.ToLower().Contains(value.ToLower()));
-            return spec;
+            return new DirectSpecification<Campaign>(c => c.Name.ToLower().Contains(value.ToLower()));
         }
 
         private static Specification<Campaign> SpecCampaignByDescription(string value)
         {
-            Specification<Campaign> spec = new DirectSpecification<Campaign>(c => c.Description.ToLower().Contains(value.ToLower()));
-            return spec;
+            return new DirectSpecification<Campaign>(c => c.Description.ToLower().Contains(value.ToLower()));
         }
       
 
@@ -630,7 +621,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
 
         #region Private Refactoring Methods
 
-        private static PromotionGift GetRandomGift(List<PromotionGiftType> elements, float remainingPercentaje )
+        private static PromotionGift GetRandomGift(List<PromotionGiftType> elements, float remainingPercentage )
         {
             Random random = new Random();
             double randomNumber = random.NextDouble() * 100;
@@ -639,11 +630,11 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
             for (int idx = 0; idx < elements.Count; idx++)
             {
                 var item = elements[idx];
-                totalPercent += item.Percent + remainingPercentaje;
+                totalPercent += item.Percent + remainingPercentage;
 
                 if (randomNumber < totalPercent)
                 {
-                    var givenObject = new PromotionGift()
+                    return new PromotionGift()
                     {
                         GiftType = item,
                         GiftTypeId = item.Id,
@@ -651,7 +642,6 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
                         PromotionId = item.PromotionId,
                         AssignedDate = DateTimeOffset.Now
                     };
-                    return givenObject;
                 }
             }
 
@@ -707,28 +697,28 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
 
 
         
-        private PromotionalCode PromotionalCodeInvalid(string promotionalCode, int campaingId)
+        private PromotionalCode FindPromotionalCode(string promotionalCode, int campaignId)
         {
             var orderBy = new List<IOrderByExpression<PromotionalCode>>
                           {
                             new OrderByExpression<PromotionalCode,System.String>(pc=>pc.Code, OrderDirection.Descending) 
                           };
-            var promotionalCodeslocal = ViewPromotionalCode.Query(1, 1, orderBy.ToArray(), promoCode => promoCode.Code.Equals(promotionalCode, StringComparison.InvariantCultureIgnoreCase) && promoCode.CampaignId == campaingId).ToList();
+            var promotionalCodeslocal = ViewPromotionalCode.Query(1, 1, orderBy.ToArray(), promoCode => promoCode.Code.Equals(promotionalCode, StringComparison.InvariantCultureIgnoreCase) && promoCode.CampaignId == campaignId).ToList();
             return promotionalCodeslocal.FirstOrDefault();
         }
 
-        private CampaignPromotionalCode PromotionalCodeUsed(string promotionalCode, int campaingId)
+        private CampaignPromotionalCode PromotionalCodeUsed(string promotionalCode, int campaignId)
         {
             var orderBy = new List<IOrderByExpression<CampaignPromotionalCode>>
                           {
                             new OrderByExpression<CampaignPromotionalCode,System.String>(cpc=>cpc.PromotionalCode.Code, OrderDirection.Descending) 
                           };
             var proCodes = ViewCampaignPromotionalCode.Query(1, 1, orderBy.ToArray(), campaignpromoCode => campaignpromoCode.PromotionalCode.Code.Equals(promotionalCode, StringComparison.InvariantCultureIgnoreCase)
-                                                                                                             && campaignpromoCode.PromotionalCode.CampaignId == campaingId).ToList();
+                                                                                                             && campaignpromoCode.PromotionalCode.CampaignId == campaignId).ToList();
             return proCodes.FirstOrDefault();
         }
 
-        private CampaignPromotionalCode CustomerNotApplyPromotionalCode(string code, Guid customerId, int campaingId)
+        private CampaignPromotionalCode CustomerNotApplyPromotionalCode(string code, Guid customerId, int campaignId)
         {
             var orderBy = new List<IOrderByExpression<CampaignPromotionalCode>>
                           {
@@ -736,7 +726,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
                           };
 
             var campaignPromotionalCodes = ViewCampaignPromotionalCode.Query(1, 1, orderBy.ToArray(), campaignpromoCode => campaignpromoCode.CustomerId == customerId && campaignpromoCode.PromotionalCode.Code.Equals(code, StringComparison.InvariantCultureIgnoreCase)
-                                                                                                             && campaignpromoCode.PromotionalCode.CampaignId == campaingId).ToList();
+                                                                                                             && campaignpromoCode.PromotionalCode.CampaignId == campaignId).ToList();
 
             return campaignPromotionalCodes.FirstOrDefault();
         }
@@ -753,33 +743,31 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
             return campaignPromotionalCodes.FirstOrDefault();
         }
 
-        private IEnumerable<CampaignPromotionalCode> CustomerExceedsPromotionalCodes(Guid customerId, int campaingId)
+        private IEnumerable<CampaignPromotionalCode> CustomerExceedsPromotionalCodes(Guid customerId, int campaignId)
         {
             var orderBy = new List<IOrderByExpression<CampaignPromotionalCode>>
                           {
                             new OrderByExpression<CampaignPromotionalCode,System.Int32>(cpc=>cpc.PromotionalCodeId, OrderDirection.Descending) 
                           };
 
-            var campaignPromotionalCodes = ViewCampaignPromotionalCode.Query(1, Int32.MaxValue, orderBy.ToArray(), campaignpromoCode => campaignpromoCode.CustomerId == customerId && campaignpromoCode.PromotionalCode.CampaignId == campaingId).ToList();
+            var campaignPromotionalCodes = ViewCampaignPromotionalCode.Query(1, Int32.MaxValue, orderBy.ToArray(), campaignpromoCode => campaignpromoCode.CustomerId == customerId && campaignpromoCode.PromotionalCode.CampaignId == campaignId).ToList();
 
             return campaignPromotionalCodes.ToList();
         }
 
-        private IEnumerable<CampaignPromotionalCode> PendingCustomerExceedsPromotionalCodes(int campaingId, string uidCode, string uidSerie)
+        private IEnumerable<CampaignPromotionalCode> PendingCustomerExceedsPromotionalCodes(int campaignId, string uidCode, string uidSerie)
         {
             var orderBy = new List<IOrderByExpression<CampaignPromotionalCode>>
                           {
                             new OrderByExpression<CampaignPromotionalCode,System.String>(cpc=>cpc.PromotionalCode.Code, OrderDirection.Descending) 
                           };
 
-            var campaignPromotionalCodes = ViewCampaignPromotionalCode.Query(1, Int32.MaxValue, orderBy.ToArray(), campaignpromoCode => campaignpromoCode.UidCode.Equals(uidCode, StringComparison.InvariantCultureIgnoreCase) && campaignpromoCode.UidSerie.Equals(uidSerie, StringComparison.InvariantCultureIgnoreCase) && campaignpromoCode.PromotionalCode.CampaignId == campaingId).ToList();
-
-            return campaignPromotionalCodes;
+            return ViewCampaignPromotionalCode.Query(1, Int32.MaxValue, orderBy.ToArray(), campaignpromoCode => campaignpromoCode.UidCode.Equals(uidCode, StringComparison.InvariantCultureIgnoreCase) && campaignpromoCode.UidSerie.Equals(uidSerie, StringComparison.InvariantCultureIgnoreCase) && campaignpromoCode.PromotionalCode.CampaignId == campaignId).ToList();
         }
 
       
 
-        private IEnumerable<CampaignPromotionalCode> GetsCampaingPromotionalCodes(String uidCode, String uidSerie)
+        private IEnumerable<CampaignPromotionalCode> GetCampaignPromotionalCodes(String uidCode, String uidSerie)
         {
             var orderBy = new List<IOrderByExpression<CampaignPromotionalCode>>
                           {
@@ -795,26 +783,26 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CampaignContext
 
 
 
-        private CampaignPromotionalCode PendingCustomerExistsCampaignPromotionalCode(int campaingId, string uidCode, string uidSerie)
+        private CampaignPromotionalCode PendingCustomerExistsCampaignPromotionalCode(int campaignId, string uidCode, string uidSerie)
         {
             var orderBy = new List<IOrderByExpression<CampaignPromotionalCode>>
                           {
                             new OrderByExpression<CampaignPromotionalCode,System.String>(cpc=>cpc.PromotionalCode.Code, OrderDirection.Descending) 
                           };
 
-            var campaignPromotionalCodes = ViewCampaignPromotionalCode.Query(1, 1, orderBy.ToArray(), campaignpromoCode => campaignpromoCode.UidCode.Equals(uidCode, StringComparison.InvariantCultureIgnoreCase) && campaignpromoCode.UidSerie.Equals(uidSerie, StringComparison.InvariantCultureIgnoreCase) && campaignpromoCode.PromotionalCode.CampaignId == campaingId && campaignpromoCode.CustomerId == null).ToList();
+            var campaignPromotionalCodes = ViewCampaignPromotionalCode.Query(1, 1, orderBy.ToArray(), campaignpromoCode => campaignpromoCode.UidCode.Equals(uidCode, StringComparison.InvariantCultureIgnoreCase) && campaignpromoCode.UidSerie.Equals(uidSerie, StringComparison.InvariantCultureIgnoreCase) && campaignpromoCode.PromotionalCode.CampaignId == campaignId && campaignpromoCode.CustomerId == null).ToList();
 
             return campaignPromotionalCodes.FirstOrDefault();
         }
 
-        private CampaignPromotionalCode GetsCampaignPromotionalCode(int campaingId, string uidCode, string uidSerie)
+        private CampaignPromotionalCode GetsCampaignPromotionalCode(int campaignId, string uidCode, string uidSerie)
         {
             var orderBy = new List<IOrderByExpression<CampaignPromotionalCode>>
                           {
                             new OrderByExpression<CampaignPromotionalCode,System.String>(cpc=>cpc.PromotionalCode.Code, OrderDirection.Descending) 
                           };
 
-            var campaignPromotionalCodes = ViewCampaignPromotionalCode.Query(1, 1, orderBy.ToArray(), campaignpromoCode => campaignpromoCode.UidCode.Equals(uidCode, StringComparison.InvariantCultureIgnoreCase) && campaignpromoCode.UidSerie.Equals(uidSerie, StringComparison.InvariantCultureIgnoreCase) && campaignpromoCode.PromotionalCode.CampaignId == campaingId).ToList();
+            var campaignPromotionalCodes = ViewCampaignPromotionalCode.Query(1, 1, orderBy.ToArray(), campaignpromoCode => campaignpromoCode.UidCode.Equals(uidCode, StringComparison.InvariantCultureIgnoreCase) && campaignpromoCode.UidSerie.Equals(uidSerie, StringComparison.InvariantCultureIgnoreCase) && campaignpromoCode.PromotionalCode.CampaignId == campaignId).ToList();
 
             return campaignPromotionalCodes.FirstOrDefault();
         }

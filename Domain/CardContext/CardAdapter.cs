@@ -24,7 +24,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
                 FranchiseGroupCode = entity.BranchOffice == null ? null : entity.BranchOffice.FranchiseGroup.Code,
                 FranchiseGroupName = entity.BranchOffice == null ? null : entity.BranchOffice.FranchiseGroup.Name,
                 DeactivateNote = entity.DeactivateNote,
-                DeactivatedDate = entity.DeactivatedDate == null ? (DateTimeOffset?)null : entity.DeactivatedDate,
+                DeactivatedDate = entity.DeactivatedDate == null ? null : entity.DeactivatedDate,
                 Holder = entity.Holder,
                 ValidSince = entity.ValidSince,
                 ValidTo = entity.ValidTo,
@@ -104,7 +104,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
             {
                 CardNumber = entity.Number,
                 CardActivateDate = entity.ActivatedDate,
-                CardDeactivateDate = entity.DeactivatedDate == null ? (DateTimeOffset?)null : entity.DeactivatedDate,
+                CardDeactivateDate = entity.DeactivatedDate == null ? null : entity.DeactivatedDate,
                 BranchOfficeId = entity.BranchOfficeId,
                 BranchOfficeName = entity.BranchOffice.Name,
                 BranchOfficeCode = entity.BranchOffice.Code,

@@ -32,15 +32,12 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
 
         public Card GetCard(int id)
         {
-            Card card = ViewCard.Get(id);
-            return card;
+            return ViewCard.Get(id);
         }
 
         public Card GetCard(string number, bool onlyActive = false)
         {
-            var card = ViewCard.GetFirst(onlyActive ? SpecCardByActive(number) : SpecCardByNumber(number));
-
-            return card;
+            return ViewCard.GetFirst(onlyActive ? SpecCardByActive(number) : SpecCardByNumber(number));
         }
 
         public Card AddCard(CardDto cardInfo)
@@ -87,9 +84,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
                                    new OrderByExpression<CardPendingAffiliate, DateTimeOffset>(cp => cp.Card.ActivatedDate)
                                };
 
-            IList<CardPendingAffiliate> cardPendingAffiliate = ViewCardPendingAffiliate.Query(1, int.MaxValue, ordering.ToArray(), affiliate => affiliate.CustomerUidCode.Equals(fixPendingCardDto.OldUidCode, StringComparison.InvariantCultureIgnoreCase) && affiliate.CustomerUidSerie.Equals(fixPendingCardDto.OldUidSerie, StringComparison.InvariantCultureIgnoreCase)).ToList();
+            IList<CardPendingAffiliate> cardPendingAffiliates = ViewCardPendingAffiliate.Query(1, int.MaxValue, ordering.ToArray(), affiliate => affiliate.CustomerUidCode.Equals(fixPendingCardDto.OldUidCode, StringComparison.InvariantCultureIgnoreCase) && affiliate.CustomerUidSerie.Equals(fixPendingCardDto.OldUidSerie, StringComparison.InvariantCultureIgnoreCase)).ToList();
 
-            foreach (var cardPending in cardPendingAffiliate)
+            foreach (var cardPending in cardPendingAffiliates)
             {
                 if (!cardPending.CustomerUidCode.Equals(fixPendingCardDto.OldUidCode, StringComparison.InvariantCultureIgnoreCase) || !cardPending.CustomerUidSerie.Equals(fixPendingCardDto.OldUidSerie, StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -102,7 +99,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
                 }
             }
 
-            foreach (CardPendingAffiliate cardPending in cardPendingAffiliate)
+            foreach (CardPendingAffiliate cardPending in cardPendingAffiliates)
             {
                 cardPending.CustomerUidCode = fixPendingCardDto.UidCode;
                 cardPending.CustomerUidSerie = fixPendingCardDto.UidSerie;
@@ -112,7 +109,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
 
             context.ApplyChanges();
 
-            return cardPendingAffiliate.ToList().FirstOrDefault();
+            return cardPendingAffiliates.ToList().FirstOrDefault();
         }
 
         public Card NewCard(CardDto cardInfo)
@@ -140,39 +137,31 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
 
         public CardPendingAffiliate GetCardPendingAffiliate(int id)
         {
-            CardPendingAffiliate cardPendingAffiliate = ViewCardPendingAffiliate.Get(id);
-
-            return cardPendingAffiliate;
+            return ViewCardPendingAffiliate.Get(id);
         }
 
         public CardPendingAffiliate GetCardPendingAffiliate(string uidCode, string uidSerie)
         {
-            var cardPendingAffiliate = ViewCardPendingAffiliate.GetFirst(r =>
+            return ViewCardPendingAffiliate.GetFirst(r =>
                 r.CustomerUidCode.Equals(uidCode, StringComparison.InvariantCultureIgnoreCase)
                 && r.CustomerUidSerie.Equals(uidSerie, StringComparison.InvariantCultureIgnoreCase)
                 && !r.Card.DeactivatedDate.HasValue
                 && !r.CustomerCardId.HasValue);
-
-            return cardPendingAffiliate;
         }
 
         public CardPendingAffiliate GetCardPendingAffiliate(string cardNumber)
         {
-            var cardPendingAffiliate = ViewCardPendingAffiliate.GetFirst(r =>
+            return ViewCardPendingAffiliate.GetFirst(r =>
                 r.Card.Number.Equals(cardNumber, StringComparison.InvariantCultureIgnoreCase)
                 && !r.Card.DeactivatedDate.HasValue
                 && !r.CustomerCardId.HasValue);
-
-            return cardPendingAffiliate;
         }
 
         public CardPendingAffiliate GetCardPendingAffiliateActivatedOrNot(string cardNumber)
         {
-            var cardPendingAffiliate = ViewCardPendingAffiliate.GetFirst(r =>
+            return ViewCardPendingAffiliate.GetFirst(r =>
                 r.Card.Number.Equals(cardNumber, StringComparison.InvariantCultureIgnoreCase)
                 && !r.CustomerCardId.HasValue);
-
-            return cardPendingAffiliate;
         }
 
         public CardPendingAffiliate GetFirstCardPendingAffiliate(string uidCode, string uidSerie)
@@ -182,14 +171,14 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
                                    new OrderByExpression<CardPendingAffiliate, DateTimeOffset>(cp => cp.Card.ActivatedDate)
                                };
 
-            var cardsPendingAffiliate = ViewCardPendingAffiliate.Query(1, 1, ordering.ToArray(), affiliate => affiliate.CustomerUidCode.Equals(uidCode, StringComparison.InvariantCultureIgnoreCase) && affiliate.CustomerUidSerie.Equals(uidSerie, StringComparison.InvariantCultureIgnoreCase) && affiliate.CustomerCardId == (int?)null);
+            var cardsPendingAffiliate = ViewCardPendingAffiliate.Query(1, 1, ordering.ToArray(), affiliate => affiliate.CustomerUidCode.Equals(uidCode, StringComparison.InvariantCultureIgnoreCase) && affiliate.CustomerUidSerie.Equals(uidSerie, StringComparison.InvariantCultureIgnoreCase) && affiliate.CustomerCardId == null);
 
             var cardsPendingAffiliateList = cardsPendingAffiliate.ToList();
 
             return cardsPendingAffiliateList.FirstOrDefault();
         }
 
-        public CardPendingAffiliate GetPengindCardByNewestSecutiryCode(string uidCode, string uidSerie)
+        public CardPendingAffiliate GetPendingCardByNewestSecurityCode(string uidCode, string uidSerie)
         {
             var ordering = new List<IOrderByExpression<CardPendingAffiliate>>
                                {
@@ -260,11 +249,10 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
                     }
                 }
 
-                IEnumerable<CardPendingAffiliatePoints> cardPendingAffiliatePoints = ViewCardPendingAffiliatePoints.Query(pageIndex,
+                return ViewCardPendingAffiliatePoints.Query(pageIndex,
                                                                                                                                                                                 pageSize,
                                                                                                                                                                                 ordering.ToArray(),
                                                                                                                                                                                 GetCardPendingAffiliatePointsSpecification(filterInfo));
-                return cardPendingAffiliatePoints;
             }
             catch (System.Data.DataException)
             {
@@ -345,9 +333,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
 
         public Card GetOrNewCard(CardDto cardInfo)
         {
-            Card card = GetCard(cardInfo.Id) ?? GetCard(cardInfo.Number) ?? NewCard(cardInfo);
-
-            return card;
+            return GetCard(cardInfo.Id) ?? GetCard(cardInfo.Number) ?? NewCard(cardInfo);
         }
 
         public DateTimeOffset? GetActivatedDateCard(string uidCode, string uidSerie)
@@ -459,24 +445,20 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
 
         private static Specification<Card> SpecCardByNumber(string number)
         {
-            Specification<Card> spec = new DirectSpecification<Card>(r =>
+            return new DirectSpecification<Card>(r =>
                 r.Number.Equals(number, StringComparison.InvariantCultureIgnoreCase));
-
-            return spec;
         }
 
         private static Specification<Card> SpecCardByActive(string number)
         {
             var now = DateTime.UtcNow.Date;
-            Specification<Card> spec = new DirectSpecification<Card>(r =>
+            return new DirectSpecification<Card>(r =>
                 r.Number.Equals(number, StringComparison.InvariantCultureIgnoreCase) &&
                 r.ActivatedDate < now.AddDays(1) &&
                 r.ValidSince <= now &&
                 ((r.ValidTo) == null || (r.ValidTo >= now)) &&
                 r.DeactivatedDate == null
             );
-
-            return spec;
         }
 
         private CardPendingAffiliate NewCustomerCardPending(CustomerCardPendingDto pendingCardCustomerInfo)
@@ -556,10 +538,10 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
             return cardPendingAffiliatePoints;
         }
 
-        private CardPendingAffiliatePoints InvalidCardPendingAffiliatePoints(CardPendingAffiliatePointsDto cardPendingAffiliatePoints)
+        private CardPendingAffiliatePoints InvalidCardPendingAffiliatePoints(CardPendingAffiliatePointsDto cardPendingAffiliatePointsInfo)
         {
             //Obtenemos el punto
-            var cardPendingAffiliatePoint = ViewCardPendingAffiliatePoints.Get(cardPendingAffiliatePoints.Id);
+            var cardPendingAffiliatePoint = ViewCardPendingAffiliatePoints.Get(cardPendingAffiliatePointsInfo.Id);
             if (cardPendingAffiliatePoint == null)
             {
                 throw BusinessRulesCode.PendingPointsNotExists.NewBusinessException();
@@ -601,27 +583,21 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CardContext
 
         private Specification<CardPendingAffiliatePoints> SpecCardPendingAffiliatePointsByUid(string uidCode, string uidSerie)
         {
-            Specification<CardPendingAffiliatePoints> spec = new DirectSpecification<CardPendingAffiliatePoints>(cpap =>
+            return new DirectSpecification<CardPendingAffiliatePoints>(cpap =>
                 cpap.CardPendingAffiliate.CustomerUidCode.Equals(uidCode) &&
                 cpap.CardPendingAffiliate.CustomerUidSerie.Equals(uidSerie));
-
-            return spec;
         }
 
         private Specification<CardPendingAffiliatePoints> SpecCardPendingAffiliatePointsByCardNumber(string value)
         {
-            Specification<CardPendingAffiliatePoints> spec = new DirectSpecification<CardPendingAffiliatePoints>(cpap =>
+            return new DirectSpecification<CardPendingAffiliatePoints>(cpap =>
                 cpap.CardPendingAffiliate.Card.Number.Equals(value.Trim()));
-
-            return spec;
         }
 
         private Specification<CardPendingAffiliatePoints> SpecCardPendingAffiliatePointsByConcept(string value)
         {
-            Specification<CardPendingAffiliatePoints> spec = new DirectSpecification<CardPendingAffiliatePoints>(cpap =>
+            return new DirectSpecification<CardPendingAffiliatePoints>(cpap =>
                 cpap.Concept.ToLower().Equals(value.ToLower()));
-
-            return spec;
         }
     }
 }

@@ -32,10 +32,10 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
             {
                 return null;
             }
-            var activeUid = customer.ActiveCard;
-            if (activeUid == null)
+            var activeCard = customer.ActiveCard;
+            if (activeCard == null)
             {
-                activeUid = customer.Cards.OrderByDescending(c => c.Card.ActivatedDate).FirstOrDefault();
+                activeCard = customer.Cards.OrderByDescending(c => c.Card.ActivatedDate).FirstOrDefault();
             }
             return new CustomerDto()
             {                
@@ -46,7 +46,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
                 NonMandatoryData = customer.NonMandatoryData,
                 RegisterById = customer.RegisterById,
                 UserId = customer.UserId,
-                Card = activeUid?.Card.AdaptToCardDto(),
+                Card = activeCard?.Card.AdaptToCardDto(),
                 VisedAndFiled = customer.ArchivedForm.HasValue,
                 Points = customer.Points,
                 DeactivateDate = customer.DeativatedDate
@@ -158,7 +158,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
             };
         }
 
-        public static CustomerOutOfRangeDto AdaptToToCustomerOutOfRangeDto(this CustomerOutOfRange entity)
+        public static CustomerOutOfRangeDto AdaptToCustomerOutOfRangeDto(this CustomerOutOfRange entity)
         {
             return new CustomerOutOfRangeDto()
             {

@@ -8,10 +8,8 @@ using VallaLio.Solution.SmartLoyalty.Code;
 using VallaLio.Seed.NLayer.Domain;
 using static VallaLio.Solution.SmartLoyalty.Code.CodeConst;
 using VallaLio.Solution.SmartLoyalty.Domain.Infrastructure;
-using ArticleContext = VallaLio.Solution.SmartLoyalty.Domain.ProductContext.Article;
-using ChanceContext = VallaLio.Solution.SmartLoyalty.Domain.CampaignContext.Chance;
-using GiftTypeContext = VallaLio.Solution.SmartLoyalty.Domain.CampaignContext.GiftType;
-using CampaignContext = VallaLio.Solution.SmartLoyalty.Domain.CampaignContext.Campaign;
+using Chance = VallaLio.Solution.SmartLoyalty.Domain.CampaignContext.Chance;
+using GiftType = VallaLio.Solution.SmartLoyalty.Domain.CampaignContext.GiftType;
 
 namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeContext
 {
@@ -23,9 +21,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeContext
         }
 
         private IDataView<Exchange, int> ViewExchange { get { return Context.GetView<Exchange, int>(); } }
-        private IDataView<ChanceContext, int> ViewChance { get { return Context.GetView<ChanceContext, int>(); } }
+        private IDataView<Chance, int> ViewChance { get { return Context.GetView<Chance, int>(); } }
         private IDataView<CustomerChance, int> ViewCustomerChance { get { return Context.GetView<CustomerChance, int>(); } }
-        private IDataView<GiftTypeContext, int> ViewGiftTypes { get { return Context.GetView<GiftTypeContext, int>(); } }
+        private IDataView<GiftType, int> ViewGiftTypes { get { return Context.GetView<GiftType, int>(); } }
 
         /// <summary>
         /// Agrega el canje
@@ -76,7 +74,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeContext
 
             // Crea el canje
             Exchange exchange;
-            if (GetSaleCustomerAge(customer) >= 18 &&
+            if (GetCustomerAge(customer) >= 18 &&
                 customer.CustomerChances.Where(c => !c.InvalidatedDate.HasValue).Sum(c => c.Chance.Amount) < 40000)
             {
                 exchange = new Exchange()
@@ -129,7 +127,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeContext
             //Agrega el exchange
             ViewExchange.Add(exchange);
             // Gestionar Oportunidades
-            if (GetSaleCustomerAge(customer) >= 18)
+            if (GetCustomerAge(customer) >= 18)
             {
                 if (customer.CustomerChances.Where(c => !c.InvalidatedDate.HasValue).Sum(c => c.Chance.Amount) < 40000)
                 {
@@ -236,13 +234,13 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeContext
             return exchange;
         }
 
-        private int GetSaleCustomerAge(Customer customer)
+        private int GetCustomerAge(Customer customer)
         {
-            var age1 = 0;
-            var now = DateTime.Today;
-            age1 = now.Year - customer.Person.BirthDate.Year;
-            if (customer.Person.BirthDate > DateTime.Today.AddYears(-age1)) age1--;
-            return age1;
+            var age = 0;
+            var today = DateTime.Today;
+            age = today.Year - customer.Person.BirthDate.Year;
+            if (customer.Person.BirthDate > DateTime.Today.AddYears(-age)) age--;
+            return age;
         }
         
     }

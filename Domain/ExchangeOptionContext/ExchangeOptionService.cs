@@ -227,14 +227,14 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeOptionContext
             return exchangeOption;
         }
 
-        public Int32 SumPoints(ICollection<Int32> forSum)
+        public Int32 SumPoints(ICollection<Int32> exchangeOptionIds)
         {
             Int32 totalSum = 0;
 
-            var options = this.ViewExchangeOptions.Query(r => forSum.Contains(r.Id) && r.Points > 0)
+            var options = this.ViewExchangeOptions.Query(r => exchangeOptionIds.Contains(r.Id) && r.Points > 0)
                 .Select(r => new { r.Id, r.Points });
 
-            foreach (var id in forSum)
+            foreach (var id in exchangeOptionIds)
             {
                 var option = options.FirstOrDefault(r => r.Id == id);
                 if (option != null)
@@ -508,11 +508,11 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ExchangeOptionContext
                 return;
             }
 
-            var details = exchangeOptionGroup.Details
-                .Select(detailDto => detailDto.Id)
+            var detailIds = exchangeOptionGroup.Details
+                .Select(detail => detail.Id)
                 .ToList();
 
-            foreach (var detailId in details)
+            foreach (var detailId in detailIds)
             {
                 this.RemoveExchangeOptionGroupDetail(detailId);
             }

@@ -74,9 +74,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 
         #endregion
 
-        #region AdapterTo
+        #region AdaptTo
 
-        public static BranchOffice AdapterToBranchOffice(this BranchOfficeDto dto)
+        public static BranchOffice AdaptToBranchOffice(this BranchOfficeDto dto)
         {
             if (dto == null) return null;
             return new BranchOffice
@@ -95,7 +95,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
             };
         }
 
-        public static ManualExchangeEnabled AdapterToManualExchangeEnabled(this ManualExchangeEnabledDto dto)
+        public static ManualExchangeEnabled AdaptToManualExchangeEnabled(this ManualExchangeEnabledDto dto)
         {
             if (dto == null) return null;
             return new ManualExchangeEnabled
@@ -110,7 +110,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
                 };
         }
 
-        public static ManualExchangeEnabledDto AdapterToManualExchangeEnabledDto(this ManualExchangeEnabled entity)
+        public static ManualExchangeEnabledDto AdaptToManualExchangeEnabledDto(this ManualExchangeEnabled entity)
         {
             if (entity == null) return null;
             return new ManualExchangeEnabledDto
@@ -126,9 +126,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
         }
 
         #endregion
-        #region AdapterTo FranchiseGroup
+        #region AdaptTo FranchiseGroup
 
-        public static FranchiseGroup AdapterToFranchiseGroup(this FranchiseGroupDto dto)
+        public static FranchiseGroup AdaptToFranchiseGroup(this FranchiseGroupDto dto)
         {
             if (dto == null) return null;
             return new FranchiseGroup

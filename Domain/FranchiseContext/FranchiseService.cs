@@ -35,12 +35,12 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 			get { return this.context.GetView<FranchiseGroup, Guid>(); }
 		}
 
-		private IDataView<FranchiseGroupPhone, Int32> FranchiseGroupPhone
+		private IDataView<FranchiseGroupPhone, Int32> ViewFranchiseGroupPhone
 		{
 			get { return this.context.GetView<FranchiseGroupPhone, Int32>(); }
 		}
 
-		private IDataView<BranchOfficePhone, Int32> BranchOfficePhone
+		private IDataView<BranchOfficePhone, Int32> ViewBranchOfficePhone
 		{
 			get { return this.context.GetView<BranchOfficePhone, Int32>(); }
 		}
@@ -65,9 +65,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 			get { return this.context.GetView<ManualExchangeEnabled, Int32>(); }
 		}
 
-		public Boolean ActivateBranchOffice(BranchOfficeDto branOfficeInfo)
+		public Boolean ActivateBranchOffice(BranchOfficeDto branchOfficeInfo)
 		{
-			var branchOfficeActivated = this.EnableBranOffice(branOfficeInfo);
+			var branchOfficeActivated = this.EnableBranchOffice(branchOfficeInfo);
 			this.context.ApplyChanges();
 			return branchOfficeActivated.ActivatedDate.HasValue && !branchOfficeActivated.DeactivatedDate.HasValue;
 		}
@@ -159,8 +159,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 
 		internal Boolean DeactivateManualExchangeEnabled(ManualExchangeEnabledDto manualExchangeEnabledInfo)
 		{
-			var branchOfficeDeactivated = this.DisabledManualExchangeEnabled(manualExchangeEnabledInfo);
-			return branchOfficeDeactivated.DeactivatedDate.HasValue;
+			var manualExchangeDeactivated = this.DisableManualExchangeEnabled(manualExchangeEnabledInfo);
+			return manualExchangeDeactivated.DeactivatedDate.HasValue;
 		}
 
 		internal FranchiseGroup GetFranchiseGroup(Guid id)
@@ -238,8 +238,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 					orderBy.Add(new OrderByExpression<FranchiseGroup, DateTimeOffset>(pt => pt.CreatedDate, sort.Direction));
 			}
 
-			var result = this.ViewFranchiseGroup.Query(pageIndex, pageSize, orderBy.ToArray(), GetFranchiseGroupSpecification(filterInfo));
-			return result;
+			return this.ViewFranchiseGroup.Query(pageIndex, pageSize, orderBy.ToArray(), GetFranchiseGroupSpecification(filterInfo));
 		}
 
 		internal IEnumerable<BranchOffice> QueryBranchOffice(int pageIndex, int pageSize, ICollection<SortInfo> sortInfo, ICollection<FilterInfo> filterInfo)
@@ -261,8 +260,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 					orderBy.Add(new OrderByExpression<BranchOffice, string>(pt => pt.Code, sort.Direction));
 			}
 
-			var result = this.ViewBranchOffice.Query(pageIndex, pageSize, orderBy.ToArray(), GetBranchOfficeSpecification(filterInfo));
-			return result;
+			return this.ViewBranchOffice.Query(pageIndex, pageSize, orderBy.ToArray(), GetBranchOfficeSpecification(filterInfo));
 		}
 
 		internal IEnumerable<FranchiseStaff> QueryFranchiseStaff(Guid franchiseGroupId, int pageIndex, int pageSize, ICollection<SortInfo> sortInfo, FilterInfo filterInfo)
@@ -283,8 +281,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 					orderBy.Add(new OrderByExpression<FranchiseStaff, String>(pt => pt.Staff.GroupStaff.StaffRoleCode, sort.Direction));
 			}
 
-			var result = ViewFranchiseStaff.Query(pageIndex, pageSize, orderBy.ToArray(), GetFranchiseStaffSpecification(franchiseGroupId, filterInfo));
-			return result;
+			return ViewFranchiseStaff.Query(pageIndex, pageSize, orderBy.ToArray(), GetFranchiseStaffSpecification(franchiseGroupId, filterInfo));
 		}
 
 		internal int CountFranchiseGroup(FilterInfo filterInfo)
@@ -321,7 +318,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 				throw BusinessRulesCode.DuplicateCode.NewBusinessException();
 			}
 
-			var result = FranchiseAdapter.AdapterToFranchiseGroup(franchiseInfo);
+			var result = FranchiseAdapter.AdaptToFranchiseGroup(franchiseInfo);
 			result.CreatedDate = DateTimeOffset.UtcNow;
 			result.GenerateNewIdentity();
 
@@ -617,8 +614,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
         private static void TrimFranchiseStaff(FranchiseStaffDto franchiseStaffInfo)
 		{
             franchiseStaffInfo.DeactivateNote = String.IsNullOrWhiteSpace(franchiseStaffInfo.DeactivateNote) ? null : franchiseStaffInfo.DeactivateNote.Trim();
-			franchiseStaffInfo.Staff.Person.FirstName = String.IsNullOrWhiteSpace(franchiseStaffInfo.Staff.Person.FirstName) ? null : FirstToCamelCase(franchiseStaffInfo.Staff.Person.FirstName.Trim());
-			franchiseStaffInfo.Staff.Person.LastName = String.IsNullOrWhiteSpace(franchiseStaffInfo.Staff.Person.LastName) ? null : FirstToCamelCase(franchiseStaffInfo.Staff.Person.LastName.Trim());
+			franchiseStaffInfo.Staff.Person.FirstName = String.IsNullOrWhiteSpace(franchiseStaffInfo.Staff.Person.FirstName) ? null : ToTitleCase(franchiseStaffInfo.Staff.Person.FirstName.Trim());
+			franchiseStaffInfo.Staff.Person.LastName = String.IsNullOrWhiteSpace(franchiseStaffInfo.Staff.Person.LastName) ? null : ToTitleCase(franchiseStaffInfo.Staff.Person.LastName.Trim());
 			franchiseStaffInfo.Staff.Person.Email = String.IsNullOrWhiteSpace(franchiseStaffInfo.Staff.Person.Email) ? null : franchiseStaffInfo.Staff.Person.Email.ToLowerInvariant().Trim();
 			franchiseStaffInfo.Staff.Person.UidSerie = String.IsNullOrWhiteSpace(franchiseStaffInfo.Staff.Person.UidSerie) ? null : franchiseStaffInfo.Staff.Person.UidSerie.Trim();
 		    if (franchiseStaffInfo.Staff.Person.Address != null)
@@ -686,21 +683,21 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 			return new string(chars);
 		}
 
-		private static string FirstToCamelCase(string data)
+		private static string ToTitleCase(string data)
 		{
 			return CultureInfo.CurrentCulture.TextInfo.ToTitleCase(data.ToLowerInvariant());
 		}
 
 		private FranchiseStaff UpdateFranchiseStaff(FranchiseStaffSaveDto franchiseStaffInfo, IUserManagementApplicationService userManagementSvc)
 		{
-			var staff = this.GetFranchiseStaff(franchiseStaffInfo.Id);
-			if (staff == null)
+			var franchiseStaff = this.GetFranchiseStaff(franchiseStaffInfo.Id);
+			if (franchiseStaff == null)
 			{
 				throw new BusinessRulesException(BusinessRulesCode.FranchiseStaffNotExists.Message, BusinessRulesCode.FranchiseStaffNotExists.Code);
 			}
 
 			//Valida si es un cliente y si se ha modificado algún dato básico en la validación
-			var currentCustomer = this.ViewCustomer.Get(staff.Staff.Person.Id);
+			var currentCustomer = this.ViewCustomer.Get(franchiseStaff.Staff.Person.Id);
 			if (currentCustomer != null && !this.VerifyCustomerBasicData(currentCustomer, franchiseStaffInfo))
 			{
 				throw BusinessRulesCode.StaffCustomerModifyNotAllowed.NewBusinessException();
@@ -708,7 +705,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 			//Fin verifica cliente antes de modificar persona y staff
 
 			//Actualizar Usuario
-			var user = userManagementSvc.GetUser(staff.UserId.Value);
+			var user = userManagementSvc.GetUser(franchiseStaff.UserId.Value);
 			user.Email = franchiseStaffInfo.Staff.Person.Email;
 			user.UidSerie = franchiseStaffInfo.Staff.Person.UidSerie;
 			user.UidCode = franchiseStaffInfo.Staff.Person.UidCode;
@@ -721,15 +718,15 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 
 			//Verificar y modificar Personas
 			var staffService = new StaffService(this.context);
-			staffService.UpdateStaff(franchiseStaffInfo.Staff, staff.Staff);
+			staffService.UpdateStaff(franchiseStaffInfo.Staff, franchiseStaff.Staff);
 			//Fin actualizar personas
 
 			//Actualiza franquiciado
-			franchiseStaffInfo.DeactivatedDate = franchiseStaffInfo.DeactivateNote != null ? (DateTimeOffset?)(staff.DeactivatedDate ?? DateTimeOffset.UtcNow) : null;
-			FranchiseAdapter.AdaptToFranchiseStaff(franchiseStaffInfo, staff);
+			franchiseStaffInfo.DeactivatedDate = franchiseStaffInfo.DeactivateNote != null ? (DateTimeOffset?)(franchiseStaff.DeactivatedDate ?? DateTimeOffset.UtcNow) : null;
+			FranchiseAdapter.AdaptToFranchiseStaff(franchiseStaffInfo, franchiseStaff);
 			//Fin actualizar franquiciado
 
-			return staff;
+			return franchiseStaff;
 		}
 
 		private FranchiseGroup UpdateFranchiseGroup(FranchiseGroupSaveDto franchiseInfo, IUserManagementApplicationService userManagementApplicationSvc)
@@ -825,43 +822,43 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 			return branchOffice;
 		}
 
-		private BranchOffice EnableBranOffice(BranchOfficeDto branOfficeInfo)
+		private BranchOffice EnableBranchOffice(BranchOfficeDto branchOfficeInfo)
 		{
-			var branpOffice = this.GetBranchOffice(branOfficeInfo.Id);
+			var branchOffice = this.GetBranchOffice(branchOfficeInfo.Id);
 
-			if (branpOffice == null)
+			if (branchOffice == null)
 			{
 				throw BusinessRulesCode.BranchOfficeNotExists.NewBusinessException();
 			}
 
-			if (branpOffice.ActivatedDate.HasValue && !branpOffice.DeactivatedDate.HasValue)
+			if (branchOffice.ActivatedDate.HasValue && !branchOffice.DeactivatedDate.HasValue)
 			{
 				throw BusinessRulesCode.BranchOfficeIsAlreadyActivated.NewBusinessException();
 			}
 
-			if (branOfficeInfo.ActivatedDate.HasValue && branOfficeInfo.ActivatedDate.Value.Date < DateTimeOffset.UtcNow.Date)
+			if (branchOfficeInfo.ActivatedDate.HasValue && branchOfficeInfo.ActivatedDate.Value.Date < DateTimeOffset.UtcNow.Date)
 			{
 				throw BusinessRulesCode.BranchOfficeActivatedDateCannotBeMinorToday.NewBusinessException();
 			}
 
-			if (!branOfficeInfo.ActivatedDate.HasValue)
+			if (!branchOfficeInfo.ActivatedDate.HasValue)
 			{
-				return branpOffice;
+				return branchOffice;
 			}
 
-            branpOffice.ActivatedDate = branOfficeInfo.ActivatedDate;
-            branpOffice.DeactivateNote = null;
-            branpOffice.DeactivatedDate = null;
-            this.ViewBranchOffice.Modify(branpOffice);
+            branchOffice.ActivatedDate = branchOfficeInfo.ActivatedDate;
+            branchOffice.DeactivateNote = null;
+            branchOffice.DeactivatedDate = null;
+            this.ViewBranchOffice.Modify(branchOffice);
 
-			return branpOffice;
+			return branchOffice;
 		}
 
 		private BranchOffice DisableBranchOffice(BranchOfficeDto branchOfficeInfo)
 		{
-			var branpOffice = this.GetBranchOffice(branchOfficeInfo.Id);
+			var branchOffice = this.GetBranchOffice(branchOfficeInfo.Id);
 
-			if (branpOffice == null)
+			if (branchOffice == null)
 			{
 				throw BusinessRulesCode.BranchOfficeNotExists.NewBusinessException();
 			}
@@ -872,24 +869,24 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 			}
             branchOfficeInfo.DeactivateNote = branchOfficeInfo.DeactivateNote == null ? null : branchOfficeInfo.DeactivateNote.Trim();
 
-            if (branpOffice.ActivatedDate == null)
+            if (branchOffice.ActivatedDate == null)
 			{
 				throw BusinessRulesCode.BranchOfficeDeactivateWithoutActivate.NewBusinessException();
 			}
 
-			if (branpOffice.DeactivatedDate.HasValue)
+			if (branchOffice.DeactivatedDate.HasValue)
 			{
 				throw BusinessRulesCode.BranchOfficeIsAlreadyDeactivated.NewBusinessException();
 			}
 
-			branpOffice.DeactivateNote = branchOfficeInfo.DeactivateNote;
-			branpOffice.DeactivatedDate = DateTimeOffset.UtcNow;
-			this.ViewBranchOffice.Modify(branpOffice);
+			branchOffice.DeactivateNote = branchOfficeInfo.DeactivateNote;
+			branchOffice.DeactivatedDate = DateTimeOffset.UtcNow;
+			this.ViewBranchOffice.Modify(branchOffice);
 
-			return branpOffice;
+			return branchOffice;
 		}
 
-		private ManualExchangeEnabled DisabledManualExchangeEnabled(ManualExchangeEnabledDto manualExchangeEnabledInfo)
+		private ManualExchangeEnabled DisableManualExchangeEnabled(ManualExchangeEnabledDto manualExchangeEnabledInfo)
 		{
 			var manualExchangeEnabled = this.GetManualExchangeEnabled(manualExchangeEnabledInfo.BranchOfficeId);
 
@@ -908,9 +905,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 
 		private BranchOffice ChangeBranchOfficeFranchiseGroup(MigrateBranchOfficeDto branchOfficeInfo)
 		{
-			var branpOffice = this.GetBranchOffice(branchOfficeInfo.Id);
+			var branchOffice = this.GetBranchOffice(branchOfficeInfo.Id);
 
-			if (branpOffice == null)
+			if (branchOffice == null)
 			{
 				throw BusinessRulesCode.BranchOfficeNotExists.NewBusinessException();
 			}
@@ -922,9 +919,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 				throw BusinessRulesCode.FranchiseGroupNotExists.NewBusinessException();
 			}
 
-			branpOffice.FranchiseGroupId = branchOfficeInfo.NewFranchiseGroupId;
+			branchOffice.FranchiseGroupId = branchOfficeInfo.NewFranchiseGroupId;
 
-			return branpOffice;
+			return branchOffice;
 		}
 
 		private BranchOffice NewBranchOffice(BranchOfficeDto branchOfficeInfo)
@@ -937,7 +934,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 			}
 
 			branchOfficeInfo.DeactivateNote = null;
-			var result = FranchiseAdapter.AdapterToBranchOffice(branchOfficeInfo);
+			var result = FranchiseAdapter.AdaptToBranchOffice(branchOfficeInfo);
 			result.GenerateNewIdentity();
 			result.CreatedDate = DateTimeOffset.UtcNow;
 			result.PointsLog = new List<BranchOfficePointsLog>
@@ -960,7 +957,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 				this.DeactivateManualExchangeEnabled(manualExchangeEnabledInfo);
 			}
 
-			var result = FranchiseAdapter.AdapterToManualExchangeEnabled(manualExchangeEnabledInfo);
+			var result = FranchiseAdapter.AdaptToManualExchangeEnabled(manualExchangeEnabledInfo);
 			result.CreatedDate = DateTimeOffset.UtcNow;
 			result.DeactivatedDate = null;
 			return result;
@@ -980,19 +977,19 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 				}
 
 				phoneInfo.AdaptToPhone(phone);
-				this.FranchiseGroupPhone.Modify(phone);
+				this.ViewFranchiseGroupPhone.Modify(phone);
 			}
 
 			foreach (var phoneInfo in franchiseInfo.Phones.Where(r => r.Id == 0))
 			{
 				var phone = phoneInfo.AdaptTo<FranchiseGroupPhone>();
 				phone.FranchiseGroupId = franchiseGroup.Id;
-				this.FranchiseGroupPhone.Add(phone);
+				this.ViewFranchiseGroupPhone.Add(phone);
 			}
 
 			foreach (var id in idToDelete)
 			{
-				this.FranchiseGroupPhone.Remove(id);
+				this.ViewFranchiseGroupPhone.Remove(id);
 			}
 		}
 
@@ -1010,19 +1007,19 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 				}
 
 				phoneInfo.AdaptToPhone(phone);
-				this.BranchOfficePhone.Modify(phone);
+				this.ViewBranchOfficePhone.Modify(phone);
 			}
 
 			foreach (var phoneInfo in branchOfficeInfo.Phones.Where(r => r.Id == 0))
 			{
 				var phone = phoneInfo.AdaptTo<BranchOfficePhone>();
 				phone.BranchOfficeId = branchOffice.Id;
-				this.BranchOfficePhone.Add(phone);
+				this.ViewBranchOfficePhone.Add(phone);
 			}
 
 			foreach (var id in idToDelete)
 			{
-				this.BranchOfficePhone.Remove(id);
+				this.ViewBranchOfficePhone.Remove(id);
 			}
 		}
 
@@ -1032,25 +1029,25 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext
 			return (currentFranchise != null) && !franchiseGroupId.Equals(currentFranchise.Id);
 		}
 
-		private bool EvalExistsBranchOffice(string code, Guid ? branchoOfficeId = null)
+		private bool EvalExistsBranchOffice(string code, Guid ? branchOfficeId = null)
 		{
 			var currentBranchOffice = this.GetBranchOffice(code);
-			return (currentBranchOffice != null) && !branchoOfficeId.Equals(currentBranchOffice.Id);
+			return (currentBranchOffice != null) && !branchOfficeId.Equals(currentBranchOffice.Id);
 		}
 
-		private bool EvalExistsManualExchangeEnabled(Guid branchoOfficeId)
+		private bool EvalExistsManualExchangeEnabled(Guid branchOfficeId)
 		{
-			var currentManualexchangeEnabled = this.GetManualExchangeEnabled(branchoOfficeId);
-			return (currentManualexchangeEnabled != null) && branchoOfficeId.Equals(currentManualexchangeEnabled.BranchOfficeId) && !currentManualexchangeEnabled.DeactivatedDate.HasValue;
+			var currentManualExchangeEnabled = this.GetManualExchangeEnabled(branchOfficeId);
+			return (currentManualExchangeEnabled != null) && branchOfficeId.Equals(currentManualExchangeEnabled.BranchOfficeId) && !currentManualExchangeEnabled.DeactivatedDate.HasValue;
 		}
 
-		private bool VerifyCustomerBasicData(Customer customer, FranchiseStaffSaveDto staff)
+		private bool VerifyCustomerBasicData(Customer customer, FranchiseStaffSaveDto franchiseStaffInfo)
 		{
-			return string.Equals(staff.Staff.Person.FirstName, customer.Person.FirstName, StringComparison.CurrentCultureIgnoreCase)
-				&& string.Equals(staff.Staff.Person.LastName, customer.Person.LastName, StringComparison.CurrentCultureIgnoreCase)
-				&& string.Equals(staff.Staff.Person.Email, customer.Person.Email, StringComparison.CurrentCultureIgnoreCase)
-				&& string.Equals(staff.Staff.Person.UidCode, customer.Person.UidCode, StringComparison.CurrentCultureIgnoreCase)
-				&& string.Equals(staff.Staff.Person.UidSerie, customer.Person.UidSerie, StringComparison.CurrentCultureIgnoreCase);
+			return string.Equals(franchiseStaffInfo.Staff.Person.FirstName, customer.Person.FirstName, StringComparison.CurrentCultureIgnoreCase)
+				&& string.Equals(franchiseStaffInfo.Staff.Person.LastName, customer.Person.LastName, StringComparison.CurrentCultureIgnoreCase)
+				&& string.Equals(franchiseStaffInfo.Staff.Person.Email, customer.Person.Email, StringComparison.CurrentCultureIgnoreCase)
+				&& string.Equals(franchiseStaffInfo.Staff.Person.UidCode, customer.Person.UidCode, StringComparison.CurrentCultureIgnoreCase)
+				&& string.Equals(franchiseStaffInfo.Staff.Person.UidSerie, customer.Person.UidSerie, StringComparison.CurrentCultureIgnoreCase);
 		}
 	}
 }

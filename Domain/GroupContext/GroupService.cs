@@ -52,9 +52,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
 
         public GroupStaff AddGroupStaff(GroupStaffSaveDto groupStaffInfo, IUserManagementApplicationService userManagementSvc)
         {
-            var pre = ViewGroupStaff.Query(SpecGroupStaffPrevious(groupStaffInfo.Staff.Person.UidCode, groupStaffInfo.Staff.Person.UidSerie));
+            var previousGroupStaffs = ViewGroupStaff.Query(SpecGroupStaffPrevious(groupStaffInfo.Staff.Person.UidCode, groupStaffInfo.Staff.Person.UidSerie));
             
-            if(pre.Any())
+            if(previousGroupStaffs.Any())
             {
                 throw BusinessRulesCode.GroupStaffPrevious.NewBusinessException();
             }
@@ -234,8 +234,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
         {
             groupStaffInfo.DeactivateNote = string.IsNullOrWhiteSpace(groupStaffInfo.DeactivateNote) ? null : groupStaffInfo.DeactivateNote.Trim();
 
-            groupStaffInfo.Staff.Person.FirstName = string.IsNullOrWhiteSpace(groupStaffInfo.Staff.Person.FirstName) ? null : FirstToCamelCase(groupStaffInfo.Staff.Person.FirstName.Trim());
-            groupStaffInfo.Staff.Person.LastName = string.IsNullOrWhiteSpace(groupStaffInfo.Staff.Person.LastName) ? null : FirstToCamelCase(groupStaffInfo.Staff.Person.LastName.Trim());
+            groupStaffInfo.Staff.Person.FirstName = string.IsNullOrWhiteSpace(groupStaffInfo.Staff.Person.FirstName) ? null : ToTitleCase(groupStaffInfo.Staff.Person.FirstName.Trim());
+            groupStaffInfo.Staff.Person.LastName = string.IsNullOrWhiteSpace(groupStaffInfo.Staff.Person.LastName) ? null : ToTitleCase(groupStaffInfo.Staff.Person.LastName.Trim());
             groupStaffInfo.Staff.Person.Email = string.IsNullOrWhiteSpace(groupStaffInfo.Staff.Person.Email) ? null : groupStaffInfo.Staff.Person.Email.ToLowerInvariant().Trim();
             groupStaffInfo.Staff.Person.UidSerie = string.IsNullOrWhiteSpace(groupStaffInfo.Staff.Person.UidSerie) ? null : groupStaffInfo.Staff.Person.UidSerie.Trim();
 
@@ -274,7 +274,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
             return new string(chars);
         }
 
-        private static string FirstToCamelCase(string data)
+        private static string ToTitleCase(string data)
         {
             return CultureInfo.CurrentCulture.TextInfo.ToTitleCase(data.ToLowerInvariant());
         }
@@ -298,7 +298,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
                 }
                 if (filterInfo.Spec.Equals("GroupStaffIsNotEmployee", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    spec &= SpecGroupStaffNotEmplyee();
+                    spec &= SpecGroupStaffNotEmployee();
                 }
             }
 
@@ -317,7 +317,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
             return spec;
         }
 
-        private static Specification<GroupStaff> SpecGroupStaffNotEmplyee()
+        private static Specification<GroupStaff> SpecGroupStaffNotEmployee()
         {
             Specification<GroupStaff> spec;
 
@@ -328,10 +328,10 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
 
         private static Specification<GroupStaff> SpecGroupStaffByFullSearch(string value)
         {
-            Specification<GroupStaff> specifitacion;
-            specifitacion = new DirectSpecification<GroupStaff>(s => s.Staff.Person.LastName.ToLower().Contains(value.ToLower()));
-            specifitacion |= new DirectSpecification<GroupStaff>(s => s.Staff.Person.FirstName.ToLower().Contains(value.ToLower()));
-            specifitacion |= new DirectSpecification<GroupStaff>(s => s.Staff.Person.UidSerie.ToLower().Contains(value.ToLower()));
+            Specification<GroupStaff> specification;
+            specification = new DirectSpecification<GroupStaff>(s => s.Staff.Person.LastName.ToLower().Contains(value.ToLower()));
+            specification |= new DirectSpecification<GroupStaff>(s => s.Staff.Person.FirstName.ToLower().Contains(value.ToLower()));
+            specification |= new DirectSpecification<GroupStaff>(s => s.Staff.Person.UidSerie.ToLower().Contains(value.ToLower()));
 
             var staffRole = CodeConst.StaffRole.Values()
                 .Where(sr => sr.Name.ToLower().Contains(value.ToLower()))
@@ -340,10 +340,10 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
 
             if (staffRole.Any())
             {
-                specifitacion |= new DirectSpecification<GroupStaff>(s => staffRole.Contains(s.Staff.GroupStaff.StaffRoleCode.ToLower()));
+                specification |= new DirectSpecification<GroupStaff>(s => staffRole.Contains(s.Staff.GroupStaff.StaffRoleCode.ToLower()));
             }
 
-            return specifitacion;
+            return specification;
         }
 
         private static Specification<GroupStaff> SpecGroupStaffPrevious(string uidCode, string uidSerie)
@@ -352,28 +352,24 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.GroupContext
                 r.Staff.Person.UidSerie.Equals(uidSerie, StringComparison.InvariantCultureIgnoreCase)
                 && r.Staff.Person.UidCode.Equals(uidCode, StringComparison.InvariantCultureIgnoreCase));
 
-            Specification<GroupStaff> extraCondition = new AndSpecification<GroupStaff>(spec, new DirectSpecification<GroupStaff>(r => r.DeactivatedDate == (DateTimeOffset?) null));
-
-            return extraCondition;
+            return new AndSpecification<GroupStaff>(spec, new DirectSpecification<GroupStaff>(r => r.DeactivatedDate == null));
         }
 
         private static Specification<GroupStaff> SpecExistingGroupStaff(string uidCode, string uidSerie)
         {
-            var spec = new DirectSpecification<GroupStaff>(g => g.Staff.Person.UidSerie.Equals(uidSerie, StringComparison.InvariantCultureIgnoreCase) 
+            return new DirectSpecification<GroupStaff>(g => g.Staff.Person.UidSerie.Equals(uidSerie, StringComparison.InvariantCultureIgnoreCase) 
                                                              && g.Staff.Person.UidCode.Equals(uidCode, StringComparison.InvariantCultureIgnoreCase));
-
-            return spec;
         }
 
         #endregion
 
-        private bool VerifyCustomerBasicData(Customer customer, GroupStaffSaveDto staff)
+        private bool VerifyCustomerBasicData(Customer customer, GroupStaffSaveDto groupStaffInfo)
         {
-            return string.Equals(staff.Staff.Person.FirstName, customer.Person.FirstName, StringComparison.CurrentCultureIgnoreCase)
-                   && string.Equals(staff.Staff.Person.LastName, customer.Person.LastName, StringComparison.CurrentCultureIgnoreCase)
-                   && string.Equals(staff.Staff.Person.Email, customer.Person.Email, StringComparison.CurrentCultureIgnoreCase)
-                   && string.Equals(staff.Staff.Person.UidCode, customer.Person.UidCode, StringComparison.CurrentCultureIgnoreCase)
-                   && string.Equals(staff.Staff.Person.UidSerie, customer.Person.UidSerie, StringComparison.CurrentCultureIgnoreCase);
+            return string.Equals(groupStaffInfo.Staff.Person.FirstName, customer.Person.FirstName, StringComparison.CurrentCultureIgnoreCase)
+                   && string.Equals(groupStaffInfo.Staff.Person.LastName, customer.Person.LastName, StringComparison.CurrentCultureIgnoreCase)
+                   && string.Equals(groupStaffInfo.Staff.Person.Email, customer.Person.Email, StringComparison.CurrentCultureIgnoreCase)
+                   && string.Equals(groupStaffInfo.Staff.Person.UidCode, customer.Person.UidCode, StringComparison.CurrentCultureIgnoreCase)
+                   && string.Equals(groupStaffInfo.Staff.Person.UidSerie, customer.Person.UidSerie, StringComparison.CurrentCultureIgnoreCase);
         }
 
         private MasiveEmployeePointsAsignationDto AsignPointToEmployee(MasiveEmployeePointsAsignationDto employeePointsAsignationInfo, int points, ICustomerApplicationService customerSvc)

@@ -14,12 +14,10 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.Infrastructure
         {
             using (var random = new RNGCryptoServiceProvider())
             {
-                var d = NextInt(random, 100, 999).ToString(CultureInfo.InvariantCulture);
-                var g = NextInt(random, 256, 4096).ToString("X3");
-                var d2 = NextInt(random, 100, 999).ToString(CultureInfo.InvariantCulture);
-                var token = d + g + d2;
-
-                return token;
+                var leadingDigits = NextInt(random, 100, 999).ToString(CultureInfo.InvariantCulture);
+                var hexDigits = NextInt(random, 256, 4096).ToString("X3");
+                var trailingDigits = NextInt(random, 100, 999).ToString(CultureInfo.InvariantCulture);
+                return leadingDigits + hexDigits + trailingDigits;
             }
         }
         private static int NextInt(RandomNumberGenerator random, int minValue, int maxValue)

@@ -58,20 +58,20 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.LoggContext
         public IEnumerable<OperationLogg> QueryLogg(int pageIndex, int pageSize,
                                                         IEnumerable<SortInfo> sortInfo, FilterInfo filterInfo = null)
         {
-            List<IOrderByExpression<OperationLogg>> orderByClausules = new List<IOrderByExpression<OperationLogg>>();
+            List<IOrderByExpression<OperationLogg>> orderByClauses = new List<IOrderByExpression<OperationLogg>>();
 
             foreach (var sort in sortInfo)
             {
                 if (sort.Field.Equals("Id", StringComparison.InvariantCultureIgnoreCase))
-                    orderByClausules.Add(new OrderByExpression<OperationLogg, int>(l => l.Id, sort.Direction));
+                    orderByClauses.Add(new OrderByExpression<OperationLogg, int>(l => l.Id, sort.Direction));
                 if (sort.Field.Equals("OperationDate", StringComparison.InvariantCultureIgnoreCase))
-                    orderByClausules.Add(new OrderByExpression<OperationLogg, DateTimeOffset>(l => l.OperationDate, sort.Direction));
+                    orderByClauses.Add(new OrderByExpression<OperationLogg, DateTimeOffset>(l => l.OperationDate, sort.Direction));
                 if (sort.Field.Equals("OperationCode", StringComparison.InvariantCultureIgnoreCase))
-                    orderByClausules.Add(new OrderByExpression<OperationLogg, string>(l => l.OperationCode, sort.Direction));
+                    orderByClauses.Add(new OrderByExpression<OperationLogg, string>(l => l.OperationCode, sort.Direction));
             }
 
-            return ViewLogg.Query(pageIndex, pageSize, orderByClausules.ToArray(),
-                                   GetLoginSpecification(filterInfo));
+            return ViewLogg.Query(pageIndex, pageSize, orderByClauses.ToArray(),
+                                   GetLoggSpecification(filterInfo));
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.LoggContext
             return result;
         }
 
-        private static Specification<OperationLogg> GetLoginSpecification(FilterInfo filterInfo)
+        private static Specification<OperationLogg> GetLoggSpecification(FilterInfo filterInfo)
         {
             Specification<OperationLogg> spec = new TrueSpecification<OperationLogg>();
             if (null != filterInfo)

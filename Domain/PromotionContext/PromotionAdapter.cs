@@ -51,7 +51,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
             if (entity == null)
                 return null;
 
-            var dto = new PromotionDto()
+            return new PromotionDto()
             {
                 Id = entity.Id,
                 ActivatedDate = entity.ActivatedDate,
@@ -85,8 +85,6 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
                 CustomerSpecial = entity.CustomerSpecial,
                 PromotionApplyDtos = entity.AppliesTo.Where(a => !a.DeactivatedDate.HasValue).Select(r => r.AdaptToPromotionApplyDto()).ToList(),
             };
-
-            return dto;
         }
 
         public static PromotionGroup AdaptToPromotionGroup(this PromotionGroupDto dto)
@@ -96,15 +94,13 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
                 return null;
             }
 
-            var poco = new PromotionGroup()
+            return new PromotionGroup()
             {
                 Id = dto.Id,
                 Amount = dto.Amount,
                 UnitPrice = dto.UnitPrice,
                 Details = dto.Details.Select(r => r.AdaptToPromotionDetail()).ToList(),
             };
-
-            return poco;
         }
 
         public static PromotionGroupDto AdaptToPromotionGroupDto(this PromotionGroup entity)
@@ -114,15 +110,13 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
                 return null;
             }
 
-            var dto = new PromotionGroupDto()
+            return new PromotionGroupDto()
             {
                 Id = entity.Id,
                 Amount = entity.Amount,
                 UnitPrice = entity.UnitPrice,
                 Details = entity.Details.Select(r => r.AdaptToPromotionDetailDto()).ToList(),
             };
-
-            return dto;
         }
         public static PromotionApplyDto AdaptToPromotionApplyDto(this PromotionApply entity)
         {
@@ -132,85 +126,81 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
             }
             else
             {
-                var queryBranchOffice = entity as PromotionApplyBranchOffice;
+                var branchOfficeApply = entity as PromotionApplyBranchOffice;
 
-                if (queryBranchOffice != null)
+                if (branchOfficeApply != null)
                 {
-                    var dtoBranchOffice = new PromotionApplyDto()
+                    return new PromotionApplyDto()
                     {
-                        Id = queryBranchOffice.Id,
-                        Include = queryBranchOffice.Include,
-                        ActivatedDate = queryBranchOffice.ActivatedDate,
-                        DeactivateNote = queryBranchOffice.DeactivateNote,
-                        DeactivatedDate = queryBranchOffice.DeactivatedDate,
-                        ValidSinceDate = queryBranchOffice.ValidSinceDate,
-                        ValidToDate = queryBranchOffice.ValidToDate,
-                        BranchOffice = queryBranchOffice.BranchOffice.AdaptToBranchOfficeDto(),
+                        Id = branchOfficeApply.Id,
+                        Include = branchOfficeApply.Include,
+                        ActivatedDate = branchOfficeApply.ActivatedDate,
+                        DeactivateNote = branchOfficeApply.DeactivateNote,
+                        DeactivatedDate = branchOfficeApply.DeactivatedDate,
+                        ValidSinceDate = branchOfficeApply.ValidSinceDate,
+                        ValidToDate = branchOfficeApply.ValidToDate,
+                        BranchOffice = branchOfficeApply.BranchOffice.AdaptToBranchOfficeDto(),
                         Type = CodeConst.PromotionApplyTypeTable.BranchOffice.Code,
-                        PromotionId = queryBranchOffice.PromotionId,
+                        PromotionId = branchOfficeApply.PromotionId,
                     };
-                    return dtoBranchOffice;
                 }
                 else
                 {
-                    var queryFranchiseGroup = entity as PromotionApplyFranchiseGroup;
-                    if (queryFranchiseGroup != null)
+                    var franchiseGroupApply = entity as PromotionApplyFranchiseGroup;
+                    if (franchiseGroupApply != null)
                     {
-                        var dtoFranchiseGroup = new PromotionApplyDto()
+                        return new PromotionApplyDto()
                         {
-                            Id = queryFranchiseGroup.Id,
-                            Include = queryFranchiseGroup.Include,
-                            ActivatedDate = queryFranchiseGroup.ActivatedDate,
-                            DeactivateNote = queryFranchiseGroup.DeactivateNote,
-                            DeactivatedDate = queryFranchiseGroup.DeactivatedDate,
-                            ValidSinceDate = queryFranchiseGroup.ValidSinceDate,
-                            ValidToDate = queryFranchiseGroup.ValidToDate,
-                            FranchiseGroup = queryFranchiseGroup.FranchiseGroup.AdaptToFranchiseGroupDto(),
+                            Id = franchiseGroupApply.Id,
+                            Include = franchiseGroupApply.Include,
+                            ActivatedDate = franchiseGroupApply.ActivatedDate,
+                            DeactivateNote = franchiseGroupApply.DeactivateNote,
+                            DeactivatedDate = franchiseGroupApply.DeactivatedDate,
+                            ValidSinceDate = franchiseGroupApply.ValidSinceDate,
+                            ValidToDate = franchiseGroupApply.ValidToDate,
+                            FranchiseGroup = franchiseGroupApply.FranchiseGroup.AdaptToFranchiseGroupDto(),
                             Type = CodeConst.PromotionApplyTypeTable.FranchiseGroup.Code,
-                            PromotionId = queryFranchiseGroup.PromotionId,
+                            PromotionId = franchiseGroupApply.PromotionId,
                         };
-                        return dtoFranchiseGroup;
                     }
                     else
                     {
-                        var queryLocation = entity as PromotionApplyLocation;
-                        if (queryLocation != null)
+                        var locationApply = entity as PromotionApplyLocation;
+                        if (locationApply != null)
                         {
-                            var dtoLocation = new PromotionApplyDto()
+                            return new PromotionApplyDto()
                             {
-                                Id = queryLocation.Id,
-                                Include = queryLocation.Include,
-                                ActivatedDate = queryLocation.ActivatedDate,
-                                DeactivateNote = queryLocation.DeactivateNote,
-                                DeactivatedDate = queryLocation.DeactivatedDate,
-                                ValidSinceDate = queryLocation.ValidSinceDate,
-                                ValidToDate = queryLocation.ValidToDate,
-                                Location = queryLocation.Location.AdaptToLocationDto(),
+                                Id = locationApply.Id,
+                                Include = locationApply.Include,
+                                ActivatedDate = locationApply.ActivatedDate,
+                                DeactivateNote = locationApply.DeactivateNote,
+                                DeactivatedDate = locationApply.DeactivatedDate,
+                                ValidSinceDate = locationApply.ValidSinceDate,
+                                ValidToDate = locationApply.ValidToDate,
+                                Location = locationApply.Location.AdaptToLocationDto(),
 
                                 Type = CodeConst.PromotionApplyTypeTable.Location.Code,
-                                PromotionId = queryLocation.PromotionId,
+                                PromotionId = locationApply.PromotionId,
                             };
-                            return dtoLocation;
                         }
                         else
                         {
-                            var queryRegion = entity as PromotionApplyRegion;
-                            if (queryRegion != null)
+                            var regionApply = entity as PromotionApplyRegion;
+                            if (regionApply != null)
                             {
-                                var dtoRegion = new PromotionApplyDto()
+                                return new PromotionApplyDto()
                                 {
-                                    Id = queryRegion.Id,
-                                    Include = queryRegion.Include,
-                                    ActivatedDate = queryRegion.ActivatedDate,
-                                    DeactivateNote = queryRegion.DeactivateNote,
-                                    DeactivatedDate = queryRegion.DeactivatedDate,
-                                    ValidSinceDate = queryRegion.ValidSinceDate,
-                                    ValidToDate = queryRegion.ValidToDate,
-                                    Region = queryRegion.Region.AdaptToRegionDto(),
+                                    Id = regionApply.Id,
+                                    Include = regionApply.Include,
+                                    ActivatedDate = regionApply.ActivatedDate,
+                                    DeactivateNote = regionApply.DeactivateNote,
+                                    DeactivatedDate = regionApply.DeactivatedDate,
+                                    ValidSinceDate = regionApply.ValidSinceDate,
+                                    ValidToDate = regionApply.ValidToDate,
+                                    Region = regionApply.Region.AdaptToRegionDto(),
                                     Type = CodeConst.PromotionApplyTypeTable.Region.Code,
-                                    PromotionId = queryRegion.PromotionId,
+                                    PromotionId = regionApply.PromotionId,
                                 };
-                                return dtoRegion;
                             }
                         }
                     }
@@ -226,14 +216,12 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
                 return null;
             }
 
-            var poco = new PromotionDetail()
+            return new PromotionDetail()
             {
                 Id = dto.Id,
                 ArticleId = dto.ArticleId,
                 Article = dto.Article.AdaptToArticle()
             };
-
-            return poco;
         }
 
 
@@ -244,14 +232,12 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
                 return null;
             }
 
-            var dto = new PromotionDetailDto()
+            return new PromotionDetailDto()
             {
                 Id = entity.Id,
                 ArticleId = entity.ArticleId,
                 Article = entity.Article.AdaptToArticleDto()
             };
-
-            return dto;
         }
 
     }

@@ -29,52 +29,52 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
                 ValidToDate = dto.ValidToDate,
             };
 
-            PromotionApply r = poco as PromotionApply;
+            PromotionApply apply = poco;
 
             if (dto.Type.Equals(CodeConst.PromotionApplyTypeTable.BranchOffice.Code))
             {
-                var query = r as PromotionApplyBranchOffice;
+                var query = apply as PromotionApplyBranchOffice;
                 if (query != null)
                     query.BranchOffice = null;
 
-                var query2 = r as PromotionApplyBranchOffice;
+                var query2 = apply as PromotionApplyBranchOffice;
                 if (query2 != null)
                     query2.BranchOfficeId = dto.BranchOffice.Id;
             }
             else
                 if (dto.Type.Equals(CodeConst.PromotionApplyTypeTable.FranchiseGroup.Code))
                 {
-                    var query = r as PromotionApplyFranchiseGroup;
+                    var query = apply as PromotionApplyFranchiseGroup;
                     if (query != null)
                         query.FranchiseGroup = null;
 
-                    var query2 = r as PromotionApplyFranchiseGroup;
+                    var query2 = apply as PromotionApplyFranchiseGroup;
                     if (query2 != null)
                         query2.FranchiseGroupId = dto.FranchiseGroup.Id;
                 }
                 else
                     if (dto.Type.Equals(CodeConst.PromotionApplyTypeTable.Location.Code))
                     {
-                        var query = r as PromotionApplyLocation;
+                        var query = apply as PromotionApplyLocation;
                         if (query != null)
                             query.Location = null;
 
-                        var query2 = r as PromotionApplyLocation;
+                        var query2 = apply as PromotionApplyLocation;
                         if (query2 != null)
                             query2.LocationId = dto.Location.Id;
 
-                        var query3 = r as PromotionApplyLocation;
+                        var query3 = apply as PromotionApplyLocation;
                         if (query3 != null)
                             query3.LocationTypeCode = dto.Location.LocationTypeCode;
                     }
                     else
                         if (dto.Type.Equals(CodeConst.PromotionApplyTypeTable.Region.Code))
                         {
-                            var query = r as PromotionApplyRegion;
+                            var query = apply as PromotionApplyRegion;
                             if (query != null)
                                 query.Region = null;
 
-                            var query2 = r as PromotionApplyRegion;
+                            var query2 = apply as PromotionApplyRegion;
                             if (query2 != null)
                                 query2.RegionId = dto.Region.Id;
                         }

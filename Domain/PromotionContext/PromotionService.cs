@@ -94,23 +94,23 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
             };
 
             // build groups
-            var Groups = new List<PromotionGroup>();
+            var groups = new List<PromotionGroup>();
             foreach (var group in promotionInfo.Groups)
             {
                 var newGroup = new PromotionGroup()
                 {
                     Amount = group.Amount
                 };
-                var Details = group.Details.Select(promotionDetailDto => new PromotionDetail
+                var details = group.Details.Select(promotionDetailDto => new PromotionDetail
                 {
                     ArticleId = promotionDetailDto.ArticleId
                 }).ToList();
                 newGroup.UnitPrice = group.UnitPrice;
-                newGroup.Details = Details;
-                Groups.Add(newGroup);
+                newGroup.Details = details;
+                groups.Add(newGroup);
             }
 
-            newPromotion.Groups = Groups;
+            newPromotion.Groups = groups;
             newPromotion.GenerateNewIdentity();
 
             //build apply to
@@ -409,13 +409,11 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
                 }
             }
 
-            IEnumerable<Promotion> activeInfoList = this.ViewPromotions.Query(
+            return this.ViewPromotions.Query(
                 pageIndex,
                 pageSize,
                 orderings.ToArray(),
                 GetPromotionSpecification(filterInfo, this.context));
-
-            return activeInfoList;
         }
 
         /// <summary>
@@ -427,15 +425,15 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
             int pageSize,
             ICollection<SortInfo> sortInfo,
             FilterInfo filterInfo,
-            Guid branchOffice)
+            Guid branchOfficeId)
         {
-            IEnumerable<Promotion> prList = this.QueryPromotion(
+            IEnumerable<Promotion> promotions = this.QueryPromotion(
                 1,
                 int.MaxValue,
                 sortInfo,
                 filterInfo);
 
-            return this.PromotionsApplies(prList, branchOffice).Skip((pageIndex - 1) * pageSize).Take(pageSize);
+            return this.PromotionsApplies(promotions, branchOfficeId).Skip((pageIndex - 1) * pageSize).Take(pageSize);
         }
 
         /// <summary>
@@ -473,14 +471,14 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
             string startingMinute,
             string expiringMinute)
         {
-            return ((ISql)this.context).ExecuteQuery<Result032, Query035>(
+            return this.context.ExecuteQuery<Result032, Query035>(
                 new object[] { date.Date, time, startingDate, expiringDate, startingMinute, expiringMinute });
         }
 
         /// <summary>
         /// Get the number of times each special promotion is still available for the given customer.
         /// </summary>
-        public Dictionary<int, int> PromotionCustomerByAvailibility(string uidCode, string uidSerie, Guid branchOfficeId, string zoneInfo)
+        public Dictionary<int, int> PromotionCustomerByAvailability(string uidCode, string uidSerie, Guid branchOfficeId, string zoneInfo)
         {
             var availability = new Dictionary<int, int>();
             TimeZoneInfo timeZone = TimeZoneInfo.FromSerializedString(zoneInfo);
@@ -511,7 +509,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
                     string.Empty,
                     promotions.Select(r => "<i>" + r.Id.ToString(CultureInfo.InvariantCulture) + "</i>"));
 
-                Result034[] redeemed = ((ISql)this.context).ExecuteQuery<Result034, Query034>(
+                Result034[] redeemed = this.context.ExecuteQuery<Result034, Query034>(
                     new object[] { sinceDate, toDate.AddDays(1d), uidCode, uidSerie, promotionIds }).ToArray();
 
                 foreach (Promotion promotion in promotions.Distinct())
@@ -552,12 +550,12 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
             return this.context.GetView<Promotion, int>().GetFirst(p => p.Id.Equals(customerPromotion.PromotionId));
         }
 
-        private IEnumerable<Promotion> PromotionsApplies(IEnumerable<Promotion> promotions, Guid branchOffice)
+        private IEnumerable<Promotion> PromotionsApplies(IEnumerable<Promotion> promotions, Guid branchOfficeId)
         {
             var franchiseService = new FranchiseService(this.context);
             var regionService = new RegionService(this.context);
 
-            BranchOffice branch = franchiseService.GetBranchOffice(branchOffice);
+            BranchOffice branch = franchiseService.GetBranchOffice(branchOfficeId);
             RegionLocation regionLocation = regionService.GetRegionLocationByLocationId(branch.Address.LocationId);
 
             var toDelete = new List<Promotion>();
@@ -732,8 +730,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
                 }
             }
 
-            IEnumerable<Promotion> finalListPromotion = promotions.ToList().Where(p => toDelete.Any(y => y.Id == p.Id) == false);
-            return finalListPromotion;
+            return promotions.ToList().Where(p => toDelete.Any(y => y.Id == p.Id) == false);
         }
 
         private void UpdateApplies(Promotion promotion, PromotionDto promotionInfo)
@@ -878,9 +875,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
                 return;
             }
 
-            var removeDetails = promotionGroup.Details.Select(detailDto => detailDto.Id).ToList();
+            var removedDetailIds = promotionGroup.Details.Select(detail => detail.Id).ToList();
             // remove details
-            foreach (int detailId in removeDetails)
+            foreach (int detailId in removedDetailIds)
             {
                 this.RemovePromotionGroupDetail(detailId);
             }
@@ -1004,19 +1001,18 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
             return specification;
         }
 
-        private static Specification<Promotion> SpecPromotionByActiveForCustomer(IEnumerable<int> promotionCustomer)
+        private static Specification<Promotion> SpecPromotionByActiveForCustomer(IEnumerable<int> promotionIds)
         {
-            return new DirectSpecification<Promotion>(p => promotionCustomer.Contains(p.Id));
+            return new DirectSpecification<Promotion>(p => promotionIds.Contains(p.Id));
         }
 
         private static Specification<Promotion> SpecPromotionByAvailable(TimeZoneInfo timeZone)
         {
             var date = DateTime.UtcNow.Add(timeZone.GetUtcOffset(DateTime.UtcNow));
             DateTime nowDate = date.Date;
-            Specification<Promotion> specification = new DirectSpecification<Promotion>(p => p.ActivatedDate.HasValue 
+            return new DirectSpecification<Promotion>(p => p.ActivatedDate.HasValue 
             && !p.DeactivatedDate.HasValue 
-            && nowDate <= p.ValidToDate); 
-            return specification;
+            && nowDate <= p.ValidToDate);
         }
 
         private static Specification<Promotion> SpecPromotionByVigencyNotActivated(TimeZoneInfo timeZone)
@@ -1049,17 +1045,14 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.PromotionContext
 
         private static Specification<Promotion> SpecPromotionByTag(string value)
         {
-            Specification<Promotion> specification = new DirectSpecification<Promotion>(p => p.Tags.Equals(value, StringComparison.CurrentCultureIgnoreCase));
-            return specification;
+            return new DirectSpecification<Promotion>(p => p.Tags.Equals(value, StringComparison.CurrentCultureIgnoreCase));
         }
 
         private static Specification<Promotion> SpecPromotionByActive(IDataContext context, TimeZoneInfo timeZone)
         {
-            Specification<Promotion> a = SpecPromotionByActiveWithForCustomer(context, timeZone);
-            Specification<Promotion> specification = new AndSpecification<Promotion>(a
+            Specification<Promotion> activeSpecification = SpecPromotionByActiveWithForCustomer(context, timeZone);
+            return new AndSpecification<Promotion>(activeSpecification
                 , new DirectSpecification<Promotion>(r => !r.EnabledForCustomer.HasValue && r.CustomerSpecial.Equals(false)));
-
-            return specification;
         }
 
         private static Specification<Promotion> SpecPromotionByActiveWithForCustomer(IDataContext context, TimeZoneInfo timeZone)

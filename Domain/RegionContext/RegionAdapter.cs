@@ -13,13 +13,11 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.RegionContext
                 return null;
             }
 
-            var entity = new RegionLocation()
+            return new RegionLocation()
             {
                 Id = dto.Id,
                 LocationId = dto.LocationId,
             };
-
-            return entity;
         }
 
         public static Region AdaptToRegion(this RegionBaseDto dto)
@@ -29,15 +27,13 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.RegionContext
                 return null;
             }
 
-            var entity = new Region()
+            return new Region()
             {
                 Code = dto.Code,
                 Description = dto.Description,
                 Id = dto.Id,
                 Name = dto.Name,
             };
-
-            return entity;
         }
 
         public static RegionLocationDto AdaptToRegionLocationDto(this RegionLocation entity)
@@ -47,14 +43,12 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.RegionContext
                 return null;
             }
 
-            var dto = new RegionLocationDto()
+            return new RegionLocationDto()
             {
                 Id = entity.Id,
                 LocationId = entity.LocationId,
                 RegionId = entity.RegionId,
             };
-
-            return dto;
         }
         public static RegionDto AdaptToRegionDto(this Region entity)
         {
@@ -113,14 +107,12 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.RegionContext
                 return null;
             }
 
-            var entity = new RegionResponsible()
+            return new RegionResponsible()
             {
                 Id = dto.Id,
                 GroupStaffId = dto.GroupStaffId,
                 GroupStaff = dto.GroupStaff.AdaptToGroupStaff(),
             };
-
-            return entity;
         }
 
         public static RegionResponsibleDto AdaptToRegionResponsibleDto(this RegionResponsible entity)
@@ -130,14 +122,12 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.RegionContext
                 return null;
             }
 
-            var dto = new RegionResponsibleDto()
+            return new RegionResponsibleDto()
             {
                 Id = entity.Id,
                 GroupStaffId = entity.GroupStaffId,
                 GroupStaff = entity.GroupStaff.AdaptToGroupStaffDto(),
             };
-
-            return dto;
         }
 
     }

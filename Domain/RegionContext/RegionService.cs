@@ -125,23 +125,23 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.RegionContext
 
         public IEnumerable<Region> QueryRegion(int pageIndex, int pageSize, ICollection<SortInfo> sortInfo, FilterInfo filterInfo)
         {
-            var args = new List<IOrderByExpression<Region>>();
+            var orderBy = new List<IOrderByExpression<Region>>();
             foreach (var sort in sortInfo)
             {
                 if (sort.Field.Equals("Name", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    args.Add(new OrderByExpression<Region, string>(pt => pt.Name, sort.Direction));
+                    orderBy.Add(new OrderByExpression<Region, string>(pt => pt.Name, sort.Direction));
                 }
                 if (sort.Field.Equals("Code", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    args.Add(new OrderByExpression<Region, string>(pt => pt.Code, sort.Direction));
+                    orderBy.Add(new OrderByExpression<Region, string>(pt => pt.Code, sort.Direction));
                 }
                 if (sort.Field.Equals("Id", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    args.Add(new OrderByExpression<Region, int>(pt => pt.Id, sort.Direction));
+                    orderBy.Add(new OrderByExpression<Region, int>(pt => pt.Id, sort.Direction));
                 }
             }
-            return ViewRegions.Query(pageIndex, pageSize, args.ToArray(), GetRegionSpecification(filterInfo));
+            return ViewRegions.Query(pageIndex, pageSize, orderBy.ToArray(), GetRegionSpecification(filterInfo));
         }
 
         public IEnumerable<Region> QueryRegion()
@@ -160,15 +160,15 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.RegionContext
         }
 
 
-        public IEnumerable<Region> GetRegionByLocationId(List<int> listlocationId)
+        public IEnumerable<Region> GetRegionByLocationId(List<int> locationIds)
         {
-            IQueryable<RegionLocation> iqregionLocations = this.ViewRegionLocations.GetAll();
-            IQueryable<Region> iqRegions = this.ViewRegions.GetAll();
-            var results = from rl in iqregionLocations
-                          join r in iqRegions on rl.RegionId equals r.Id
+            IQueryable<RegionLocation> regionLocations = this.ViewRegionLocations.GetAll();
+            IQueryable<Region> regions = this.ViewRegions.GetAll();
+            var results = from rl in regionLocations
+                          join r in regions on rl.RegionId equals r.Id
                           select new { rl, r };
 
-            return results.Where(h => listlocationId.Contains(h.rl.LocationId)).Select(h => h.r).Distinct().ToList();
+            return results.Where(h => locationIds.Contains(h.rl.LocationId)).Select(h => h.r).Distinct().ToList();
         }
 
         public int CountRegion(FilterInfo filterInfo)
@@ -238,8 +238,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.RegionContext
             // VERIFICA LOS LOCATION QUE SE QUIEREN AGREGAR A UNA REGION PERO QUE YA ...
             // ... SE ENCUENTRAN ACTUALMENTE ASOCIADOS A OTRAS REGIONES
             {
-                var loc = regionLocationDtoNew;
-                var locationToRegion = this.ViewRegionLocations.Query(l => l.LocationId == loc.LocationId).ToList();
+                var locationToRegion = this.ViewRegionLocations.Query(l => l.LocationId == regionLocationDtoNew.LocationId).ToList();
                     regionLocationRemoveIds.AddRange(locationToRegion.Select(regionLocation => regionLocation.Id));            
                 }
             }
@@ -247,26 +246,26 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.RegionContext
             // ACTUALIZA ID...LOS LOCATION QUE SE ENCUENTRAN EN LA DB CON LOS ID ENVIADOS DESDE EL SERVICIO
             // SI EL ID ENVIADO NO EXISTE EN LA DB, SE AGREGARA UNA EL ID ENVIADO EN UNA LISTA...
             // ...PARA QUE SEAN REMOVIDO DE LA REGION  
-            foreach(var regionLocations in region.Locations)
+            foreach(var regionLocation in region.Locations)
             {
-                var regionLocationDtoIsNotInBase = regionInfo.Locations.FirstOrDefault(
-                f => f.Id == regionLocations.Id || f.LocationId == regionLocations.LocationId);
-                if (null == regionLocationDtoIsNotInBase)
+                var regionLocationInfo = regionInfo.Locations.FirstOrDefault(
+                f => f.Id == regionLocation.Id || f.LocationId == regionLocation.LocationId);
+                if (null == regionLocationInfo)
                 {
-                    regionLocationRemoveIds.Add(regionLocations.Id);
+                    regionLocationRemoveIds.Add(regionLocation.Id);
                 }
                 else
                 {
-                    regionLocationDtoIsNotInBase.Id = regionLocations.Id;
+                    regionLocationInfo.Id = regionLocation.Id;
                 }
             }
 
             //AGREGANDO LOS LOCATION QUE SE ENCUENTRAN EN EL SERVICIO...
             // ...PERO QUE NO EXISTEN EN LA DB
-            IEnumerable<RegionLocation> regionRemoved = regionInfo.Locations.Where(f => f.Id == 0)
+            IEnumerable<RegionLocation> newRegionLocations = regionInfo.Locations.Where(f => f.Id == 0)
                 .Select(g => RegionAdapter.AdaptToRegionLocation(g)).ToList();
 
-            foreach (var loc in from loc in regionRemoved
+            foreach (var loc in from loc in newRegionLocations
                                 where !region.Locations.Any(l => l.LocationId == loc.LocationId)
                                 select loc)
             {
@@ -292,27 +291,27 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.RegionContext
             // ACTUALIZA ID...LOS RESPONSABLES QUE SE ENCUENTRAN EN LA DB CON LOS ID ENVIADOS DESDE EL SERVICIO
             // SI EL ID ENVIADO NO EXISTE EN LA DB, SE AGREGARA UNA EL ID ENVIADO EN UNA LISTA...
             // ...PARA QUE SEAN REMOVIDOS DE LA REGION  
-            foreach (var regionResponsibles in region.Responsibles)
+            foreach (var regionResponsible in region.Responsibles)
             {
-                var regionResponsibleDtoIsNotInBase = regionInfo.Responsibles.FirstOrDefault(
-                f => f.GroupStaffId == regionResponsibles.GroupStaffId);
-                if (null == regionResponsibleDtoIsNotInBase)
+                var regionResponsibleInfo = regionInfo.Responsibles.FirstOrDefault(
+                f => f.GroupStaffId == regionResponsible.GroupStaffId);
+                if (null == regionResponsibleInfo)
                 {
-                    regionResponsibleRemoveIds.Add(regionResponsibles.Id);
+                    regionResponsibleRemoveIds.Add(regionResponsible.Id);
                 }
                 else
                 {
-                    regionResponsibleDtoIsNotInBase.GroupStaffId = regionResponsibles.GroupStaffId;
+                    regionResponsibleInfo.GroupStaffId = regionResponsible.GroupStaffId;
                 }
             }
 
 
             //AGREGANDO LOS RESPONSABLES QUE SE ENCUENTRAN EN EL SERVICIO...
             // ...PERO QUE NO EXISTEN EN LA DB
-            IEnumerable<RegionResponsible> regionRemoved = regionInfo.Responsibles.Where(f => f.Id == 0)
+            IEnumerable<RegionResponsible> newRegionResponsibles = regionInfo.Responsibles.Where(f => f.Id == 0)
                 .Select(g => RegionAdapter.AdaptToRegionResponsible(g)).ToList();
 
-            foreach (var resp in from resp in regionRemoved
+            foreach (var resp in from resp in newRegionResponsibles
                                  where !region.Responsibles.Any(r => r.GroupStaffId == resp.GroupStaffId)
                                  select resp)
             {

@@ -211,13 +211,13 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
         {
             SalePendingAffiliate pending = null;
 
-            CustomerService cSvc = new CustomerService(Context);
+            CustomerService customerSvc = new CustomerService(Context);
 
             if (saleInfo.CustomerId.HasValue)
             {
                 if (saleInfo.CustomerCardId.HasValue)
                 {
-                    CustomerCard card = cSvc.GetCustomerCard(saleInfo.CustomerCardId.Value);
+                    CustomerCard card = customerSvc.GetCustomerCard(saleInfo.CustomerCardId.Value);
 
                     if (card == null)
                     {
@@ -233,7 +233,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
                 {
                     if (!string.IsNullOrWhiteSpace(saleInfo.CardNumber))
                     {
-                        var customerCard = cSvc.GetCustomerCard(saleInfo.CardNumber);
+                        var customerCard = customerSvc.GetCustomerCard(saleInfo.CardNumber);
                         if (customerCard != null)
                         {
                             if (!customerCard.CustomerId.Equals(saleInfo.CustomerId))
@@ -247,28 +247,28 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
                 }
             }
 
-            List<Guid> attachedPromo = new List<Guid>();
+            List<Guid> unknownPromotionIds = new List<Guid>();
             foreach (var promoItem in saleInfo.SalePromotions)
             {
                 if (ViewPromotion.Get(promoItem.PromotionId) == null)
                 {
                     promoItem.PromotionId = 0;
-                    attachedPromo.Add(promoItem.Id);
+                    unknownPromotionIds.Add(promoItem.Id);
                 }
             }
 
-            foreach (Guid id in attachedPromo)
+            foreach (Guid id in unknownPromotionIds)
             {
-                foreach (SaleDetailDto itemdetail in saleInfo.Detail)
+                foreach (SaleDetailDto detail in saleInfo.Detail)
                 {
-                    if (itemdetail.SalePromotionId != null && itemdetail.SalePromotionId.Equals(id))
+                    if (detail.SalePromotionId != null && detail.SalePromotionId.Equals(id))
                     {
-                        itemdetail.SalePromotionId = null;
+                        detail.SalePromotionId = null;
                     }
                 }
 
-                var s = saleInfo.SalePromotions.First(r => r.Id.Equals(id));
-                saleInfo.SalePromotions.Remove(s);
+                var salePromotion = saleInfo.SalePromotions.First(r => r.Id.Equals(id));
+                saleInfo.SalePromotions.Remove(salePromotion);
             }
 
             int pointsSum = SumPointsProduct((from r in saleInfo.Detail
@@ -281,7 +281,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
 
             saleInfo.Points = pointsSum;
 
-            var teff = DateTimeOffset.UtcNow;
+            var saleDate = DateTimeOffset.UtcNow;
 
             if (!saleInfo.CustomerId.HasValue)
             {
@@ -292,22 +292,22 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
 
             if (saleInfo.CustomerId.HasValue)
             {
-                pointsLog = cSvc.NewCustomerPoints(
+                pointsLog = customerSvc.NewCustomerPoints(
                 saleInfo.CustomerId.Value,
                 CodeConst.EventType.EarnPointsByBuying.Code,
                 CodeConst.EventType.EarnPointsByBuying.Description,
                 saleInfo.Points,
-                teff);
+                saleDate);
             }
 
-            Sale elem = new Sale
+            Sale sale = new Sale
             {
                 BranchOfficeId = saleInfo.BranchOfficeId,
                 CustomerCardId = saleInfo.CustomerCardId,
                 CustomerId = saleInfo.CustomerId,
                 Delivery = saleInfo.Delivery,
                 PaymentTypeCode = saleInfo.PaymentTypeCode,
-                SaleDate = teff,
+                SaleDate = saleDate,
                 SalePendingAffiliate = pending,
                 Detail = (from p in saleInfo.Detail // DTO
                           select new SaleDetail
@@ -326,33 +326,33 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
                 PointsLog = pointsLog
             };
 
-            ViewSale.Add(elem);
+            ViewSale.Add(sale);
 
-            if (elem.CustomerId.HasValue
-                && elem.SalePromotions != null
-                && elem.SalePromotions.Any())
+            if (sale.CustomerId.HasValue
+                && sale.SalePromotions != null
+                && sale.SalePromotions.Any())
             {
                 // Control de CustomerPromotions
 
-                var cPromos = cSvc.GetCustomerPromotionsByCustomerId(Guid.Parse(elem.CustomerId.ToString())).ToList();
+                var customerPromotions = customerSvc.GetCustomerPromotionsByCustomerId(sale.CustomerId.Value).ToList();
 
-                var custPromotions = cPromos.Where(cp => elem.SalePromotions.Any(sp => sp.PromotionId == cp.PromotionId)).ToList();
+                var appliedCustomerPromotions = customerPromotions.Where(cp => sale.SalePromotions.Any(sp => sp.PromotionId == cp.PromotionId)).ToList();
 
-                if (!custPromotions.Any())
+                if (!appliedCustomerPromotions.Any())
                 {
-                    return elem;
+                    return sale;
                 }
 
-                foreach (CustomerPromotion custPromotion in custPromotions)
+                foreach (CustomerPromotion customerPromotion in appliedCustomerPromotions)
                 {
-                    custPromotion.Sale = elem;
-                    custPromotion.SaleId = elem.Id;
+                    customerPromotion.Sale = sale;
+                    customerPromotion.SaleId = sale.Id;
 
-                    cSvc.ModifyCustomerPromotion(custPromotion);
+                    customerSvc.ModifyCustomerPromotion(customerPromotion);
                 }
             }
 
-            return elem;
+            return sale;
         }
 
         /// <summary>
@@ -404,7 +404,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
 
                     /***************************START PRODUCT WEIGHT /**************************************/
 
-                    var product = new ProductService(Context);
+                    var productSvc = new ProductService(Context);
 
                     var campaignSvc = new CampaignService(Context);
 
@@ -412,11 +412,11 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
 
                     if (detail != null)
                     {
-                        int article = int.Parse(detail.ArticleId.ToString());
+                        int articleId = detail.ArticleId.Value;
 
-                        var _product = product.GetProduct(article);
+                        var product = productSvc.GetProduct(articleId);
 
-                        if (_product.WeightGrams != 0)
+                        if (product.WeightGrams != 0)
                         {
                             /***************************END PRODUCT WEIGHT /**************************************/
 
@@ -431,9 +431,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
                             // con la que está inscripto; de lo contrario se le da la posibilidad 
                             // de la participación en una promoción directamente.
 
-                            int sales = ((IDataContext)Context).ExecuteQuery<Query.Result045, Query.Query045>(sale.Customer.Id.ToString()).First().SalesQuantity;
+                            int salesQuantity = Context.ExecuteQuery<Query.Result045, Query.Query045>(sale.Customer.Id.ToString()).First().SalesQuantity;
 
-                            if (sales == 1)
+                            if (salesQuantity == 1)
                             {
                                 CanWinSecondaryGift(sale, campaignSvc, result);
                             }
@@ -516,9 +516,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
                     throw BusinessRulesCode.CustomerPointsNotEnoughForInvalidateSale.NewBusinessException();
                 }
 
-                var setPoints = pointsLogs.Sum(cpl => cpl.Points);
+                var customerPoints = pointsLogs.Sum(cpl => cpl.Points);
 
-                if (setPoints - sale.PointsLog.Points < 0)
+                if (customerPoints - sale.PointsLog.Points < 0)
                 {
                     throw BusinessRulesCode.CustomerPointsNotEnoughForInvalidateSale.NewBusinessException();
                 }
@@ -547,28 +547,28 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
                 /// Se invalida el regalo por venta.
 
                 var campaignSvc = new CampaignService(Context);
-                var _gift = campaignSvc.GetGiftBySale(sale.Id);
+                var gift = campaignSvc.GetGiftBySale(sale.Id);
 
-                if (_gift != null)
+                if (gift != null)
                 {
-                    var _promoGift = _gift as PromotionGift;
-                    if (_promoGift != null)
+                    var promotionGift = gift as PromotionGift;
+                    if (promotionGift != null)
                     {
                         /// Se controla si el cliente no consumió todavía
                         /// su regalo asociado (también con sus correspondientes
                         /// promociones).
-                        if (_promoGift.CustomerPromotion.SaleId != null)
+                        if (promotionGift.CustomerPromotion.SaleId != null)
                         {
                             /// Como el cliente consumió el regalo, no se invalida.
                             throw BusinessRulesCode.CustomerConsumedPromotion.NewBusinessException();
                         }
 
                         /// Se puede invalidar el regalo...
-                        _promoGift.InvalidatedDate = DateTime.UtcNow;
+                        promotionGift.InvalidatedDate = DateTime.UtcNow;
 
-                        GiftView.Modify(_promoGift);
+                        GiftView.Modify(promotionGift);
 
-                        var customerPromo = customerSvc.GetCustomerPromotionsById(int.Parse(_promoGift.CustomerPromotionId.ToString()));
+                        var customerPromo = customerSvc.GetCustomerPromotionsById(int.Parse(promotionGift.CustomerPromotionId.ToString()));
 
                         if (customerPromo != null)
                         {
@@ -587,24 +587,24 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
                                     promoItem.PromotionId,
                                     promoItem.SaleId);
 
-                                foreach (CustomerPromotion custPromos in customerPromotions)
+                                foreach (CustomerPromotion customerPromotion in customerPromotions)
                                 {
-                                    custPromos.SaleId = null;
-                                    CustomerPromotionView.Modify(custPromos);
+                                    customerPromotion.SaleId = null;
+                                    CustomerPromotionView.Modify(customerPromotion);
                                 }
                             }
                         }
                     }
 
-                    var _chanceGift = _gift as ChanceGift;
-                    if (_chanceGift != null)
+                    var chanceGift = gift as ChanceGift;
+                    if (chanceGift != null)
                     {
                         /// Se puede invalidar el regalo...
-                        _chanceGift.InvalidatedDate = DateTime.UtcNow;
+                        chanceGift.InvalidatedDate = DateTime.UtcNow;
 
-                        GiftView.Modify(_chanceGift);
+                        GiftView.Modify(chanceGift);
 
-                        var customerChance = customerSvc.GetCustomerChanceById(int.Parse(_chanceGift.CustomerChanceId.ToString()));
+                        var customerChance = customerSvc.GetCustomerChanceById(int.Parse(chanceGift.CustomerChanceId.ToString()));
 
                         if (customerChance != null)
                         {
@@ -613,9 +613,9 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
                         }
                     }
 
-                    _gift.InvalidatedDate = DateTime.UtcNow;
+                    gift.InvalidatedDate = DateTime.UtcNow;
 
-                    GiftView.Modify(_gift);
+                    GiftView.Modify(gift);
                 }
 
                 /// Se chequea si la venta era el ticket que le daba opción al Secondary Gift.
@@ -641,7 +641,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
         /// Obtención de ventas huérfanas (controlando ya todas las que fueron arregladas en Admin.)
         /// </summary>
         /// <returns>Listado de ventas huérfanas.</returns>
-        public IEnumerable<OrphanDto> QueryOphan()
+        public IEnumerable<OrphanDto> QueryOrphan()
         {
             return Context.ExecuteQuery<OrphanDto, Domain.Query.Query039>().ToArray();
         }
@@ -707,11 +707,11 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
         /// <returns></returns>
         private static Specification<Sale> GetSaleSpecification(IEnumerable<FilterInfo> filterInfo)
         {
-            var salespecification = new TrueSpecification<Sale>() as Specification<Sale>;
+            var saleSpecification = new TrueSpecification<Sale>() as Specification<Sale>;
 
             if (filterInfo == null)
             {
-                return salespecification;
+                return saleSpecification;
             }
 
             //Filtros para reportes
@@ -719,28 +719,28 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
             {
                 if (item.Spec.Equals("SaleDate", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    salespecification &= SpecSaleBySaleDate(item.Value);
+                    saleSpecification &= SpecSaleBySaleDate(item.Value);
                 }
 
                 if (item.Spec.Equals("SaleCustomerUid", StringComparison.InvariantCultureIgnoreCase))
                 {
                     string[] splitValue = item.Value.Split(new[] { ',' }, 2);
-                    salespecification &= SpecSaleBySaleCustomerUid(splitValue[0], splitValue[1]);
+                    saleSpecification &= SpecSaleBySaleCustomerUid(splitValue[0], splitValue[1]);
                 }
 
                 if (item.Spec.Equals("SaleCustomerUidPromoId", StringComparison.InvariantCultureIgnoreCase))
                 {
                     string[] splitValue = item.Value.Split(new[] { ',' }, 5);
-                    salespecification &= SpecSaleBySaleCustomerUidPromoId(splitValue[0], splitValue[1], splitValue[2], splitValue[3], splitValue[4]);
+                    saleSpecification &= SpecSaleBySaleCustomerUidPromoId(splitValue[0], splitValue[1], splitValue[2], splitValue[3], splitValue[4]);
                 }
 
                 if (item.Spec.Equals("SaleByTodaySaleDateCustomerUid", StringComparison.InvariantCultureIgnoreCase))
                 {
                     string[] splitValue = item.Value.Split(new[] { ',' }, 2);
-                    salespecification &= SpecSaleByTodaySaleDateCustomerUid(splitValue[0], splitValue[1]);
+                    saleSpecification &= SpecSaleByTodaySaleDateCustomerUid(splitValue[0], splitValue[1]);
                 }
             }
-            return salespecification;
+            return saleSpecification;
         }
 
         /// <summary>
@@ -876,36 +876,34 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
                 .Query(r => ids.Contains(r.Id) && r.Points > 0)
                 .Select(r => new { r.Id, r.Points });
 
-            int result = ( from a in forSum.Select(item => new
+            return ( from a in forSum.Select(item => new
             {
                 item,
                 promo = points.FirstOrDefault(r => r.Id.Equals(item.Id))
             })
             where a.promo != null
             select a.item.Amount * a.promo.Points).Sum();
-
-            return result;
         }
 
         private static void CustomerWinsPromotion(Solution.SmartLoyalty.Domain.CampaignContext.CampaignService campaignSvc, Sale sale, SaleGiftDto result)
         {
-            var _gift = campaignSvc.GetUnassignedPromotionGift();
+            var gift = campaignSvc.GetUnassignedPromotionGift();
 
-            if (_gift == null)
+            if (gift == null)
             {
                 return;
             }
 
-            campaignSvc.AssignGift(_gift, sale);
+            campaignSvc.AssignGift(gift, sale);
 
             result.GiftDto = new Service.SaleContext.GiftDto
             {
-                AssignedDate = _gift.CustomerPromotion.ActivatedDate.GetValueOrDefault(DateTimeOffset.UtcNow),
-                CustomerId = _gift.CustomerId,
-                CustomerPromotionId = _gift.CustomerPromotionId,
-                InvalidatedDate = _gift.InvalidatedDate,
-                PromotionGiftType = ObjectContext.GetObjectType(_gift.GiftType.GetType()).Name,
-                PromotionId = _gift.PromotionId,
+                AssignedDate = gift.CustomerPromotion.ActivatedDate.GetValueOrDefault(DateTimeOffset.UtcNow),
+                CustomerId = gift.CustomerId,
+                CustomerPromotionId = gift.CustomerPromotionId,
+                InvalidatedDate = gift.InvalidatedDate,
+                PromotionGiftType = ObjectContext.GetObjectType(gift.GiftType.GetType()).Name,
+                PromotionId = gift.PromotionId,
                 SaleId = null // Del otro lado viene null.
             };
 
@@ -914,45 +912,45 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
 
         private void CustomerWinsPromotionOrChance(CampaignService campaignSvc, Sale sale, SaleGiftDto result)
         {
-            var _gift = campaignSvc.GetAnyUnassignedGift(sale);
+            var gift = campaignSvc.GetAnyUnassignedGift(sale);
 
-            if (_gift == null)
+            if (gift == null)
             {
                 return;
             }
 
-            campaignSvc.AssignGift(_gift, sale);
+            campaignSvc.AssignGift(gift, sale);
 
-            var gift = _gift as PromotionGift;
+            var promotionGift = gift as PromotionGift;
 
-            if (gift != null)
+            if (promotionGift != null)
             {
                 result.GiftDto = new Service.SaleContext.GiftDto
                 {
-                    AssignedDate = gift.AssignedDate,
-                    CustomerId = _gift.CustomerId,
-                    CustomerPromotionId = gift.CustomerPromotion.Id,
-                    InvalidatedDate = _gift.InvalidatedDate,
-                    PromotionGiftType = _gift.GiftType.GetType().ToString(),
-                    PromotionId = gift.PromotionId,
+                    AssignedDate = promotionGift.AssignedDate,
+                    CustomerId = gift.CustomerId,
+                    CustomerPromotionId = promotionGift.CustomerPromotion.Id,
+                    InvalidatedDate = gift.InvalidatedDate,
+                    PromotionGiftType = gift.GiftType.GetType().ToString(),
+                    PromotionId = promotionGift.PromotionId,
                     SaleId = null // Del otro lado viene null.
                 };
 
                 result.Result = CodeConst.GiftResultTypeTable.WonPromotionGift.Code;
             }
 
-            var chance = _gift as ChanceGift;
+            var chanceGift = gift as ChanceGift;
 
-            if (chance != null)
+            if (chanceGift != null)
             {
                 result.GiftDto = new Service.SaleContext.GiftDto
                 {
-                    AssignedDate = chance.AssignedDate,
-                    CustomerId = _gift.CustomerId,
-                    CustomerChanceId = chance.CustomerChance.Id,
-                    InvalidatedDate = _gift.InvalidatedDate,
-                    PromotionGiftType = _gift.GiftType.GetType().ToString(),
-                    ChanceId = chance.Chance.Id,
+                    AssignedDate = chanceGift.AssignedDate,
+                    CustomerId = gift.CustomerId,
+                    CustomerChanceId = chanceGift.CustomerChance.Id,
+                    InvalidatedDate = gift.InvalidatedDate,
+                    PromotionGiftType = gift.GiftType.GetType().ToString(),
+                    ChanceId = chanceGift.Chance.Id,
                     SaleId = null // Del otro lado viene null.
                 };
 
@@ -1005,7 +1003,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
                 throw BusinessRulesCode.InvalidCardNumber.NewBusinessException();
             }
 
-            var salePending = new SalePendingAffiliate
+            return new SalePendingAffiliate
             {
                 CardPendingAffiliate = GetPendingAffiliate(uidCode, uidSerie, cardNumber),
                 CardNumber = cardNumber,
@@ -1013,8 +1011,6 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
                 CustomerUidSerie = uidSerie,
                 Points = points
             };
-
-            return salePending;
         }
 
         private CardPendingAffiliate GetPendingAffiliate(string uidCode, string uidSerie, string cardNumber)
@@ -1088,22 +1084,22 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
 
         private void CustomerWinsSecondaryGift(int secondaryGiftId, Sale sale, SaleGiftDto result)
         {
-            var _secview = SecondaryGiftView.Get(secondaryGiftId);
+            var secondaryGift = SecondaryGiftView.Get(secondaryGiftId);
 
             var customer = ViewCustomer.Get(sale.Customer.Id);
 
-            customer.SecondaryGift = _secview;
+            customer.SecondaryGift = secondaryGift;
             ViewCustomer.Modify(customer);
             Context.ApplyChanges(false); // Con el cambio tengo ID...
 
             result.SecondaryGiftDto = new SecondaryGiftDto
             {
-                AssignedDate = _secview.AssignedDate,
-                CampaignId = _secview.CampaignId,
-                CustomerId = _secview.CustomerId,
-                GiftWonDate = _secview.GiftWonDate,
-                LocationId = _secview.LocationId,
-                SaleId = _secview.SaleId
+                AssignedDate = secondaryGift.AssignedDate,
+                CampaignId = secondaryGift.CampaignId,
+                CustomerId = secondaryGift.CustomerId,
+                GiftWonDate = secondaryGift.GiftWonDate,
+                LocationId = secondaryGift.LocationId,
+                SaleId = secondaryGift.SaleId
             };
 
             result.Result = CodeConst.GiftResultTypeTable.WonSecondaryGift.Code;
@@ -1114,8 +1110,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
             // Calculate the age.
             int age = 0;
 
-            DateTime birthDate = DateTime.Today;
-            age = birthDate.Year - sale.Customer.Person.BirthDate.Year;
+            DateTime today = DateTime.Today;
+            age = today.Year - sale.Customer.Person.BirthDate.Year;
 
             if (sale.Customer.Person.BirthDate > DateTime.Today.AddYears(-age)) { age--; }
 
@@ -1131,7 +1127,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
                 return;
             }
 
-            Query.Result048 resultQuery = ((IDataContext)Context).ExecuteQuery<Query.Result048, Query.Query048>(sale.BranchOffice.Address.Location.ParentLocationId, sale.Id, sale.Customer.Id).First();
+            Query.Result048 resultQuery = Context.ExecuteQuery<Query.Result048, Query.Query048>(sale.BranchOffice.Address.Location.ParentLocationId, sale.Id, sale.Customer.Id).First();
 
             if (resultQuery.GiftId != null)
             {

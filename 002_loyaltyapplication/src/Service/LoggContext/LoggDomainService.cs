@@ -48,7 +48,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.LoggContext
             {
             }
 
-            return this.ViewLogg.Query(pageIndex, pageSize, orders.ToArray(), GetLoginSpecification(filterInfo));
+            return this.ViewLogg.Query(pageIndex, pageSize, orders.ToArray(), GetLoggSpecification(filterInfo));
         } 
 
         public OperationLogg NewLogg(LoggAddDto loggInfo)
@@ -96,7 +96,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.LoggContext
             return operationLogg;
         }
 
-        private static Specification<OperationLogg> GetLoginSpecification(FilterInfo filterInfo)
+        private static Specification<OperationLogg> GetLoggSpecification(FilterInfo filterInfo)
         {
             Specification<OperationLogg> specification = new TrueSpecification<OperationLogg>();
 
