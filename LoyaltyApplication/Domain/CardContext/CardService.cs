@@ -72,7 +72,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.CardContext
                 throw BusinessRulesCode.InvalidCardNumber.NewBusinessException();
 
             
-            return card = new Card
+            return new Card
             {
                 Holder = cardInfo.Holder,
                 Number = cardInfo.Number,

@@ -176,9 +176,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.ExchangeOptionContext
         /// <returns>Exchange option</returns>
         public ExchangeOption GetExchangeOption(int exchangeOptionId)
         {
-            var exchangeOption = ViewExchangeOptions.Get(exchangeOptionId);
-
-            return exchangeOption;
+            return ViewExchangeOptions.Get(exchangeOptionId);
         }
 
         /// <summary>
@@ -347,20 +345,20 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.ExchangeOptionContext
         {
             var exchangeOptionGroup = ViewExchangeOptionGroups.Get(actual.Id);
 
-            var removeGroupsIds = new List<ExchangeOptionDetail>();
+            var detailsToRemove = new List<ExchangeOptionDetail>();
 
             foreach (var exchangeOptionDetail in exchangeOptionGroup.Details)
             {
-                var group = actual.Details.FirstOrDefault(d => d.Id == exchangeOptionDetail.Id);
+                var detailInfo = actual.Details.FirstOrDefault(d => d.Id == exchangeOptionDetail.Id);
 
-                if (group == null)
+                if (detailInfo == null)
                 {
-                    removeGroupsIds.Add(exchangeOptionDetail);
+                    detailsToRemove.Add(exchangeOptionDetail);
 
                     continue;
                 }
 
-                UpdateExchangeOptionGroupDetail(group);
+                UpdateExchangeOptionGroupDetail(detailInfo);
             }
 
             var adapter = TypeAdapterFactory.CreateTypeAdapter();
@@ -372,9 +370,9 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.ExchangeOptionContext
                 NewExchangeOptionGroupDetail(exchangeOptionDetail);
             }
 
-            foreach (var actualDetail in removeGroupsIds)
+            foreach (var detail in detailsToRemove)
             {
-				RemoveExchangeOptionGroupDetail(actualDetail.Id);
+				RemoveExchangeOptionGroupDetail(detail.Id);
             }
 
             ViewExchangeOptionGroups.Modify(exchangeOptionGroup);

@@ -34,12 +34,12 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext
             get { return context.GetView<FranchiseGroup, Guid>(); }
         }
 
-        private IDataView<FranchiseGroupPhone, int> FranchiseGroupPhone
+        private IDataView<FranchiseGroupPhone, int> ViewFranchiseGroupPhone
         {
             get { return context.GetView<FranchiseGroupPhone, int>(); }
         }
 
-        private IDataView<BranchOfficePhone, int> BranchOfficePhone
+        private IDataView<BranchOfficePhone, int> ViewBranchOfficePhone
         {
             get { return context.GetView<BranchOfficePhone, int>(); }
         }
@@ -138,16 +138,16 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext
 
         public FranchiseStaff ModifyFranchiseStaff(FranchiseStaffSaveDto franchiseStaffInfo, IUserManagementApplicationService userManagementSvc)
         {
-            var strffFranchiseSaved = GetFranchiseStaff(franchiseStaffInfo.Id);
+            var franchiseStaffSaved = GetFranchiseStaff(franchiseStaffInfo.Id);
 
-            if (strffFranchiseSaved == null)
+            if (franchiseStaffSaved == null)
             {
                 throw new BusinessRulesException(BusinessRulesCode.FranchiseStaffNotExists.Message,BusinessRulesCode.FranchiseStaffNotExists.Code);
             }
             
             var typeAdapter = TypeAdapterFactory.CreateTypeAdapter();
 
-            var user = userManagementSvc.GetUser(strffFranchiseSaved.UserId.Value);
+            var user = userManagementSvc.GetUser(franchiseStaffSaved.UserId.Value);
 
             user.Email = franchiseStaffInfo.Staff.Person.Email;
             
@@ -163,16 +163,16 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext
 
             var staffService = new StaffService(context);
 
-            staffService.UpdateStaff(franchiseStaffInfo.Staff, strffFranchiseSaved.Staff);
-            franchiseStaffInfo.DeactivatedDate = franchiseStaffInfo.DeactivateNote != null ? (DateTimeOffset?)(strffFranchiseSaved.DeactivatedDate ?? DateTimeOffset.Now) : null;
+            staffService.UpdateStaff(franchiseStaffInfo.Staff, franchiseStaffSaved.Staff);
+            franchiseStaffInfo.DeactivatedDate = franchiseStaffInfo.DeactivateNote != null ? (DateTimeOffset?)(franchiseStaffSaved.DeactivatedDate ?? DateTimeOffset.Now) : null;
 
-            typeAdapter.Adapt(new {franchiseStaffInfo.StaffRoleCode, franchiseStaffInfo.DeactivatedDate, franchiseStaffInfo.DeactivateNote}, strffFranchiseSaved);
+            typeAdapter.Adapt(new {franchiseStaffInfo.StaffRoleCode, franchiseStaffInfo.DeactivatedDate, franchiseStaffInfo.DeactivateNote}, franchiseStaffSaved);
 
-            ViewFranchiseStaff.Modify(strffFranchiseSaved);
+            ViewFranchiseStaff.Modify(franchiseStaffSaved);
 
             context.ApplyChanges(false);
 
-            return strffFranchiseSaved;
+            return franchiseStaffSaved;
         }        
 
 
@@ -704,22 +704,22 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext
         {
             var typeAdapter = TypeAdapterFactory.CreateTypeAdapter();
 
-            var deteletePhones = new List<int>();
+            var deletePhones = new List<int>();
 
             foreach (var phone in franchiseGroup.Phones)
             {
-                var oldPhone = franchiseInfo.Phones.FirstOrDefault(r => r.Id == phone.Id);
+                var phoneInfo = franchiseInfo.Phones.FirstOrDefault(r => r.Id == phone.Id);
 
-                if (oldPhone == null)
+                if (phoneInfo == null)
                 {
-                    deteletePhones.Add(phone.Id);
+                    deletePhones.Add(phone.Id);
 
                     continue;
                 }
 
-                typeAdapter.Adapt(oldPhone, phone);
+                typeAdapter.Adapt(phoneInfo, phone);
 
-                FranchiseGroupPhone.Modify(phone);
+                ViewFranchiseGroupPhone.Modify(phone);
 
 
             }
@@ -730,12 +730,12 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext
             {
                 phone.FranchiseGroupId = franchiseGroup.Id;
                 
-                FranchiseGroupPhone.Add(phone);
+                ViewFranchiseGroupPhone.Add(phone);
             }
 
-            foreach (var id in deteletePhones)
+            foreach (var id in deletePhones)
             {
-                FranchiseGroupPhone.Remove(id);
+                ViewFranchiseGroupPhone.Remove(id);
             }
         }
 
@@ -743,22 +743,22 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext
         {
             var typeAdapter = TypeAdapterFactory.CreateTypeAdapter();
 
-            var deteletePhones = new List<int>();
+            var deletePhones = new List<int>();
 
             foreach (var phone in branchOffice.Phones)
             {
-                var oldPhone = branchOfficeInfo.Phones.FirstOrDefault(r => r.Id == phone.Id);
+                var phoneInfo = branchOfficeInfo.Phones.FirstOrDefault(r => r.Id == phone.Id);
 
-                if (oldPhone == null)
+                if (phoneInfo == null)
                 {
-                    deteletePhones.Add(phone.Id);
+                    deletePhones.Add(phone.Id);
 
                     continue;
                 }
 
-                typeAdapter.Adapt(oldPhone, phone);
+                typeAdapter.Adapt(phoneInfo, phone);
 
-                BranchOfficePhone.Modify(phone);
+                ViewBranchOfficePhone.Modify(phone);
             }
 
             foreach (var phone in
@@ -767,12 +767,12 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext
             {
                 phone.BranchOfficeId = branchOffice.Id;
 
-                BranchOfficePhone.Add(phone);
+                ViewBranchOfficePhone.Add(phone);
             }
 
-            foreach (var id in deteletePhones)
+            foreach (var id in deletePhones)
             {
-                BranchOfficePhone.Remove(id);
+                ViewBranchOfficePhone.Remove(id);
             }
         }
 
@@ -783,11 +783,11 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.FranchiseContext
             return franchiseFound != null && !franchiseGroupId.Equals(franchiseFound.Id);
         }
 
-        private bool EvalExistsBranchOffice(string code, Guid? branchoOfficeId = null)
+        private bool EvalExistsBranchOffice(string code, Guid? branchOfficeId = null)
         {
             BranchOffice found = GetBranchOffice(code);
 
-            return found != null && !branchoOfficeId.Equals(found.Id);
+            return found != null && !branchOfficeId.Equals(found.Id);
         }
 
         #endregion

@@ -54,16 +54,16 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.GroupContext
             if (previousGroupStaffs.Any())
                 throw BusinessRulesCode.GroupStaffPrevious.NewBusinessException();
 
-            GroupStaff GroupStaff = NewGroupStaff(groupStaffInfo, userManagementSvc);
+            GroupStaff groupStaff = NewGroupStaff(groupStaffInfo, userManagementSvc);
 
             context.ApplyChanges();
-            return GroupStaff;
+            return groupStaff;
         }
 
         public GroupStaff NewGroupStaff(GroupStaffSaveDto groupStaffInfo, IUserManagementApplicationService userManagementSvc)
         {
-            var userSeedName = new UserLink(userManagementSvc, "GS{0}", groupStaffInfo.Staff.Person.UidSerie);
-            if (userSeedName.EvalIfActivated())
+            var userLink = new UserLink(userManagementSvc, "GS{0}", groupStaffInfo.Staff.Person.UidSerie);
+            if (userLink.EvalIfActivated())
                 throw BusinessRulesCode.UserExists.NewBusinessException();
 
             
@@ -79,7 +79,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.GroupContext
                     StaffRoleCode = groupStaffInfo.StaffRoleCode,
                 };
 
-            var userDto = userSeedName.Save(new
+            var userDto = userLink.Save(new
                 {
                     groupStaffInfo.Staff.Person.FirstName,
                     groupStaffInfo.Staff.Person.LastName,
@@ -165,7 +165,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.GroupContext
                 throw BusinessRulesCode.GroupStaffNotExists.NewBusinessException();
 
             // Update GroupStaff
-            ITypeAdapter Adapter = TypeAdapterFactory.CreateTypeAdapter();
+            ITypeAdapter adapter = TypeAdapterFactory.CreateTypeAdapter();
 
             var user = userManagementSvc.GetUser(groupStaff.UserId.Value);
             user.Email = groupStaffInfo.Staff.Person.Email;
@@ -181,7 +181,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.GroupContext
             staffSvc.UpdateStaff(groupStaffInfo.Staff, groupStaff.Staff);
 
             groupStaffInfo.DeactivatedDate = groupStaffInfo.DeactivateNote == null ? (DateTimeOffset?)null : groupStaff.DeactivatedDate ?? DateTimeOffset.Now;
-            Adapter.Adapt(new
+            adapter.Adapt(new
             {
                 groupStaffInfo.StaffRoleCode,
                 groupStaffInfo.DeactivatedDate,

@@ -9,8 +9,8 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.Infrastructure
     {
         public static OperationLogg Trace(this DomainService svc, CodeItem operation, IDictionary<string, string> data = null)
         {
-            var svcSys = new LoggService(svc.Context);
-            var sys = svcSys.NewLogg(new LoggAddDto()
+            var loggService = new LoggService(svc.Context);
+            return loggService.NewLogg(new LoggAddDto()
                             {
                                 OperationCode = operation.Code,
                                 OperationNote = operation.Description,
@@ -18,7 +18,6 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.Infrastructure
                                 Data = data,
                             }
                             );
-            return sys;
         }
     }
 }

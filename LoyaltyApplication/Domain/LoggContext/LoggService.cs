@@ -55,11 +55,11 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.LoggContext
         {
             DateTimeOffset operationDate = DateTimeOffset.Now;
 
-            var xmlOperator = new XElement("Header",
+            var header = new XElement("Header",
                                 new XElement("OperationCode", new XAttribute("value", loggInfo.OperationCode)),
                                 new XElement("OperationDate", new XAttribute("value", operationDate)));
 
-            if (loggInfo.UserId != null){ xmlOperator.Add(
+            if (loggInfo.UserId != null){ header.Add(
                 new XElement("UserId", new XAttribute("value", loggInfo.UserId))
                 );
             }
@@ -79,15 +79,15 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.LoggContext
             }
 
 
-            var operationConstruc = new XDocument(
+            var xmlDoc = new XDocument(
                                         new XDeclaration("1.0", "utf-8", "yes"),
                                         new XComment(loggInfo.OperationNote),
-                                        new XElement("Root", xmlOperator, xmlData));
+                                        new XElement("Root", header, xmlData));
 
             var operationLogg = new OperationLogg()
             {
                 OperationDate = operationDate,
-                OperationDetail = operationConstruc.ToString(),
+                OperationDetail = xmlDoc.ToString(),
                 OperationCode = loggInfo.OperationCode,
                 UserId = loggInfo.UserId
             };
@@ -98,9 +98,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.LoggContext
 
         private static Specification<OperationLogg> GetLoggSpecification(FilterInfo filterInfo)
         {
-            Specification<OperationLogg> specification = new TrueSpecification<OperationLogg>();
-
-            return specification;
+            return new TrueSpecification<OperationLogg>();
         }
 
     }

@@ -197,8 +197,7 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.PromotionContext
         /// <returns>Return null if not exists promotion</returns>
         public Promotion GetPromotion(int promotionId)
         {
-            Promotion promotion = this.ViewPromotions.Get(promotionId);
-            return promotion;
+            return this.ViewPromotions.Get(promotionId);
         }
         /// <summary>
         /// Query promotion
@@ -279,15 +278,15 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.PromotionContext
             if (filterInfo != null)
             {
                 if (filterInfo.Spec.Equals("FullSearch", StringComparison.InvariantCultureIgnoreCase))
-                    spec &= SpecPromotionByFullSearch((string)filterInfo.Value);
+                    spec &= SpecPromotionByFullSearch(filterInfo.Value);
                 if (filterInfo.Spec.Equals("Active", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    TimeZoneInfo timeZone = TimeZoneInfo.FromSerializedString((string)filterInfo.Value);
+                    TimeZoneInfo timeZone = TimeZoneInfo.FromSerializedString(filterInfo.Value);
                     spec &= SpecPromotionByActive(context, timeZone);
                 }
                 if (filterInfo.Spec.Equals("Available", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    TimeZoneInfo timeZone = TimeZoneInfo.FromSerializedString((string)filterInfo.Value);
+                    TimeZoneInfo timeZone = TimeZoneInfo.FromSerializedString(filterInfo.Value);
                     spec &= SpecPromotionByAvailable(timeZone);
                 }
             }

@@ -58,15 +58,15 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.SaleContext
 
         public IEnumerable<Sale> QuerySale(int pageIndex, int pageSize, ICollection<SortInfo> sortInfo, ICollection<FilterInfo> filterInfo)
         {
-            var orderDto = new List<IOrderByExpression<Sale>>();
+            var orderBy = new List<IOrderByExpression<Sale>>();
             foreach (var sorting in sortInfo)
             {
                 if (sorting.Field.Equals("SaleDate", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    orderDto.Add(new OrderByExpression<Sale, DateTimeOffset>(s => s.SaleDate, sorting.Direction));
+                    orderBy.Add(new OrderByExpression<Sale, DateTimeOffset>(s => s.SaleDate, sorting.Direction));
                 }
             }
-            return ViewSale.Query(pageIndex, pageSize, orderDto.ToArray(), GetSaleSpecification(filterInfo));
+            return ViewSale.Query(pageIndex, pageSize, orderBy.ToArray(), GetSaleSpecification(filterInfo));
         }
 
         public void LinkSalePendings(Domain.CustomerContext.Customer customer, CustomerService customerSvc)
@@ -74,22 +74,22 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.SaleContext
             try
             {
                 var salePendings = ViewSalePendingAffiliate.Query(p => p.CustomerUidCode.Equals(customer.Person.UidCode, StringComparison.InvariantCultureIgnoreCase) && p.CustomerUidSerie.Equals(customer.Person.UidSerie, StringComparison.InvariantCultureIgnoreCase) && !p.CardId.HasValue);
-                foreach (var saleP in salePendings)
+                foreach (var salePending in salePendings)
                 {
-                    if (!saleP.Sale.CustomerId.HasValue)
+                    if (!salePending.Sale.CustomerId.HasValue)
                     {
-                        var card = customerSvc.GetCustomerCard(saleP.CardNumber);
+                        var card = customerSvc.GetCustomerCard(salePending.CardNumber);
                         if (card != null && card.CustomerId == customer.Id)
                         {
                             // link the sale
-                            saleP.Sale.CustomerCardId = card.Id;
-                            saleP.Sale.CustomerId = customer.Id;
-                            saleP.Sale.PointsLog = customerSvc.NewCustomerPoints(customer.Id, CodeConst.EventType.EarnPointsByBuying.Code, CodeConst.EventType.EarnPointsByBuying.Description, saleP.Points, saleP.Sale.SaleDate);
-                            ViewSale.Modify(saleP.Sale);
+                            salePending.Sale.CustomerCardId = card.Id;
+                            salePending.Sale.CustomerId = customer.Id;
+                            salePending.Sale.PointsLog = customerSvc.NewCustomerPoints(customer.Id, CodeConst.EventType.EarnPointsByBuying.Code, CodeConst.EventType.EarnPointsByBuying.Description, salePending.Points, salePending.Sale.SaleDate);
+                            ViewSale.Modify(salePending.Sale);
 
                             // link the card
-                            saleP.CardId = card.Id;
-                            ViewSalePendingAffiliate.Modify(saleP);
+                            salePending.CardId = card.Id;
+                            ViewSalePendingAffiliate.Modify(salePending);
                         }
                     }
                 }
@@ -133,14 +133,14 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.SaleContext
                 }
                 else if (!string.IsNullOrWhiteSpace(saleInfo.CardNumber))
                 {
-                    var ustomerCard = customerSvc.GetCustomerCard(saleInfo.CardNumber);
-                    if (ustomerCard != null)
+                    var customerCard = customerSvc.GetCustomerCard(saleInfo.CardNumber);
+                    if (customerCard != null)
                     {
-                        if (!ustomerCard.CustomerId.Equals(saleInfo.CustomerId))
+                        if (!customerCard.CustomerId.Equals(saleInfo.CustomerId))
                         {
                             throw BusinessRulesCode.CustomerIdAndCardNumberNotCompatible.NewBusinessException();
                         }
-                        saleInfo.CustomerCardId = ustomerCard.Id;
+                        saleInfo.CustomerCardId = customerCard.Id;
                     }
                 }
             }
@@ -294,22 +294,20 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.SaleContext
                 throw BusinessRulesCode.InvalidCardNumber.NewBusinessException();
             }
 
-            var pending = new SalePendingAffiliate() { CardNumber = cardNumber, CustomerUidCode = uidCode, CustomerUidSerie = uidSerie, Points = points };
-            return pending;
+            return new SalePendingAffiliate() { CardNumber = cardNumber, CustomerUidCode = uidCode, CustomerUidSerie = uidSerie, Points = points };
         }
 
         int SumPointsProduct(ICollection<ForSumPoints> forSum)
         {
             var sumPoints = 0;
             var ids = forSum.Select(s => s.Id);
-            var query = ViewProduct.Query(r => ids.Contains(r.Id) && r.Points > 0).Select(r => new { r.Id, r.Points });
-            foreach (var oItem in forSum)
+            var products = ViewProduct.Query(r => ids.Contains(r.Id) && r.Points > 0).Select(r => new { r.Id, r.Points });
+            foreach (var item in forSum)
             {
-                var item = oItem;
-                var qammount = query.FirstOrDefault(r => r.Id.Equals(item.Id));
-                if (qammount != null)
+                var product = products.FirstOrDefault(r => r.Id.Equals(item.Id));
+                if (product != null)
                 {
-                    sumPoints += item.Amount * qammount.Points;
+                    sumPoints += item.Amount * product.Points;
                 }
             }
             return sumPoints;
@@ -319,14 +317,13 @@ namespace VallaLio.Solution.LoyaltyApplication.Domain.SaleContext
         {
             var sumPoints = 0;
             var ids = forSum.Select(s => s.Id);
-            var query = ViewPromotion.Query(r => ids.Contains(r.Id) && r.Points > 0).Select(r => new { r.Id, r.Points });
-            foreach (var oItem in forSum)
+            var promotions = ViewPromotion.Query(r => ids.Contains(r.Id) && r.Points > 0).Select(r => new { r.Id, r.Points });
+            foreach (var item in forSum)
             {
-                var item = oItem;
-                var qammount = query.FirstOrDefault(r => r.Id.Equals(item.Id));
-                if (qammount != null)
+                var promotion = promotions.FirstOrDefault(r => r.Id.Equals(item.Id));
+                if (promotion != null)
                 {
-                    sumPoints += item.Amount * qammount.Points;
+                    sumPoints += item.Amount * promotion.Points;
                 }
             }
             return sumPoints;
