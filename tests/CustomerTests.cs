@@ -268,7 +268,7 @@ namespace VallaLio.Solution.SmartLoyalty.Tests
                 Assert.NotNull(result.LastDateMasiveAsignment);
                 Assert.NotNull(result.EmployeePointsAsignation.Single().LastDateAsignment);
                 Assert.Equal(staff.Id, employee.Id);
-                Assert.Equal(50, new CustomerService(context).GetCustomerPoingLog(employee.Id).Single(l => l.EventTypeCode == CodeConst.EventType.AsignPointsToEmployee.Code).Points);
+                Assert.Equal(50, new CustomerService(context).GetCustomerPointsLog(employee.Id).Single(l => l.EventTypeCode == CodeConst.EventType.AsignPointsToEmployee.Code).Points);
 
                 Assert.Equal(BusinessRulesCode.GroupStaffNotExists.Code, Assert.Throws<BusinessRulesException>(() => service.MasivePointsAsignment(new MasiveEmployeePointsAsignationDto
                 {

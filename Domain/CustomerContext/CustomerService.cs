@@ -215,7 +215,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
             user.LastName = customerInfo.Person.LastName;
             userManagementSvc.ModifyUser(user);
 
-            customer.ArchivedForm = customerInfo.VisedAndFiled ? (DateTimeOffset?)DateTimeOffset.Now : null;
+            customer.ArchivedForm = customerInfo.VisedAndFiled ? DateTimeOffset.Now : null;
             
             var personService = new PersonService(this.context);
             personService.UpdatePerson(customerInfo.Person, customer.Person);
@@ -714,7 +714,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
 
                 if (item.Spec.Equals("FranchiseGroup", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    specCustomer &= SpecCustomerByFranchise(item.Value);
+                    specCustomer &= SpecCustomerByFranchiseGroup(item.Value);
                 }
 
                 if (item.Spec.Equals("BranchOffice", StringComparison.InvariantCultureIgnoreCase))
@@ -781,7 +781,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
             return new DirectSpecification<Customer>(c => c.Person.Address.LocationId.Equals(int.Parse(locationId)));
         }
 
-        private static Specification<Customer> SpecCustomerByFranchise(string franchiseGroupId)
+        private static Specification<Customer> SpecCustomerByFranchiseGroup(string franchiseGroupId)
         {
             return new DirectSpecification<Customer>(c => c.RegisterBy.FranchiseGroupId.Equals(new Guid(franchiseGroupId)));
         }
@@ -855,9 +855,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
                 throw new BusinessRulesException(BusinessRulesCode.CustomerCardPrevious.Message, BusinessRulesCode.CustomerCardPrevious.Code);
             }
 
-            customerCard = customerCard ?? this.NewCustomerCard(cardInfo, customer);
-
-            return customerCard;
+            return customerCard ?? this.NewCustomerCard(cardInfo, customer);
         }
 
         private Customer NewCustomer(CustomerAddDto customerInfo, IUserManagementApplicationService userManagementSvc)
@@ -1022,7 +1020,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
             return this.ViewCustomerPromotion.Query(cp => cp.CustomerId == customerId && cp.SaleId == null && cp.DeactivatedDate == null);
         }
 
-        internal CustomerPromotion GetCustomerPromotionsById(int customerPromotionId)
+        internal CustomerPromotion GetCustomerPromotionById(int customerPromotionId)
         {
             return this.ViewCustomerPromotion.Get(customerPromotionId);
         }
@@ -1037,7 +1035,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.CustomerContext
             this.ViewCustomerPromotion.Modify(customerPromotion);
         }
 
-        internal IEnumerable<CustomerPointsLog> GetCustomerPoingLog(Guid customerId)
+        internal IEnumerable<CustomerPointsLog> GetCustomerPointsLog(Guid customerId)
         {
             return this.ViewCustomerPointsLog.Query(l => l.CustomerId == customerId);
         }

@@ -212,8 +212,8 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ProductContext
             if(productGroup.SubGroups.Count>0)
                 throw BusinessRulesCode.ProductGroupWithSubGroups.NewBusinessException();
 
-            int countSpec = ViewProduct.Count(q => q.ProductGroupId.Equals(productGroup.Id));
-            if(countSpec>0)
+            int productCount = ViewProduct.Count(q => q.ProductGroupId.Equals(productGroup.Id));
+            if(productCount>0)
                 throw BusinessRulesCode.ProductGroupWithProducts.NewBusinessException();
            
             return productGroup;
@@ -329,7 +329,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ProductContext
                     spec &= SpecProductByFullSearch(filterInfo.Value);
 
                 if (filterInfo.Spec.Equals("Available", StringComparison.InvariantCultureIgnoreCase))
-                    spec &= SpecProductByActive();
+                    spec &= SpecProductForSale();
             }
             return spec;
         }
@@ -376,7 +376,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ProductContext
         /// Especificacion de consulta por productos a la venta
         /// </summary>
         /// <returns>Especificacion de consulta</returns>
-        private static Specification<Product> SpecProductByActive()
+        private static Specification<Product> SpecProductForSale()
         {
             return new DirectSpecification<Product>(e => e.ForSale);
         }
@@ -389,12 +389,10 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ProductContext
         private static Specification<ProductGroup> SpecProductGroupByFullSearch(string value)
         {
 
-            var spec = new OrSpecification<ProductGroup>(
+            return new OrSpecification<ProductGroup>(
                    new DirectSpecification<ProductGroup>(p => p.Name.ToLower().Contains(value.ToLower())),
                    new DirectSpecification<ProductGroup>(p => p.Description.ToLower().Contains(value.ToLower()))
                );
-
-            return spec;
         }
 
         #endregion Specification

@@ -29,13 +29,13 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 
         public IEnumerable<ReportCountCustomerByBranchOffice> QueryReportCountCustomerByBranchOffice(Guid franchiseGroupId, DateTime? sinceDate, DateTime? toDate)
         {
-            DateTime? dateTo = toDate == null ? null as DateTime? : ((DateTime)toDate).AddDays(1);
+            DateTime? dateTo = toDate == null ? null : ((DateTime)toDate).AddDays(1);
             return this.Context.ExecuteQuery<ReportCountCustomerByBranchOffice>(ReportCountCustomerByBranchOffice.Sql, franchiseGroupId, sinceDate, dateTo);
         }
 
         public IEnumerable<ReportCountCustomerByFranchise> QueryReportCountCustomerByFranchise(DateTime? sinceDate, DateTime? toDate)
         {
-            DateTime? dateTo = toDate == null ? null as DateTime? : ((DateTime)toDate).AddDays(1);
+            DateTime? dateTo = toDate == null ? null : ((DateTime)toDate).AddDays(1);
             return this.Context.ExecuteQuery<ReportCountCustomerByFranchise>(ReportCountCustomerByFranchise.Sql, sinceDate, dateTo);
         }
 
@@ -212,10 +212,10 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 
         public Report004 GetReport004(Guid? franchiseGroupId)
         {
-            var query001 = (from r in this.Context.ExecuteQuery<Query001>(Query001.Sql, franchiseGroupId)
+            var pendingSales = (from r in this.Context.ExecuteQuery<Query001>(Query001.Sql, franchiseGroupId)
                             select r).ToList();
 
-            var branchOffices = (from r in query001.Distinct(new EqualityBranchOffice())
+            var branchOffices = (from r in pendingSales.Distinct(new EqualityBranchOffice())
                                  select new BranchOffice
                                       {
                                           BranchOfficeId = r.BranchOfficeId,
@@ -241,7 +241,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                                                                           {
                                                                               Id1 = r.BranchOfficeId,
                                                                               Value =
-                                                                                  query001.Count(
+                                                                                  pendingSales.Count(
                                                                                       s =>
                                                                                       s.PendingDate <
                                                                                       (DateTimeOffset)range[0] &&
@@ -254,7 +254,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                                                                    {
                                                                        Id1 = r.BranchOfficeId,
                                                                        Value =
-                                                                           query001.Count(
+                                                                           pendingSales.Count(
                                                                                s =>
                                                                                s.PendingDate <
                                                                                (DateTimeOffset)range[1] &&
@@ -267,7 +267,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                                                                       {
                                                                           Id1 = r.BranchOfficeId,
                                                                           Value =
-                                                                              query001.Count(
+                                                                              pendingSales.Count(
                                                                                   s =>
                                                                                   s.PendingDate <
                                                                                   (DateTimeOffset)range[2] &&
@@ -277,7 +277,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
                                 };
 
             //// Add result.
-            report004.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.PendingsCountTotal.Code, query001.Count().ToString(CultureInfo.InvariantCulture)));
+            report004.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.PendingsCountTotal.Code, pendingSales.Count().ToString(CultureInfo.InvariantCulture)));
             report004.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.Level1PendingsCountTotal.Code, report004.Measures.CountLevel1Pendings.Sum(r => r.Value).ToString(CultureInfo.InvariantCulture)));
             report004.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.Level2PendingsCountTotal.Code, report004.Measures.CountLevel2Pendings.Sum(r => r.Value).ToString(CultureInfo.InvariantCulture)));
             report004.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.Level3PendingsCountTotal.Code, report004.Measures.CountLevel3Pendings.Sum(r => r.Value).ToString(CultureInfo.InvariantCulture)));
@@ -310,12 +310,12 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
 
             //// Result ---
             var pointsBefore = this.ViewCustomerPointsLog.Query(r => r.LogDate < dateFrom.AddDays(1)).Sum(r => (int?)r.Points) ?? 0;
-            int sumPointsBeforeReport = pointsBefore + points.Sum(r => r.Points);
+            int pointsDue = pointsBefore + points.Sum(r => r.Points);
 
             //// Add result.
             report005.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.PointsDueToDate.Code, pointsBefore.ToString(CultureInfo.InvariantCulture)));
             report005.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.ToDate.Code, dateFrom.ToString(CultureInfo.InvariantCulture)));
-            report005.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.PointsDue.Code, sumPointsBeforeReport.ToString(CultureInfo.InvariantCulture)));
+            report005.ResultData.Add(new KeyValuePair<string, string>(CodeConst.ReportAttribute.PointsDue.Code, pointsDue.ToString(CultureInfo.InvariantCulture)));
 
             return report005;
         }

@@ -510,7 +510,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
                     throw BusinessRulesCode.CustomerNotValid.NewBusinessException();
                 }
 
-                var pointsLogs = customerSvc.GetCustomerPoingLog(sale.CustomerId.Value).ToList();
+                var pointsLogs = customerSvc.GetCustomerPointsLog(sale.CustomerId.Value).ToList();
                 if (!pointsLogs.Any())
                 {
                     throw BusinessRulesCode.CustomerPointsNotEnoughForInvalidateSale.NewBusinessException();
@@ -568,7 +568,7 @@ namespace VallaLio.Solution.SmartLoyalty.Domain.SaleContext
 
                         GiftView.Modify(promotionGift);
 
-                        var customerPromo = customerSvc.GetCustomerPromotionsById(int.Parse(promotionGift.CustomerPromotionId.ToString()));
+                        var customerPromo = customerSvc.GetCustomerPromotionById(int.Parse(promotionGift.CustomerPromotionId.ToString()));
 
                         if (customerPromo != null)
                         {
