@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Data.Entity;
-using SF.TALVORIX.Games.Domain;
 using VallaLio.Business.Core.Domain.Provider;
 using VallaLio.Business.Membership.Core.Shared.Provider.BusinessRule;
 using VallaLio.Business.Membership.Core.Shared.Provider.Contract;
@@ -48,11 +47,7 @@ using VallaLio.Business.Core.Domain.Provider.Error.Membership;
 using VallaLio.Seed.NLayer.Domain.Service.Rule;
 using VallaLio.Solution.SmartLoyalty.Domain.FactContext.Shared;
 using VallaLio.Solution.SmartLoyalty.Domain.PersonContext;
-using SmartLoyalty.Solution.Domain.CityOfficeContext;
-using SmartLoyalty.Solution.Domain.BookContext;
-using SmartLoyalty.Solution.Domain.Book;
 using VallaLio.Solution.SmartLoyalty.Domain.CardContext;
-using SF.TALVORIX.Games.Shared;
 using VallaLio.Solution.SmartLoyalty.Domain.StaffContext.Shared;
 using VallaLio.Solution.SmartLoyalty.Domain.FranchiseContext.Rule;
 namespace VallaLio.Solution.SmartLoyalty.Domain.ReportContext
